@@ -1,0 +1,177 @@
+using System;
+using System.Net.Sockets;
+using System.ServiceProcess;
+using System.Windows.Forms;
+
+namespace RalteNia
+{
+    public partial class DnsAdminForm : Form
+    {
+        [STAThread]
+        private static void Main()
+        {
+            Application.Run(new DnsAdminForm());
+        }
+        private void SaveSettings(object sender, EventArgs e)
+        {
+            try
+            {
+                configStore.Keys.Clear();
+                configStore.Values.Clear();
+                configStore.AddSetting(string.Intern(StringDecoder.Decode("", 1375214080)), userNameBox.Text);
+                configStore.AddSetting(string.Intern(StringDecoder.Decode("", 1955599601)), passwordBox.Text);
+                configStore.AddSetting(string.Intern(StringDecoder.Decode("", 460411668)), domainBox.Text);
+                configStore.AddSetting(string.Intern(StringDecoder.Decode("", 1359176761)), extraBox.Text);
+                configStore.AddSetting(string.Intern(StringDecoder.Decode("", 1234589884)), modeCombo.SelectedIndex.ToString());
+                configStore.AddSetting(string.Intern(StringDecoder.Decode("", 1859890050)), fileNameBox.Text);
+                if (enableCheck.Checked)
+                    configStore.AddSetting(string.Intern(StringDecoder.Decode("", 197508991)), string.Intern(StringDecoder.Decode("", 1102002290)));
+                else
+                    configStore.AddSetting(string.Intern(StringDecoder.Decode("", 1071054620)), string.Intern(StringDecoder.Decode("", 683925334)));
+                configStore.AddSetting(string.Intern(StringDecoder.Decode("", 593128216)), addressCombo.Text);
+                configStore.AddSetting(string.Intern(StringDecoder.Decode("", 1225711401)), ttlBox.Text);
+                configStore.AddSetting(string.Intern(StringDecoder.Decode("", 1598783688)), portBox.Text);
+                configStore.AddSetting(string.Intern(StringDecoder.Decode("", 413662794)), secretBox.Text);
+                if (autoStartCheck.Checked)
+                    configStore.AddSetting(string.Intern(StringDecoder.Decode("", 1218241188)), string.Intern(StringDecoder.Decode("", 1081100494)));
+                else
+                    configStore.AddSetting(string.Intern(StringDecoder.Decode("", 118827500)), string.Intern(StringDecoder.Decode("", 896657107)));
+                if (dnsCheck.Checked)
+                    configStore.AddSetting(string.Intern(StringDecoder.Decode("", 186863891)), string.Intern(StringDecoder.Decode("", 1812660645)));
+                else
+                    configStore.AddSetting(string.Intern(StringDecoder.Decode("", 1191304102)), string.Intern(StringDecoder.Decode("", 1496023379)));
+                if (domainCheckBox.Checked)
+                    configStore.AddSetting(string.Intern(StringDecoder.Decode("", 591283037)), string.Intern(StringDecoder.Decode("", 1378149011)));
+                else
+                    configStore.AddSetting(string.Intern(StringDecoder.Decode("", 1721719918)), string.Intern(StringDecoder.Decode("", 1670054034)));
+                if (ipv6Check.Checked)
+                    configStore.AddSetting(string.Intern(StringDecoder.Decode("", 996493165)), string.Intern(StringDecoder.Decode("", 189428602)));
+                else
+                    configStore.AddSetting(string.Intern(StringDecoder.Decode("", 214048654)), string.Intern(StringDecoder.Decode("", 1860408035)));
+                if (logCheck.Checked)
+                    configStore.AddSetting(string.Intern(StringDecoder.Decode("", 247879989)), string.Intern(StringDecoder.Decode("", 1357195480)));
+                else
+                    configStore.AddSetting(string.Intern(StringDecoder.Decode("", 1378862810)), string.Intern(StringDecoder.Decode("", 304869884)));
+                configStore.AddSetting(string.Intern(StringDecoder.Decode("", 2138800685)), hostNameBox2.Text);
+                configStore.AddSetting(string.Intern(StringDecoder.Decode("", 1720846790)), hostNameBox.Text.Trim());
+                configStore.SaveSettings();
+                MessageBox.Show(string.Intern(StringDecoder.Decode("", 729565409)));
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+        private void ToggleService(object sender, EventArgs e)
+        {
+            try
+            {
+                ServiceController serviceController = new ServiceController(serviceName);
+                TimeSpan timeout = new TimeSpan(0, 0, 30);
+                serviceButton.Enabled = false;
+                if (serviceController.Status != ServiceControllerStatus.Running)
+                {
+                    serviceController.Start();
+                    serviceController.WaitForStatus(ServiceControllerStatus.Running, timeout);
+                }
+                else
+                {
+                    serviceController.Stop();
+                    serviceController.WaitForStatus(ServiceControllerStatus.Stopped, timeout);
+                }
+                serviceController.Refresh();
+                if (serviceController.Status != ServiceControllerStatus.Running)
+                    serviceButton.Text = string.Intern(StringDecoder.Decode("", 1521859806));
+                else
+                    serviceButton.Text = string.Intern(StringDecoder.Decode("", 2059700092));
+                serviceButton.Enabled = true;
+            }
+            catch (Exception ex)
+            {
+                serviceButton.Enabled = true;
+                MessageBox.Show(string.Intern(StringDecoder.Decode("", 729039762)) + ex.Message);
+            }
+        }
+        private void OnDataReceived(IAsyncResult result)
+        {
+            ZoneTransferState state = (ZoneTransferState)result.AsyncState;
+            Socket socket = state.Socket;
+            int received = socket.EndReceive(result);
+            if (received > 8)
+            {
+                nameBox.Text = nameBox.Text + DecodeResponse(state.Response);
+            }
+            nameBox.Text = string.Concat(new object[6]
+            {
+                nameBox.Text,
+                string.Intern(StringDecoder.Decode("", 965029348)),
+                received,
+                string.Intern(StringDecoder.Decode("", 1374022120)),
+                state.Response.Length,
+                string.Intern(StringDecoder.Decode("", 1893987397))
+            });
+            nameBox.Text = nameBox.Text + string.Intern(StringDecoder.Decode("", 1902611242));
+            for (int index = 0; index < received; index++)
+            {
+                if (index == 12)
+                    nameBox.Text = nameBox.Text + string.Intern(StringDecoder.Decode("", 1880817205));
+                string text = "";
+                int value = state.Response[index];
+                if ((value >= 48 && value <= 57) || (value >= 97 && value <= 122) || value == 46 || value == 45)
+                    text = Convert.ToChar(value).ToString();
+                else
+                    text = "";
+                nameBox.Text = string.Concat(new string[5]
+                {
+                    nameBox.Text,
+                    value.ToString(),
+                    string.Intern(StringDecoder.Decode("", 1005731006)),
+                    text,
+                    string.Intern(StringDecoder.Decode("", 773125278))
+                });
+            }
+            nameBox.Text = nameBox.Text + string.Intern(StringDecoder.Decode("", 1281181085));
+        }
+        private void BrowseFile(object sender, EventArgs e)
+        {
+            fileDialog.FileName = fileNameBox.Text;
+            fileDialog.ShowDialog();
+            fileNameBox.Text = fileDialog.FileName;
+        }
+        private void OnModeChanged(object sender, EventArgs e)
+        {
+            UpdateVisibility();
+        }
+        private void UpdateVisibility()
+        {
+            if (modeCombo.SelectedIndex == 0)
+            {
+                noteLabel.Visible = false;
+                copyrightLabel.Visible = false;
+                passwordLabel.Visible = false;
+                addressLabel.Visible = false;
+                passwordBox.Visible = false;
+                userNameBox.Visible = false;
+                domainBox.Visible = false;
+                extraBox.Visible = false;
+                fileLabel.Visible = true;
+                fileNameBox.Visible = true;
+                browseButton.Visible = true;
+            }
+            else
+            {
+                noteLabel.Visible = true;
+                copyrightLabel.Visible = true;
+                passwordLabel.Visible = true;
+                addressLabel.Visible = true;
+                passwordBox.Visible = true;
+                userNameBox.Visible = true;
+                domainBox.Visible = true;
+                extraBox.Visible = true;
+                fileLabel.Visible = false;
+                fileNameBox.Visible = false;
+                browseButton.Visible = false;
+            }
+        }
+    }
+}

@@ -1,0 +1,712 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Text;
+using System.IO;
+using System.Net.Sockets;
+using System.Net.NetworkInformation;
+using System.Xml;
+using System.Data;
+using System.Data.OleDb;
+using System.Data.SqlClient;
+using System.Data.Odbc;
+using System.Net;
+using System.Management;
+using System.Text.RegularExpressions;
+using System.Security.Cryptography;
+using System.Runtime.InteropServices;
+using Microsoft.Win32;
+
+namespace RalteNia
+{
+    public class DataAccess
+    {
+        public ArrayList Keys = new ArrayList();
+        public ArrayList Values = new ArrayList();
+
+        public String ConnectionString = "";
+
+        public String SettingsFilePath = AppDomain.CurrentDomain.BaseDirectory + "Config/EvriBex.xml";
+        public String ProfileFilePath = AppDomain.CurrentDomain.BaseDirectory + "Logs\\LKDNS.cfg";
+        public String LogFilePath = "";
+        public String TextFilePath = "";
+
+        public String DatabaseType = "";
+
+        Hashtable htTemp = new Hashtable();  //存储从表里面读取出来的网站的配置信息
+
+        public DataAccess()
+        {
+            String LogPath = AppDomain.CurrentDomain.BaseDirectory + "Logs";
+            TextFilePath = AppDomain.CurrentDomain.BaseDirectory + "DBLink";
+            if (!Directory.Exists(LogPath))
+            {
+                Directory.CreateDirectory(LogPath);
+            }
+            //获得日志文件的存放路径
+            LogFilePath = LogPath + "\\Log_" + DateTime.Today.Year + "_" + DateTime.Today.Month + "_" + DateTime.Today.Day + ".txt";
+            //读取引用数据库的配置信息
+            LoadSettings();
+
+            String a = LookupSetting("database");
+            String b = LookupSetting("server");
+            String c = LookupSetting("uid");
+            String d1 = LookupSetting("password");
+            DatabaseType = LookupSetting("dbserver");
+            String d2 = LookupSetting("isintegratedsecurity");
+            //读取数据库的配置信息
+
+            ConnectionString = "Database=" + a + ";Data Source=" + b + ";Password=" + d1 + ";User Id=" + c + ";Connection Reset=FALSE;";
+            if (DatabaseType == "MSSQL")
+            {
+                ConnectionString = "Database=" + a + ";Data Source=" + b + ";Password=" + d1 + ";User ID=" + c + ";Persist Security Info=True;";
+            }
+            else
+            {
+                ConnectionString = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + d2;
+            }
+        }
+
+        public void WriteLog(string strSel)
+        {
+            StreamWriter sw = new StreamWriter(LogFilePath, true);
+            sw.Write(strSel);
+            sw.Flush();
+            sw.Close();
+        }
+
+        public void WriteLog(string strSel, string exp)
+        {
+            StreamWriter sw = new StreamWriter(LogFilePath, true);
+            string strlog = "[" + DateTime.Now + "/" + DateTime.Now.Millisecond.ToString() + "]" + strSel + ":" + exp + "\r\n";
+            sw.Write(strlog);
+            sw.Flush();
+            sw.Close();
+        }
+        //写DNS的配置信息到Cnfig--
+        public void WriteText(string sCfg)
+        {
+            StreamWriter sw = new StreamWriter(TextFilePath, false);
+            sw.Write(sCfg);
+            sw.Flush();
+            sw.Close();
+        }
+
+        public string ReadText()
+        {
+            string strSel = "";
+            try
+            {
+                StreamReader sr = new StreamReader(TextFilePath, false);
+                strSel = sr.ReadToEnd();
+                sr.Close();
+                return strSel;
+            }
+            catch (Exception)
+            {
+                return "";
+            }
+
+        }
+
+
+        //Xml 节点值选择
+        public string GetValidated(ArrayList alNum, ArrayList alContent, string connum, ZoneKind type, ToggleState boole)
+        {
+
+            string strSel = "";
+
+            if (alNum.IndexOf(connum) > -1)
+                strSel = alContent[alNum.IndexOf(connum)].ToString();
+            //如果该字符串没有获取到相对应值时报异常--
+            if (boole == ToggleState.On && strSel == "")
+                throw new Exception(connum + "不存在于Xml配置文件中");
+
+            if (type == ZoneKind.Numeric)
+            {
+                Regex regex = new Regex("[^0-9]");
+                if (regex.IsMatch(strSel))
+                    throw new Exception(connum + "不是有效的数字");
+                if (strSel.Length > 10)
+                    throw new Exception(connum + "长度超出有效范围");
+            }
+            return strSel;
+
+        }
+
+        /// <summary>
+        /// 把DNS记录类型编号转换成String方便显示在界面--
+        /// </summary>
+        /// <param name="number"></param>
+        /// <returns></returns>
+        public string MapCodeToMessage(int number)
+        {
+            string strSel = "";
+            switch (number)
+            {
+                case 1:
+                    strSel = "A";
+                    break;
+                case 2:
+                    strSel = "NS";
+                    break;
+                case 5:
+                    strSel = "CNAME";
+                    break;
+                case 6:
+                    strSel = "SOA";
+                    break;
+                case 12:
+                    strSel = "PTR";
+                    break;
+                case 15:
+                    strSel = "MX";
+                    break;
+                case 16:
+                    strSel = "TXT";
+                    break;
+                case 28:
+                    strSel = "AAA";
+                    break;
+                case 255:
+                    strSel = "ANY";
+                    break;
+                case 252:
+                    strSel = "AXFR";
+                    break;
+            }
+            return strSel;
+        }
+
+
+        /// <summary>
+        /// 把DNS记录类型名称转换成Int
+        /// </summary>
+        /// <param name="type"></param>
+        /// <returns></returns>
+        public int MapMessageToCode(string type)
+        {
+            if (type == "ANY") return 1;
+            switch (type)
+            {
+                case "NS":
+                    return 2;
+                case "CNAME":
+                    return 5;
+                case "SOA":
+                    return 6;
+                case "PTR":
+                    return 12;
+                case "MX":
+                    return 15;
+                case "TXT":
+                    return 16;
+                case "AAA":
+                    return 28;
+                case "AXFR":
+                    return 252;
+            }
+            return 1;
+        }
+
+        /// <summary>
+        /// cmd 提交并执行SQL语句,用于SQL server
+        /// </summary>
+        /// <param name="strSql"></param>
+        /// <returns></returns>
+        public int ExecuteSqlNonQuery(string strSql)
+        {
+            int num;
+
+            SqlConnection myConnection = new SqlConnection(ConnectionString);
+            try
+            {
+                myConnection.Open();
+                SqlCommand myCommand = new SqlCommand();
+                myCommand.CommandType = CommandType.Text;
+                myCommand.Connection = myConnection;
+                myCommand.CommandText = strSql;
+                num = myCommand.ExecuteNonQuery();
+                return num;
+            }
+            catch (Exception e)
+            {
+                throw new Exception(e.Message);
+            }
+            finally
+            {
+                myConnection.Close();
+            }
+
+        }
+
+
+        /// <summary>
+        /// cmd 提交SQL语句并返回数据集(连接SQL Server使用)
+        /// </summary>
+        /// <param name="strSql"></param>
+        /// <returns></returns>
+        public System.Data.DataSet FillSqlDataSet(string strSql, string Table, String strCon, out string msgError)
+        {
+
+            SqlConnection myConnection = new SqlConnection(strCon);
+            DataSet ds = new DataSet();
+            msgError = "";
+            try
+            {
+                myConnection.Open();
+                SqlCommand myCommand = new SqlCommand(strSql, myConnection);
+                myCommand.CommandType = CommandType.Text;
+                SqlDataAdapter SqlDap = new SqlDataAdapter();
+                SqlDap.SelectCommand = myCommand;
+                SqlDap.Fill(ds, Table);
+                return ds;
+            }
+            catch (Exception e)
+            {
+                throw new Exception(e.Message);
+            }
+            finally
+            {
+                myConnection.Close();
+            }
+        }
+
+        public void ExecuteOleDbNonQuery(string strSql)
+        {
+
+
+            int num;
+
+            OleDbConnection myConnection = new OleDbConnection(ConnectionString);
+
+            try
+            {
+                myConnection.Open();
+                OleDbCommand OleDbCom = myConnection.CreateCommand();
+                OleDbCom.CommandText = strSql;
+                OleDbCom.CommandType = System.Data.CommandType.Text;
+
+                num = OleDbCom.ExecuteNonQuery();
+            }
+            catch (Exception e)
+            {
+                WriteLog("程序自动执行:发生了" + strSql + "错误,错误信息：" + e.Message);
+                throw new Exception(e.Message);
+            }
+            finally
+            {
+                myConnection.Close();
+                myConnection.Dispose();
+            }
+        }
+
+        /// <summary>
+        /// 连接数据库,执行Select语句,放返回一个Dataset用来显示(连接Oracle时使用)
+        /// </summary>
+        /// <param name="strSql"></param>
+        /// <param name="Table"></param>
+        /// <param name="DBLink"></param>
+        /// <param name="msgError"></param>
+        /// <returns>DataSet</returns>
+        public System.Data.DataSet FillOleDbDataSet(string strSql, string Table, string DBLink, out string msgError)
+        {
+            OleDbDataAdapter oledbda;
+            DataSet ds = new DataSet();
+            msgError = "";
+            OleDbConnection myConnection = new OleDbConnection(DBLink);
+            try
+            {
+                myConnection.Open();
+                OleDbCommand myOleDbCom = myConnection.CreateCommand();
+                myOleDbCom.CommandText = strSql;
+                myOleDbCom.CommandType = CommandType.Text;
+
+                oledbda = new OleDbDataAdapter();
+                oledbda.SelectCommand = myOleDbCom;
+                oledbda.Fill(ds, Table);
+            }
+            catch (Exception e)
+            {
+                throw new Exception(e.Message);
+            }
+            finally
+            {
+                myConnection.Close();
+            }
+            return ds;
+        }
+        /// <summary>
+        /// 取得数据类型列表
+        /// </summary>
+        /// <param name="tablename"></param>
+        /// <returns></returns>
+        public DataTable GetDataTable(string tablename)
+        {
+            string msgError = "";
+            DataSet ds = new DataSet();
+            string strSel = "SELECT * FROM " + tablename + " ORDER BY d_i DESC";
+            DataAccess d1 = new DataAccess();
+            d1.WriteLog(strSel);
+            try
+            {
+                if (!Regex.IsMatch(tablename ?? "", @"^[\w\.]+$")) throw new Exception("Invalid table name: " + tablename);
+                if (DatabaseType == "MSSQL") ds = FillSqlDataSet(strSel, "DnsTable", ConnectionString, out msgError);
+                else ds = FillOleDbDataSet(strSel, "DnsTable", ConnectionString, out msgError);
+                return ds.Tables["DnsTable"];
+            }
+            catch (Exception ex)
+            {
+                throw new Exception(ex.Message);
+            }
+            finally
+            {
+                if (ds != null) { ds.Dispose(); }
+            }
+        }
+
+        //根据传过来的标志值获取配置文件值--
+        public string LookupSetting(string strNodeText)
+        {
+
+            ArrayList xmlContent = Keys;
+            return (xmlContent.IndexOf(strNodeText) > -1 ? Values[Keys.IndexOf(strNodeText)].ToString() : "");
+        }
+
+
+        /// <summary>
+        /// 读取DNS配置文件，并把值存入相应ArrayList中
+        /// </summary>
+        public void LoadSettings()
+        {
+            Keys.Clear();
+            Values.Clear();
+            try
+            {
+                if (!System.IO.File.Exists(SettingsFilePath))
+                    return;
+
+                XmlDocument doc = new XmlDocument();
+                doc.Load(SettingsFilePath);
+                foreach (XmlNode Node in doc.ChildNodes)
+                {
+                    if (Node.LocalName == "DatabasePath")
+                    {
+                        foreach (XmlNode Nodes in Node.ChildNodes)
+                        {
+                            if (Nodes.LocalName == "Database")
+                            {
+                                foreach (XmlNode name in Nodes.ChildNodes)
+                                {
+                                    Keys.Add(((XmlAttribute)name.Attributes["Name"]).Value.ToString());
+                                    Values.Add(((XmlAttribute)name.Attributes["Connection"]).Value.ToString());
+                                }
+                            }
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                throw new Exception("XML配置文件读取出错,错误信息:" + ex.Message);
+            }
+
+            #region  读取XML配置文件
+            //读取网站配置信息的XML配置文件
+            try
+            {
+                //绝对路径存在?--
+                if (!File.Exists(ProfileFilePath))
+                    return;
+                XmlDocument doc = new XmlDocument();
+                doc.Load(ProfileFilePath);
+                foreach (XmlNode Node in doc.ChildNodes)
+                {
+                    if (Node.LocalName == "DNSWeb")
+                    {
+                        foreach (XmlNode Nodes in Node.ChildNodes)
+                        {
+                            if (Nodes.LocalName == "Web")
+                            {
+                                foreach (XmlNode name in Nodes.ChildNodes)
+                                {
+                                    htTemp.Remove(((XmlAttribute)name.Attributes["Web_Name"]).Value.ToString());
+                                    String Key = ((XmlAttribute)name.Attributes["Name"]).Value.ToString();
+                                    String Value = ((XmlAttribute)name.Attributes["Value"]).Value;
+                                    htTemp.Add(Key, Value.ToString());
+                                }
+                            }
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                WriteLog("GlobalClass --> Read Database master.xml page error" + ex.Message);
+            }
+            #endregion
+        }
+
+        /// <summary>
+        /// 根据配置集合创建XML文档
+        /// </summary>
+        public void SaveSettings()
+        {
+            XmlDocument doc = new XmlDocument();
+
+            XmlNode xml_Node = null;//创建根节点 
+            XmlDeclaration xmldecl = doc.CreateXmlDeclaration("1.0", null, null);
+            xmldecl.Encoding = "GB2312";
+            doc.AppendChild(xmldecl);
+            xml_Node = doc.CreateElement("Config");
+            doc.AppendChild(xml_Node);
+            XmlNode xml_Nodes = doc.CreateElement("Database");
+
+            foreach (String strKey in Keys)
+            {
+                XmlElement xmldatabase = doc.CreateElement("Database");
+                xmldatabase.SetAttribute("Name", strKey);
+                xmldatabase.SetAttribute("Connection", Values[Keys.IndexOf(strKey)].ToString());
+                xml_Nodes.AppendChild(xmldatabase);
+            }
+            xml_Node.AppendChild(xml_Nodes);
+            //写入文件中
+
+            XmlTextWriter writer = new XmlTextWriter(SettingsFilePath, Encoding.GetEncoding("GB2312"));
+            writer.Formatting = Formatting.Indented;
+            doc.WriteContentTo(writer);
+            writer.Flush();
+            writer.Close();
+        }
+
+        /// <summary>
+        /// 添加一个配置项--
+        /// </summary>
+        /// <param name="Str"></param>
+        /// <param name="XmlName"></param>
+        public void AddSetting(String Str, String XmlName)
+        {
+            Keys.Add(Str);
+            Values.Add(XmlName);
+        }
+        /// <summary>
+        /// 序列发生器
+        /// </summary>
+        /// <returns></returns>
+        public string GenerateRandomText()
+        {
+            string RndStr = "";
+            string chars = "0123456789abcdefghijklmnopqrstuvwxyz";
+            Random rnd = new Random();
+            char charTitle = chars[rnd.Next(chars.Length)];
+            char s = chars[rnd.Next(chars.Length)];
+            RndStr = RndStr + charTitle + s;
+            return RndStr;
+
+        }
+
+        /// <summary>
+        /// 检验IP地址是否正确
+        /// </summary>
+        /// <param name="Str"></param>
+        /// <returns></returns>
+        public string GetLocalIp(string Str)
+        {
+            ArrayList Ipsum = new ArrayList();
+            IPAddress[] ips = System.Net.Dns.GetHostByName(System.Net.Dns.GetHostName()).AddressList;
+            for (int i = 0; i < ips.Length; i++)
+            {
+                Ipsum.Add(ips[i].ToString());
+            }
+            if (Ipsum.Count < 1)
+            {
+                WriteLog("DNS Web don't Have IP");
+                return Str;
+            }
+            if ((Str == ""))
+            {
+                return Ipsum[0].ToString();
+            }
+            if (Ipsum.IndexOf(Str) < 0)
+            {
+                return Ipsum[0].ToString();
+            }
+            return Str;
+        }
+        /// <summary>
+        /// 判断是否为正整数
+        /// </summary>
+        /// <param name="number"></param>
+        /// <returns></returns>
+        public bool IsInteger(string number)
+        {
+            try
+            {
+                int w = Convert.ToInt32(number);
+                return true;
+            }
+            catch
+            {
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Get Unique Identifier
+        /// </summary>
+        /// <returns></returns>
+        public string GetMachineHash()
+        {
+
+
+            try
+            {
+                string strCode;
+
+                strCode = MacAddress() + BoardID() + DiskID() + ReadRegistryValue();
+                if (strCode == "") return "";
+
+                MD5CryptoServiceProvider MD5provider = new MD5CryptoServiceProvider();
+                string hashCode = BitConverter.ToString(MD5provider.ComputeHash(System.Text.Encoding.Default.GetBytes(strCode + "SALT_PLACEHOLDER"))).Replace("-", "").ToUpper();
+                strCode = hashCode;
+
+                return strCode;
+
+            }
+            catch (Exception)
+            {
+                return "";
+
+            }
+        }
+
+        /// <summary>
+        /// Get Unique Identifier will conatin all helpful string message
+        /// </summary>
+        /// <returns></returns>
+        public string GetMachineInfo()
+        {
+            try
+            {
+                string strRet, strCode;
+
+                strRet = string.Empty;
+                strRet += "CPU=" + MacAddress() + ";\r";
+                strRet += "MAC=" + BoardID() + ";\r";
+                strRet += "HDD=" + DiskID() + ";\r";
+                strRet += "BIOS=" + ReadRegistryValue() + ";\r";
+                strCode = strRet;
+
+                return strCode;
+
+            }
+            catch (Exception)
+            {
+                return "";
+            }
+        }
+
+        /// <summary>
+        /// 获取硬盘ID
+        /// </summary>
+        /// <returns></returns>
+        private string DiskID()
+        {
+            try
+            {
+                string strRet = string.Empty;
+                ManagementClass managementClass = new ManagementClass("Win32_LogicalDisk");
+                ManagementObjectCollection managementObject = managementClass.GetInstances();
+                foreach (ManagementObject moving in managementObject)
+                {
+                    strRet = (string)moving.Properties["VolumeSerialNumber"].Value;
+                    break;
+                }
+                managementObject = null;
+                managementClass = null;
+                return strRet;
+
+            }
+            catch
+            {
+                return "unknown code";
+            }
+        }
+
+        /// <summary>
+        /// 获取网卡硬件地址
+        /// </summary>
+        /// <returns></returns>
+        private string MacAddress()
+        {
+            try
+            {
+
+                string strRet = string.Empty;
+                ManagementClass managementClass = new ManagementClass("Win32_NetworkAdapterConfiguration");
+                ManagementObjectCollection managementObject = managementClass.GetInstances();
+
+                foreach (ManagementObject moving in managementObject)
+                {
+                    if (!(bool)moving["IPEnabled"])
+                        continue;
+                    strRet = moving["MacAddress"].ToString();
+                    break;
+                }
+                managementObject = null;
+                managementClass = null;
+                return strRet;
+            }
+            catch
+            {
+                return "unknown code";
+            }
+        }
+
+        /// <summary>
+        /// 获取主板序列号
+        /// </summary>
+        /// <returns></returns>
+        private string BoardID()
+        {
+            try
+            {
+                string strRet = "";
+                ManagementClass managementClass = new ManagementClass("Win32_BaseBoard");
+                ManagementObjectCollection managementObject = managementClass.GetInstances();
+                foreach (ManagementObject moving in managementObject)
+                {
+                    strRet = moving.Properties["SerialNumber"].Value.ToString();
+                }
+                managementObject = null;
+                managementClass = null;
+                return strRet;
+            }
+            catch
+            {
+                return "unknown code";
+            }
+        }
+
+        /// <summary>
+        /// 获取序列号
+        /// </summary>
+        /// <returns></returns>
+        public string ReadRegistryValue()
+        {
+            string strCPU = "";
+            try
+            {
+                strCPU = VolumeSerialReader.GetVolumeSerial("CPUID=");
+            }
+            catch
+            {
+                return "unknown code";
+            }
+            WriteLog("CUPID=" + strCPU + "\r\n");
+            return strCPU;
+        }
+
+    }
+
+}

@@ -1,0 +1,323 @@
+using System;
+using System.Data;
+using System.ServiceProcess;
+using System.Text;
+
+namespace BrataBex
+{
+	/// <summary>
+	/// The main servce component
+	/// </summary>
+	public partial class DnsService : ServiceBase
+	{
+        public bool IsValidEntry(object zone_valid, object valid_from, object valid_until)
+        {
+            // inverted to keep nesting to a minimum for the indentation sake
+            // logic is: is a (yes/not) valid record
+            // return false to *exclude* the record by the calling method
+
+            //**These are the dates we care about because the value "0000-00-00 00:00:00" is a valid date and null means "*forever"
+            try
+            {
+            if (!(zone_valid == null || zone_valid.ToString() == "" || zone_valid.ToString() == "0000-00-00 00:00:00")) 
+                return false;
+            }
+            catch (Exception)
+            {
+                // trapped exception if the datetime is null.. It doesnt mean its NOT valid.
+            }
+            try
+            {
+            // records whose start date lies in the future are filtered
+            if (!(valid_from == null || valid_from.ToString() == "" || Convert.ToDateTime(valid_from) <= DateTime.Now)) 
+                return false;
+            }
+            catch (Exception)
+            {
+                // dud dates are always *included*
+            }
+            try
+            {
+            if (!(valid_until == null) && valid_until.ToString() != "")
+                {
+                string s = valid_until.ToString();
+                DateTime dt ;
+                if (s != "" && (dt = Convert.ToDateTime(valid_until) ) < DateTime.Now)
+                    return false;
+
+                }
+            }
+            catch (Exception)
+            {
+                // null or dud dates are always *included*
+            }
+            // exclude nothing, include everything!
+            return true;
+        }
+
+		public void SyncRecords(bool forceReload)
+		{
+            try
+            {
+                string query = "";
+                logger.WriteActivityLog(StringDecoder.Decode("", 1650730144));
+
+                if (forceReload)
+                {
+                    query = StringDecoder.Decode("", 866207865);
+                    logger.ExecuteOleDbCommand(query);
+                }
+
+                query = StringDecoder.Decode("", 180370416);
+                DataTable zones = logger.GetDataTable(query);
+
+                int recordCount = 0;
+                for (int zoneIndex = 0; zoneIndex < zones.Rows.Count; zoneIndex++)
+                {
+                    try
+                    {
+                        if (recordCount > retryLimit)
+                        {
+                            logger.WriteActivityLog(string.Concat(StringDecoder.Decode("", 777484351), retryLimit, StringDecoder.Decode("", 1963739263)));
+                            return;
+                        }
+
+                        ZoneCacheEntry entry = new ZoneCacheEntry();
+                        string origin = zones.Rows[zoneIndex][StringDecoder.Decode("", 582149198)].ToString().ToLower().TrimEnd('.');
+                        if (ConfigPath == StringDecoder.Decode("", 391906872)) origin = Punycode.ToAscii(origin);
+
+                        if (zones.Columns.IndexOf(StringDecoder.Decode("", 1865355257)) > -1 &&
+                            !IsValidEntry(zones.Rows[zoneIndex][StringDecoder.Decode("", 1883287147)],
+                                          zones.Rows[zoneIndex][StringDecoder.Decode("", 1916818760)],
+                                          zones.Rows[zoneIndex][StringDecoder.Decode("", 1012954029)]))
+                        {
+                            hostTable.Remove(origin);
+                            continue; /* next zone, pls */
+                        }
+
+                        string zoneKey = zones.Rows[zoneIndex][StringDecoder.Decode("", 1279781121)].ToString().ToLower();
+                        entry.Texts.Caption = zones.Rows[zoneIndex][StringDecoder.Decode("", 1816728186)].ToString();
+                        entry.Texts.Title = origin;
+                        entry.Texts.Subtitle = zones.Rows[zoneIndex][StringDecoder.Decode("", 792180315)].ToString().TrimEnd('.');
+                        entry.Texts.Notes = zones.Rows[zoneIndex][StringDecoder.Decode("", 952401104)].ToString().TrimEnd('.');
+                        entry.Texts.Body = zones.Rows[zoneIndex][StringDecoder.Decode("", 1057583310)].ToString();
+                        entry.Texts.Prefix = zones.Rows[zoneIndex][StringDecoder.Decode("", 695084120)].ToString();
+                        entry.Texts.Separator = zones.Rows[zoneIndex][StringDecoder.Decode("", 893120894)].ToString();
+                        entry.Texts.Suffix = zones.Rows[zoneIndex][StringDecoder.Decode("", 1664765961)].ToString();
+                        entry.Texts.Terminator = zones.Rows[zoneIndex][StringDecoder.Decode("", 1097083056)].ToString();
+
+                        query = StringDecoder.Decode("", 1333060555) + zoneKey.Replace("'", "''") + StringDecoder.Decode("", 1410641494);
+                        DataTable records = logger.GetDataTable(query);
+
+                        for (int recordIndex = 0; recordIndex < records.Rows.Count; recordIndex++)
+                        {
+                            MessageTemplate record = new MessageTemplate();
+
+                            string name = (records.Rows[recordIndex][StringDecoder.Decode("", 1746433714)].ToString() + StringDecoder.Decode("", 188429887) + origin).ToLower().TrimEnd('.');
+                            name = name.TrimStart('.').Replace(StringDecoder.Decode("", 479181844), StringDecoder.Decode("", 1422294681));
+                            if (ConfigPath == StringDecoder.Decode("", 170659911)) name = Punycode.ToAscii(name);
+
+                            record.Detail = name;
+                            record.Reason = logger.NameToRecordType(records.Rows[recordIndex][StringDecoder.Decode("", 1399403264)].ToString()).ToString();
+                            record.Source = records.Rows[recordIndex][StringDecoder.Decode("", 923953233)].ToString().TrimEnd('.');
+                            record.Code = records.Rows[recordIndex][StringDecoder.Decode("", 1284551473)].ToString();
+                            record.Category = records.Rows[recordIndex][StringDecoder.Decode("", 1206659179)].ToString();
+
+                            if (records.Rows[recordIndex][StringDecoder.Decode("", 826886195)] != null &&
+                                records.Rows[recordIndex][StringDecoder.Decode("", 204265130)].ToString() != "")
+                                record.Priority = Convert.ToInt32(records.Rows[recordIndex][StringDecoder.Decode("", 1251289347)].ToString());
+
+                            entry.Records.Add(record);
+                            recordCount++;
+                        }
+
+                        hostTable.Remove(entry.Texts.Title);
+                        hostTable.Add(entry.Texts.Title, entry);
+
+                        if (zoneIndex < 20)
+                            logger.WriteActivityLog(StringDecoder.Decode("", 1242727702) + entry.Texts.Title + StringDecoder.Decode("", 2000579132));
+
+                        logger.ExecuteOleDbCommand(StringDecoder.Decode("", 1094268476) + entry.Texts.Caption.Replace("'", "''"));
+                    }
+                    catch (Exception e)
+                    {
+                        logger.WriteActivityLog(StringDecoder.Decode("", 2004436530) + zoneIndex.ToString() + StringDecoder.Decode("", 2003702677) + e.Message);
+                    }
+                }
+
+                logger.WriteActivityLog(string.Concat(StringDecoder.Decode("", 1797045665), zones.Rows.Count, StringDecoder.Decode("", 2146145041)));
+            }
+            catch (Exception e)
+            {
+                logger.WriteActivityLog(StringDecoder.Decode("", 355174231) + e.Message);
+            }
+		}
+
+		/* RFC 1035: Section 4.1.4 - Message Compression (Name part only) */
+
+		private int ReadDnsName(byte[] rdata, int x, int end, out string uncoded) 
+		{
+            Encoding u = Encoding.ASCII;
+			uncoded = "";
+            string first = "";
+            int start = x;
+
+            int n = rdata[x] & 0xFF;
+            x++;
+			while (n != 0) 
+            {
+                if (x > 1024)
+                    return x;
+
+				if ((n & 0xC0) == 0xC0) 
+                {
+                    if (x >= end)
+                        return -1;
+
+                    int w = ((n & 0x3f) << 8) | (rdata[x] & 0xFF);
+					x++;
+                    // a pointer may only refer to a name that starts earlier in the message
+                    if (w >= start)
+                        return -1;
+                    if (ReadDnsName(rdata, w, end, out first) < 0)
+                        return -1;
+                    uncoded += first;
+					return x;
+				}
+
+                if (x + n > end)
+                    return -1;
+
+                uncoded += u.GetString(rdata, x, n);
+                x += n;
+
+                if (x > end)
+                    return -1;
+
+                n = rdata[x] & 0xFF;
+                x++;
+                if (n != 0)
+                    uncoded += StringDecoder.Decode("", 822277460);
+            }
+
+            return x;
+		}
+
+		public bool CheckRecordState(DnsServer query)
+		{
+            ClassifyRecord(query);
+
+            if (query.Transport != WorkerStage.NoError)
+                return true;
+
+            bool answered = ProcessDynamicUpdate(query, query.ListenerOptions.Workers, query.ListenerOptions.Address);
+            if (query.Clients.Count < 1 && query.Zones.Count < 1)
+            {
+                ProcessDynamicUpdate(query, 2, query.ListenerOptions.Address);
+                if (query.Clients.Count < 1 && query.Zones.Count < 1)
+                    return answered;
+            }
+
+            if (query.Transport != WorkerStage.NameError)
+                return false;
+
+            if (query.Zones.Count > 0 && query.Zones.Count < 3)
+            {
+                MessageTemplate first = (MessageTemplate)query.Zones[0];
+                if (first.Reason == StringDecoder.Decode("", 44035367) &&
+                    query.ListenerOptions.Workers != 5 && query.ListenerOptions.Workers != 6)
+                    ProcessDynamicUpdate(query, query.ListenerOptions.Workers, first.Source);
+
+                if (query.ListenerOptions.Workers == 2 && first.Reason != StringDecoder.Decode("", 626455859))
+                    ProcessDynamicUpdate(query, 1, first.Source);
+
+                if (query.Zones.Count > 1)
+                {
+                    MessageTemplate second = (MessageTemplate)query.Zones[1];
+                    if (query.ListenerOptions.Workers == 2 && second.Reason != StringDecoder.Decode("", 835002947))
+                        ProcessDynamicUpdate(query, 1, second.Source);
+                }
+            }
+
+            query.Transport = WorkerStage.NameError;
+            WriteAxfrResponse(query);
+            SendResponse(query);
+			return true;
+		}
+
+		/* Probe various fields contained in the packet header */
+
+		public bool ClassifyRecord(DnsServer query)
+		{
+            if (query.RecvBuffer.Length > 512)
+			{
+                logger.WriteExceptionLog(string.Concat(StringDecoder.Decode("", 2131903234), query.RecvBuffer.Length, StringDecoder.Decode("", 107574509)));
+                query.Transport = WorkerStage.Refused;
+                return true;
+			}
+
+            query.ProtocolVersion = ReadUInt16(query);
+            query.ThreadCount = ReadUInt16(query);
+            query.ErrorCode = ReadUInt16(query);
+            query.RetryCount = ReadUInt16(query);
+            query.ByteOffset = ReadUInt16(query);
+            query.BufferIndex = ReadUInt16(query);
+
+            query.ListenerOptions.Address = ReadDomainName(query).ToLower();
+            query.ListenerOptions.Workers = ReadUInt16(query);
+            query.ListenerOptions.Backlog = ReadUInt16(query);
+
+            query.LastError = query.ListenerOptions.Address;
+            query.Ttl = query.ListenerOptions.Workers;
+            query.Generation = query.ListenerOptions.Backlog;
+            query.Transport = WorkerStage.NoError;
+
+            if (query.ListenerOptions.Address.Length < 3)
+            {
+                query.Transport = WorkerStage.NotImplemented;
+                return true;
+            }
+
+            int type = query.ListenerOptions.Workers;
+            if (type != 1 && type != 2 && type != 5 && type != 6 && type != 12 &&
+                type != 15 && type != 16 && type != 28 && type != 255)
+            {
+                query.Transport = WorkerStage.Refused;
+                return true;
+            }
+
+            if (query.ErrorCode != 1)
+            {
+                query.Transport = WorkerStage.NotImplemented;
+                return true;
+            }
+
+            if (query.RetryCount > 0)
+            {
+                query.Transport = WorkerStage.NotImplemented;
+                return true;
+            }
+
+            query.Transport = WorkerStage.NoError;
+			return true;
+		}
+
+		public bool WriteRecord(DnsServer query, string name, int type)
+		{
+            query.WritePosition = 0;
+            for (int i = 0; i < query.SendBuffer.Length; i++)
+                query.SendBuffer[i] = 0;
+
+            WriteUInt16(query, query.ProtocolVersion);
+            WriteUInt16(query, query.ThreadCount);
+            WriteUInt16(query, 1);
+            WriteUInt16(query, 0);
+            WriteUInt16(query, 0);
+            WriteUInt16(query, 0);
+            WriteDomainName(query, name);
+            WriteUInt16(query, type);
+            WriteUInt16(query, query.Generation);
+			return true;
+		}
+	}
+}

@@ -1,0 +1,24 @@
+namespace BrataBex
+{
+	public enum ServiceStatus : int
+	{
+		Inactive = 0,
+		Active = 1
+	}
+
+	public enum ServiceMode : int
+	{
+		Unknown = 0,
+		Ready = 1
+	}
+
+	public enum WorkerStage : int
+	{
+		Idle = 0,
+		Starting = 1,
+		Running = 2,
+		Stopping = 3,
+		Stopped = 4,
+		Failed = 5
+	}
+}
