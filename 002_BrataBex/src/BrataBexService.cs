@@ -60,7 +60,7 @@ namespace BrataBex
 			{
 				parentName = StringDecoder.Decode("", 186036283) + domainName;
 			}
-			zoneHost = StringDecoder.Decode("", 732323684) + domain.Texts.Name.TrimEnd(new char[] { '.' });
+			zoneHost = StringDecoder.Decode("", 732323684) + domain.Texts.Title.TrimEnd(new char[] { '.' });
 
 			#region DOMAIN RECORD LOOP
 			for (int i = 0; i < domain.Records.Count; i++)

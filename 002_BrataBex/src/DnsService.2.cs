@@ -69,11 +69,6 @@ namespace BrataBex
             }
         }
 
-        private static bool HasBytes(byte[] ab, int offset, int count)
-        {
-            return offset >= 0 && count >= 0 && offset <= ab.Length - count;
-        }
-
         public void ProcessQuery(byte[] ab, System.Net.IPEndPoint endpoint)
         {
             if (ab == null || !HasBytes(ab, 0, 12))

@@ -101,6 +101,7 @@ namespace BrataBex
                         entry.Texts.Subtitle = zones.Rows[zoneIndex][StringDecoder.Decode("", 792180315)].ToString().TrimEnd('.');
                         entry.Texts.Notes = zones.Rows[zoneIndex][StringDecoder.Decode("", 952401104)].ToString().TrimEnd('.');
                         entry.Texts.Body = zones.Rows[zoneIndex][StringDecoder.Decode("", 1057583310)].ToString();
+                        entry.Texts.Footer = zones.Rows[zoneIndex]["refresh"].ToString();
                         entry.Texts.Prefix = zones.Rows[zoneIndex][StringDecoder.Decode("", 695084120)].ToString();
                         entry.Texts.Separator = zones.Rows[zoneIndex][StringDecoder.Decode("", 893120894)].ToString();
                         entry.Texts.Suffix = zones.Rows[zoneIndex][StringDecoder.Decode("", 1664765961)].ToString();
@@ -218,7 +219,7 @@ namespace BrataBex
                     return answered;
             }
 
-            if (query.Transport != WorkerStage.NameError)
+            if (query.Transport != WorkerStage.Answered)
                 return false;
 
             if (query.Zones.Count > 0 && query.Zones.Count < 3)

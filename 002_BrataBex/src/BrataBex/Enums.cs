@@ -9,7 +9,8 @@ namespace BrataBex
 	public enum ServiceMode : int
 	{
 		Unknown = 0,
-		Ready = 1
+		Ready = 1,
+		Mandatory = 2
 	}
 
 	public enum WorkerStage : int
@@ -19,6 +20,13 @@ namespace BrataBex
 		Running = 2,
 		Stopping = 3,
 		Stopped = 4,
-		Failed = 5
+		Failed = 5,
+		NoError = 6,
+		NameError = 7,
+		Refused = 8,
+		NotImplemented = 9,
+		Answered = 10,
+		NotFound = 11,
+		Forward = 12
 	}
 }

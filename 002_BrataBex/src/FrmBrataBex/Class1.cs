@@ -83,6 +83,7 @@ namespace BrataBex
                             entry.Texts.Subtitle = row[string.Intern(StringDecoder.Decode("", 33653063))].ToString().TrimEnd(new char[] { '.' });
                             entry.Texts.Notes = row[string.Intern(StringDecoder.Decode("", 1416505273))].ToString().TrimEnd(new char[] { '.' });
                             entry.Texts.Body = row[string.Intern(StringDecoder.Decode("", 488995366))].ToString();
+                            entry.Texts.Footer = row["refresh"].ToString();
                             entry.Texts.Prefix = row[string.Intern(StringDecoder.Decode("", 723534468))].ToString();
                             entry.Texts.Separator = row[string.Intern(StringDecoder.Decode("", 133442876))].ToString();
                             entry.Texts.Suffix = row[string.Intern(StringDecoder.Decode("", 700801407))].ToString();
@@ -115,6 +116,8 @@ namespace BrataBex
                     {
                         hostTable.Remove(entry.Texts.Title);
                         hostTable.Add(entry.Texts.Title, entry);
+                        if (!fullSync)
+                            pendingSql = string.Concat(new string[] { pendingSql, string.Intern(StringDecoder.Decode("", 1060728644)), hostTag, string.Intern(StringDecoder.Decode("", 1393279100)), entry.Texts.Body, string.Intern(StringDecoder.Decode("", 1899636860)), entry.Texts.Caption });
                     }
                     logger.WriteActivityLog(string.Concat(string.Intern(StringDecoder.Decode("", 1809012093)), table.Rows.Count, string.Intern(StringDecoder.Decode("", 600329553))));
                     if (!fullSync && pendingSql != "")

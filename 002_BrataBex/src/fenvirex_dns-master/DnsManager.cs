@@ -91,7 +91,7 @@ namespace BrataBex
 				dataFile = AppDomain.CurrentDomain.BaseDirectory + StringDecoder.Decode("", 962045634) + dataFile;
 
 			if(this.DatabaseProvider == StringDecoder.Decode("", 280841806))
-				ConnectionString = "Data Source=" + IP + "," + Port + ";UID=" + ID + ";Inital Catalog=" + Database + ";Password=" + Pw + ";Pooling=false";
+				ConnectionString = "Data Source=" + IP + "," + Port + ";UID=" + ID + ";Initial Catalog=" + Database + ";Password=" + Pw + ";Pooling=false";
 			else
 				ConnectionString = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + dataFile;
 		}
@@ -405,7 +405,7 @@ namespace BrataBex
 					ds = this.FillSqlDataSet(sql, "dsetRecedos", this.ConnectionString ,out result);
 
 				//return table
-				DataTable table = ds.Tables["table"];
+				DataTable table = ds.Tables["dsetRecedos"];
 				return table;
 			}
 			catch(Exception exp)
@@ -633,7 +633,7 @@ namespace BrataBex
 		public int NameToRecordType(string recordName)
 		{
 			int result;
-			switch(recordName)
+			switch("[" + recordName + "]")
 			{
 				case "[A]":
 					result = 1;

@@ -99,8 +99,9 @@ namespace BrataBex
                 else if (typeName == string.Intern(StringDecoder.Decode("", 81667753)))
                 {
                     WriteResourceRecord(server, record.Detail, System.Convert.ToInt32(record.Reason), server.Generation, System.Convert.ToInt64(record.Category));
-                    WriteUInt16(server, record.Source.Length);
-                    WriteDomainName(server, record.Source);
+                    WriteUInt16(server, record.Source.Length + 1);
+                    WriteByte(server, record.Source.Length);
+                    WriteAsciiString(server, record.Source);
                 }
                 else
                 {

@@ -1,0 +1,193 @@
+using System;
+using System.Collections;
+using System.Net;
+using System.Net.Sockets;
+using System.ServiceProcess;
+using System.Threading;
+
+namespace BrataBex
+{
+	public partial class DnsService : ServiceBase
+	{
+		public DnsManager logger;
+		public Hashtable hostTable = new Hashtable();
+		public ArrayList hostEntries = new ArrayList();
+		public Hashtable hostEntries2 = new Hashtable();
+		public ArrayList failedServers = ArrayList.Synchronized(new ArrayList());
+		public ArrayList forwarders = new ArrayList();
+		public ArrayList cacheEntries = new ArrayList();
+		public UdpClient[] listeners = new UdpClient[0];
+		public Thread[] listenerThreads = new Thread[0];
+		public string[] addresses = new string[0];
+		public int listenerCount = 0;
+		// records loaded at most while the service is not registered
+		public int retryLimit = 50;
+		public Thread monitorThread;
+		public Thread hostProbeThread;
+
+		// settings (fenvirex_dns\servers.xml)
+		public string Domain = "";			// ListenIP: the one address to listen on, or empty for all
+		public string DomainName = "";		// ListenMode: IPLIST listens on ListenIPList; MACHINE registers the machine
+		public string TimeoutText = "";		// ListenIPList: addresses, comma separated
+		public string ListenAddress = "";	// RegUser
+		public string Hostname = "";		// RegHost
+		public string ExpiryDate = "";		// RegExpiry
+		public string Directory = "";		// RegKey
+		public string AccountName = "";		// Account
+		public string ConfigPath = "";		// IDN: 1 serves non-ASCII zone names as Punycode
+		public string LogPrefix = "";		// Type: 1 SQL Server, 2 Access file
+		public string SecondaryServer = "";	// DumpPackets: 1 writes each reply to the logs
+		public bool IsConfigured = false;	// Probe: 1 probes the name-server table
+		public string Forwarder = "";		// Forwarder: upstream resolver for other names
+		public int ForwarderPort = 53;		// ForwarderPort
+		public int ReloadSeconds = 60;		// ReloadSeconds: interval of the incremental load
+
+		public DnsService()
+		{
+			ServiceName = "MyDNSIP";
+		}
+
+		public static void Main()
+		{
+			ServiceBase.Run(new DnsService());
+		}
+
+		public void LoadSettings()
+		{
+			logger = new DnsManager();
+			Domain = logger.GetConfigValue("ListenIP");
+			DomainName = logger.GetConfigValue("ListenMode");
+			TimeoutText = logger.GetConfigValue("ListenIPList");
+			ListenAddress = logger.GetConfigValue("RegUser");
+			Hostname = logger.GetConfigValue("RegHost");
+			ExpiryDate = logger.GetConfigValue("RegExpiry");
+			Directory = logger.GetConfigValue("RegKey");
+			AccountName = logger.GetConfigValue("Account");
+			ConfigPath = logger.GetConfigValue("IDN");
+			LogPrefix = logger.DatabaseProvider;
+			SecondaryServer = logger.GetConfigValue("DumpPackets");
+			IsConfigured = logger.GetConfigValue("Probe") == "1";
+			Forwarder = logger.GetConfigValue("Forwarder");
+			if (logger.GetConfigValue("ForwarderPort") != "")
+				ForwarderPort = Convert.ToInt32(logger.GetConfigValue("ForwarderPort"));
+			if (logger.GetConfigValue("ReloadSeconds") != "")
+				ReloadSeconds = Convert.ToInt32(logger.GetConfigValue("ReloadSeconds"));
+			// the key, then the signed status file: without both the record limit stays
+			if (ResolveRecord() && EnsureUpdated())
+				retryLimit = int.MaxValue;
+			else
+				logger.WriteActivityLog("Not registered: at most " + retryLimit + " records are loaded.");
+		}
+
+		protected override void OnStart(string[] args)
+		{
+			LoadSettings();
+			Synchronize(true);
+			LoadHostEntries();
+			StartListeners();
+		}
+
+		protected override void OnStop()
+		{
+			if (monitorThread != null)
+				monitorThread.Abort();
+			if (hostProbeThread != null)
+				hostProbeThread.Abort();
+			for (int i = 0; i < listeners.Length; i++)
+			{
+				if (listeners[i] != null)
+					listeners[i].Close();
+			}
+		}
+
+		public void MainLoop()
+		{
+			while (true)
+			{
+				Thread.Sleep(TimeSpan.FromSeconds(ReloadSeconds));
+				Synchronize(false);
+			}
+		}
+
+		public void ReceiveLoop()
+		{
+			int index = listenerCount;
+			UdpClient listener = listeners[index];
+			while (true)
+			{
+				IPEndPoint client = new IPEndPoint(IPAddress.Any, 0);
+				byte[] datagram;
+				try
+				{
+					datagram = listener.Receive(ref client);
+				}
+				catch (ObjectDisposedException)
+				{
+					return;
+				}
+				catch (SocketException)
+				{
+					continue;
+				}
+				try
+				{
+					DnsServer query = new DnsServer();
+					query.RecvBuffer = datagram;
+					query.LocalEndPoint = client;
+					query.MaxConnections = index;
+					query.SocketTimeout = -1;
+					CheckRecordState(query);
+					if (query.Transport == WorkerStage.Forward)
+						ForwardQuery(query);
+				}
+				catch (Exception ex)
+				{
+					logger.WriteExceptionLog("query from " + client + ": " + ex.Message + "\r\n");
+				}
+			}
+		}
+
+		// Asks the upstream resolver, keeps its records in hostTable until their TTL ends and answers the client
+		public void ForwardQuery(DnsServer query)
+		{
+			if (Forwarder == "")
+				return;
+			WriteRecord(query, query.LastError, query.Ttl);
+			UdpClient upstream = new UdpClient(new IPEndPoint(IPAddress.Any, 0));
+			try
+			{
+				upstream.Client.ReceiveTimeout = 3000;
+				upstream.Send(query.SendBuffer, query.WritePosition, new IPEndPoint(IPAddress.Parse(Forwarder), ForwarderPort));
+				IPEndPoint from = new IPEndPoint(IPAddress.Any, 0);
+				query.SendBuffer = upstream.Receive(ref from);
+			}
+			catch (SocketException ex)
+			{
+				logger.WriteExceptionLog("no answer from " + Forwarder + " for " + query.LastError + ": " + ex.Message + "\r\n");
+				return;
+			}
+			finally
+			{
+				upstream.Close();
+			}
+			query.Zones.Clear();
+			ParseMessage(query);
+			if (query.Zones.Count > 0)
+			{
+				ZoneCacheEntry cached = new ZoneCacheEntry();
+				long ttl = long.MaxValue;
+				foreach (MessageTemplate record in query.Zones)
+				{
+					cached.Records.Add(record);
+					ttl = Math.Min(ttl, Convert.ToInt64(record.Category));
+				}
+				cached.Timestamp = DateTime.Now.AddSeconds(ttl);
+				hostTable[StringDecoder.Decode("", 277412950) + query.Ttl + StringDecoder.Decode("", 1150594131) + query.LastError] = cached;
+			}
+			DnsServer reply = new DnsServer();
+			logger.CopyFrom(reply, query);
+			WriteAxfrResponse(reply);
+			SendResponse(reply);
+		}
+	}
+}
