@@ -20,13 +20,12 @@ public class ServiceHarness : DnsService
             { "PW", "sa" }, { "Database", "evribex" }, { "ListenMode", "IPLIST" }, { "ListenIPList", "127.0.0.1" }, { "ExceptionLog", "1" } };
         if (settings != null)
             foreach (var pair in settings) all[pair.Key] = pair.Value;
-        // joined as DnsManager joins them (the test host's base directory has no closing '/')
-        string dir = AppDomain.CurrentDomain.BaseDirectory + "fenvirex_dns";
+        string dir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "fenvirex_dns");
         System.IO.Directory.CreateDirectory(dir);
         var xml = new StringBuilder("<main><settings>");
         foreach (var pair in all) xml.Append("<setting name=\"" + pair.Key + "\" value=\"" + pair.Value + "\" />");
         File.WriteAllText(Path.Combine(dir, "servers.xml"), xml.Append("</settings></main>").ToString());
-        string logs = AppDomain.CurrentDomain.BaseDirectory + "Logs";
+        string logs = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Logs");
         if (System.IO.Directory.Exists(logs))
             foreach (string log in System.IO.Directory.GetFiles(logs)) File.Delete(log);
         Sql = new SqlStub(port, sqlFiles.Length > 0 ? sqlFiles : new[] { SqlStub.Schema, SqlStub.Sample });
@@ -83,7 +82,7 @@ public class ServiceHarness : DnsService
 
     public string Log(string name)
     {
-        string path = AppDomain.CurrentDomain.BaseDirectory + "Logs/" + name;
+        string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Logs", name);
         return File.Exists(path) ? File.ReadAllText(path) : "";
     }
 }

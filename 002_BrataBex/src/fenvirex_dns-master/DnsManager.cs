@@ -27,8 +27,10 @@ namespace BrataBex
 		public ArrayList ConfigKeys = new ArrayList();
 		public ArrayList ConfigValues=new ArrayList();
 		public string ConnectionString ="";
-		public string ConfigFilePath =AppDomain.CurrentDomain.BaseDirectory+"fenvirex_dns\\servers.xml";
-		public string DataFilePath =AppDomain.CurrentDomain.BaseDirectory+"fenvirex_dns\\servers_custom.xml";
+		// the base directory with its closing separator, which mono-service leaves out
+		private static readonly string BaseDirectory = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\') + "\\";
+		public string ConfigFilePath =BaseDirectory+"fenvirex_dns\\servers.xml";
+		public string DataFilePath =BaseDirectory+"fenvirex_dns\\servers_custom.xml";
 		public string DailyLogPath ="";
 		public string DailyTraceLogPath ="";
 		public string ActivityLogPath ="";
@@ -53,8 +55,8 @@ namespace BrataBex
 
 		public DnsManager()
 		{
-			string dir = AppDomain.CurrentDomain.BaseDirectory + StringDecoder.Decode("", 236501871);
-			StatusFilePath = AppDomain.CurrentDomain.BaseDirectory + StringDecoder.Decode("", 341832474);
+			string dir = BaseDirectory + StringDecoder.Decode("", 236501871);
+			StatusFilePath = BaseDirectory + StringDecoder.Decode("", 341832474);
 
 			//if there is no log dir than create it.
 			if(!(System.IO.Directory.Exists(dir)))
@@ -88,7 +90,7 @@ namespace BrataBex
 			this.DatabaseProvider = GetConfigValue("Type");
 			string dataFile = GetConfigValue(StringDecoder.Decode("", 1409806639));
 			if(dataFile.IndexOf(StringDecoder.Decode("", 102674004)) < 1)
-				dataFile = AppDomain.CurrentDomain.BaseDirectory + StringDecoder.Decode("", 962045634) + dataFile;
+				dataFile = BaseDirectory + StringDecoder.Decode("", 962045634) + dataFile;
 
 			if(this.DatabaseProvider == StringDecoder.Decode("", 280841806))
 				ConnectionString = "Data Source=" + IP + "," + Port + ";UID=" + ID + ";Initial Catalog=" + Database + ";Password=" + Pw + ";Pooling=false";
