@@ -22,7 +22,7 @@ namespace RalteNia
                 configStore.AddSetting(string.Intern(StringDecoder.Decode("", 1955599601)), passwordBox.Text);
                 configStore.AddSetting(string.Intern(StringDecoder.Decode("", 460411668)), domainBox.Text);
                 configStore.AddSetting(string.Intern(StringDecoder.Decode("", 1359176761)), extraBox.Text);
-                configStore.AddSetting(string.Intern(StringDecoder.Decode("", 1234589884)), modeCombo.SelectedIndex.ToString());
+                configStore.AddSetting(string.Intern(StringDecoder.Decode("", 1234589884)), modeCombo.SelectedIndex == 1 ? "MSSQL" : modeCombo.SelectedIndex.ToString());
                 configStore.AddSetting(string.Intern(StringDecoder.Decode("", 1859890050)), fileNameBox.Text);
                 if (enableCheck.Checked)
                     configStore.AddSetting(string.Intern(StringDecoder.Decode("", 197508991)), string.Intern(StringDecoder.Decode("", 1102002290)));

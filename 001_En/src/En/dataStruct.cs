@@ -151,12 +151,14 @@ namespace RalteNia
 	public enum ZoneKind
 	{
 		Primary=0,
-		Secondary=1
+		Secondary=1,
+		Numeric=2
 	}
 	public enum ToggleState
 	{
 		Disabled=0,
-		Enabled=1
+		Enabled=1,
+		On=2
 	}
     public enum TransferStatus
 	{

@@ -57,7 +57,7 @@ namespace RalteNia
                             if (!IsInteger(d1) || !IsInteger(d2) || !IsInteger(d3) || !IsInteger(d4) || !IsInteger(d5) || !IsInteger(d6))
                                 throw new Exception("Non - Numeric TTL");
 
-                            DataTable ds = configStore.GetDataTable(@"SELECT dnszoneie FROM dnszonetb WHERE dnszonena LIKE '%" + EscapeSql(dn) + @"'");
+                            DataTable ds = new DataView(configStore.GetDataTable("dnszonetb"), @"dnszonena LIKE '%" + EscapeSql(dn) + @"'", "", DataViewRowState.CurrentRows).ToTable();
                             if (ds.Rows.Count > 0)
                             {
                                 DataRow dr = ds.Rows[0];
@@ -67,7 +67,7 @@ namespace RalteNia
                             {
                                 string[] up = new string[] { "INSERT INTO dnszonetb VALUES('", EscapeSql(dn), "','dnszone-soa','SOA','IN','", EscapeSql(ns), "','", EscapeSql(mail), "','", d1, "','", d2, "','", d3, "','", d4, "','", d5, "','", d6, "')" };
                                 configStore.ExecuteOleDbNonQuery(string.Concat(up));
-                                DataTable dk = configStore.GetDataTable(@"SELECT dnszoneie FROM dnszonetb WHERE dnszonena LIKE '%" + EscapeSql(dn) + @"'");
+                                DataTable dk = new DataView(configStore.GetDataTable("dnszonetb"), @"dnszonena LIKE '%" + EscapeSql(dn) + @"'", "", DataViewRowState.CurrentRows).ToTable();
                                 if (dk.Rows.Count > 0)
                                 {
                                     DataRow dr = dk.Rows[0];

@@ -390,7 +390,7 @@ namespace RalteNia
                 doc.Load(SettingsFilePath);
                 foreach (XmlNode Node in doc.ChildNodes)
                 {
-                    if (Node.LocalName == "DatabasePath")
+                    if (Node.LocalName == "Config")
                     {
                         foreach (XmlNode Nodes in Node.ChildNodes)
                         {
@@ -472,6 +472,7 @@ namespace RalteNia
             xml_Node.AppendChild(xml_Nodes);
             //写入文件中
 
+            Directory.CreateDirectory(Path.GetDirectoryName(SettingsFilePath));
             XmlTextWriter writer = new XmlTextWriter(SettingsFilePath, Encoding.GetEncoding("GB2312"));
             writer.Formatting = Formatting.Indented;
             doc.WriteContentTo(writer);

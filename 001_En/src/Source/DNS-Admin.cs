@@ -18,55 +18,55 @@ namespace RalteNia
 		public int ParseRecordType(string typeName)
 		{
             int num;
-			if (typeName == string .Intern("OK"))
+			if (typeName == string .Intern("A"))
 			{
 				num = 1;
 			}
 			else
 			{
-				if (typeName == string .Intern("NOERROR"))
+				if (typeName == string .Intern("NS"))
 				{
 					num = 2;
 				}
 				else
 				{
-					if (typeName == string .Intern("REFUSED"))
+					if (typeName == string .Intern("CNAME"))
 					{
 						num = 5;
 					}
 					else
 					{
-						if (typeName == string .Intern("SERVFAIL"))
+						if (typeName == string .Intern("SOA"))
 						{
 							num = 6;
 						}
 						else
 						{
-							if (typeName == string .Intern("NXRRSET"))
+							if (typeName == string .Intern("PTR"))
 							{
 								num = 12;
 							}
 							else
 							{
-								if (typeName == string .Intern("FORMERR"))
+								if (typeName == string .Intern("MX"))
 								{
 									num = 15;
 								}
 								else
 								{
-									if (typeName == string .Intern("NOTAUTH"))
+									if (typeName == string .Intern("TXT"))
 									{
 										num = 16;
 									}
 									else
 									{
-										if (typeName == string .Intern("NOTIMP"))
+										if (typeName == string .Intern("AAAA"))
 										{
 											num = 28;
 										}
 										else
 										{
-											if (typeName == string .Intern("YXDOMAIN"))
+											if (typeName == string .Intern("AXFR"))
 											{
 												num = 252;
 											}
