@@ -235,6 +235,8 @@ public class AdminTests : IDisposable
     [Fact]
     public void AdminRegistrationShowsTheRefusal()
     {
+        // the hub's name must point at this machine (.ci/run writes it), never at the address in the code
+        Assert.Contains("127.0.0.1 www.evribex.jp", File.ReadAllText("/etc/hosts"));
         string hub = Path.Combine(SqlStub.RepoRoot, "stubs/RegistrationHub/bin/Debug/net48/RegistrationHub.exe");
         using (var p = Process.Start(new ProcessStartInfo("mono", hub) { UseShellExecute = false, RedirectStandardOutput = true }))
         {
