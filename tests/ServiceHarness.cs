@@ -35,7 +35,7 @@ public class ServiceHarness : DnsService
     }
 
     public void Start() { OnStart(new string[0]); }
-    public void Stop() { OnStop(); }
+    public new void Stop() { OnStop(); }
 
     // A query as a resolver sends it
     public static byte[] Query(string name, int type, int questions = 1, int id = 0x1234)
