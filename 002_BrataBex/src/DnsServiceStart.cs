@@ -10,7 +10,7 @@ namespace BrataBex
 	public partial class DnsService : ServiceBase
 	{
 		public DnsManager logger;
-		public Hashtable hostTable = new Hashtable();
+		public Hashtable hostTable = Hashtable.Synchronized(new Hashtable());
 		public ArrayList hostEntries = new ArrayList();
 		public Hashtable hostEntries2 = new Hashtable();
 		public ArrayList failedServers = ArrayList.Synchronized(new ArrayList());
