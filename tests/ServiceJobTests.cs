@@ -19,7 +19,8 @@ public class ServiceJobTests
 
     static Reply AskOverUdp(ServiceHarness s, string address, string name, int type)
     {
-        s.Client.Send(ServiceHarness.Query(name, type), ServiceHarness.Query(name, type).Length, new IPEndPoint(IPAddress.Parse(address), 53));
+        byte[] query = ServiceHarness.Query(name, type);
+        s.Client.Send(query, query.Length, new IPEndPoint(IPAddress.Parse(address), 53));
         return ServiceHarness.Receive(s.Client);
     }
 
