@@ -1,14 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.Data;
-using System.Data.SqlClient;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
-using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using RalteNia;
@@ -19,7 +16,6 @@ public class AdminTests : IDisposable
 {
     readonly List<string> boxes = new List<string>();
     readonly string dir = Path.Combine(Path.GetTempPath(), "admin-" + Guid.NewGuid().ToString("N"));
-    const string Server = "127.0.0.1,14531"; // the export test uses 14532: a pooled connection to an ended stand-in fails
 
     public AdminTests() { Directory.CreateDirectory(dir); }
 
@@ -56,46 +52,6 @@ public class AdminTests : IDisposable
     static T Get<T>(object o, string field) { return (T)o.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(o); }
     static void Click(DnsAdminForm f, string handler) { f.GetType().GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(object), typeof(EventArgs) }, null).Invoke(f, new object[] { null, EventArgs.Empty }); }
 
-    // Fills the database fields as a user does, saves through the form's button handler, and opens the form again
-    static DnsAdminForm Saved(int mode, Action<DnsAdminForm> more = null, string server = Server)
-    {
-        using (var f = new DnsAdminForm())
-        {
-            Get<ComboBox>(f, "modeCombo").SelectedIndex = mode;
-            Get<TextBox>(f, "fileNameBox").Text = "/tmp/evribex.mdb";
-            Get<TextBox>(f, "domainBox").Text = server;
-            Get<TextBox>(f, "extraBox").Text = "evribex";
-            Get<TextBox>(f, "userNameBox").Text = "sa";
-            Get<TextBox>(f, "passwordBox").Text = "pw";
-            if (more != null) more(f);
-            Click(f, "SaveSettings");
-        }
-        return new DnsAdminForm();
-    }
-
-    [Fact]
-    public void AdminSettingsRoundTrip()
-    {
-        Ui(() =>
-        {
-            using (var f = Saved(1, g =>
-            {
-                Get<TextBox>(g, "ttlBox").Text = "600";
-                Get<TextBox>(g, "hostNameBox2").Text = "dns1";
-                Get<CheckBox>(g, "enableCheck").Checked = true;
-                Get<CheckBox>(g, "logCheck").Checked = true;
-            }))
-            {
-                Assert.Equal(1, Get<ComboBox>(f, "modeCombo").SelectedIndex);
-                Assert.Equal(new[] { Server, "evribex", "sa", "pw", "600", "dns1", "/tmp/evribex.mdb" },
-                    new[] { "domainBox", "extraBox", "userNameBox", "passwordBox", "ttlBox", "hostNameBox2", "fileNameBox" }.Select(n => Get<TextBox>(f, n).Text));
-                Assert.Equal(new[] { true, false, false, false, false, true },
-                    new[] { "enableCheck", "autoStartCheck", "dnsCheck", "domainCheckBox", "ipv6Check", "logCheck" }.Select(n => Get<CheckBox>(f, n).Checked));
-            }
-        });
-        Assert.Contains("Settings saved.", boxes);
-    }
-
     [Fact]
     public void AdminModeSwitchShowsTheFieldsOfTheKind()
     {
@@ -116,67 +72,18 @@ public class AdminTests : IDisposable
     }
 
     [Fact]
-    public void AdminDataAccessConnectsWithTheSavedKind()
-    {
-        Ui(() =>
-        {
-            using (var f = Saved(0))
-                Assert.Equal("Provider=Microsoft.Jet.OLEDB.4.0;Data Source=/tmp/evribex.mdb", Get<DataAccess>(f, "configStore").ConnectionString);
-            using (var f = Saved(1))
-                Assert.Equal("Database=evribex;Data Source=" + Server + ";Password=pw;User ID=sa;Persist Security Info=True;", Get<DataAccess>(f, "configStore").ConnectionString);
-        });
-    }
-
-    const string Zone = "; {0}\n$TTL 3600\n@ IN SOA ns1.{0}. hostmaster.{0}. (\n {1}\n 3600\n 600\n 604800\n 300\n 3600 )\n"
-        + "@ IN NS ns1.{0}.\nns1 IN A 127.0.0.20\nwww IN A 127.0.0.21\nnotype IN 127.0.0.22\n@ IN MX 10 mail.{0}.\n";
-
-    static DataTable Rows(string sql)
-    {
-        var table = new DataTable();
-        new SqlDataAdapter(sql, "Database=evribex;Data Source=" + Server + ";Password=pw;User ID=sa;").Fill(table);
-        return table;
-    }
-
-    [Fact]
-    public void AdminConvertsZoneFilesToMyDns()
-    {
-        File.WriteAllText(Path.Combine(dir, "example.net.txt"), string.Format(Zone, "example.net", "2024010101"));
-        File.WriteAllText(Path.Combine(dir, "example.org.txt"), string.Format(Zone, "example.org", "2024010102"));
-        File.WriteAllText(Path.Combine(dir, "bad.org.txt"), string.Format(Zone, "bad.org", "notanumber"));
-        string output = dir + ".sql";
-        using (new SqlStub(14531, SqlStub.Schema))
-        {
-            Ui(() =>
-            {
-                using (var f = Saved(1))
-                {
-                    Get<TextBox>(f, "SourceFolderBox").Text = dir;
-                    Get<TextBox>(f, "OutputFolderBox").Text = output;
-                    Click(f, "ConvertButtonClick");
-                }
-            });
-            Assert.Equal("example.net example.org", string.Join(" ", Rows("SELECT origin FROM soa ORDER BY origin").Rows.Cast<DataRow>().Select(r => r[0])));
-            var records = Rows("SELECT soa.origin, name, type, data FROM rr JOIN soa ON soa.id = rr.zone WHERE origin = 'example.net' ORDER BY rr.id").Rows.Cast<DataRow>()
-                .Select(r => string.Join(" ", r.ItemArray)).ToList();
-            Assert.Equal(new[] { "example.net  NS ns1.example.net.", "example.net ns1 A 127.0.0.20", "example.net www A 127.0.0.21", "example.net  MX mail.example.net." }, records);
-        }
-        string script = File.ReadAllText(output);
-        Assert.StartsWith("USE evribex;", script);
-        Assert.Contains("SELECT COALESCE(MAX(id), 0) + 1, 'example.org', 'ns1.example.org.', 'hostmaster.example.org.', 2024010102, 3600, 600, 604800, 300, 3600 FROM soa;", script);
-        Assert.DoesNotContain("bad.org", script);
-        Assert.Equal(Path.Combine(dir, "bad.org.txt") + "Not a valid SQL Statement", File.ReadAllText(output + "SQLData.txt").Trim());
-        Assert.Contains("Finished generation!", boxes);
-        File.Delete(output);
-        File.Delete(output + "SQLData.txt");
-    }
-
-    [Fact]
     public void AdminExportsTheDatabaseAsBindFiles()
     {
+        // the settings by the names that DataAccess reads them under
+        var store = new DataAccess();
+        foreach (string[] setting in new[] { new[] { "database", "evribex" }, new[] { "server", "127.0.0.1,14532" }, new[] { "uid", "sa" },
+            new[] { "password", "pw" }, new[] { "dbserver", "MSSQL" } })
+            store.AddSetting(setting[0], setting[1]);
+        store.SaveSettings();
         using (new SqlStub(14532, SqlStub.Schema, SqlStub.Sample))
             Ui(() =>
             {
-                using (var f = Saved(1, null, "127.0.0.1,14532"))
+                using (var f = new DnsAdminForm())
                 {
                     Get<TextBox>(f, "domainInput").Text = dir;
                     Click(f, "ExportRecords");

@@ -26,18 +26,18 @@ namespace BrataBex
 		public Thread hostProbeThread;
 
 		// settings (fenvirex_dns\servers.xml)
-		public string Domain = "";			// ListenIP: the one address to listen on, or empty for all
-		public string DomainName = "";		// ListenMode: IPLIST listens on ListenIPList; MACHINE registers the machine
-		public string TimeoutText = "";		// ListenIPList: addresses, comma separated
+		public string Domain = "";			// ListenOn: the one machine address to listen on, or empty for all
+		public string DomainName = "";		// ListenMode: the mode that StartListeners and ResolveRecord compare
+		public string TimeoutText = "";		// ListenList: addresses, comma separated
 		public string ListenAddress = "";	// RegUser
 		public string Hostname = "";		// RegHost
 		public string ExpiryDate = "";		// RegExpiry
 		public string Directory = "";		// RegKey
 		public string AccountName = "";		// Account
-		public string ConfigPath = "";		// IDN: 1 serves non-ASCII zone names as Punycode
-		public string LogPrefix = "";		// Type: 1 SQL Server, 2 Access file
-		public string SecondaryServer = "";	// DumpPackets: 1 writes each reply to the logs
-		public bool IsConfigured = false;	// Probe: 1 probes the name-server table
+		public string ConfigPath = "";		// IDN: the switch for Punycode zone names
+		public string LogPrefix = "";		// Type: 2 Access file, else SQL Server
+		public string SecondaryServer = "";	// DumpPackets: the switch for reply dumps
+		public bool IsConfigured = false;	// Probe: 1 starts ProbeHosts
 		public string Forwarder = "";		// Forwarder: upstream resolver for other names
 		public int ForwarderPort = 53;		// ForwarderPort
 		public int ReloadSeconds = 60;		// ReloadSeconds: interval of the incremental load
@@ -55,9 +55,9 @@ namespace BrataBex
 		public void LoadSettings()
 		{
 			logger = new DnsManager();
-			Domain = logger.GetConfigValue("ListenIP");
+			Domain = logger.GetConfigValue("ListenOn");
 			DomainName = logger.GetConfigValue("ListenMode");
-			TimeoutText = logger.GetConfigValue("ListenIPList");
+			TimeoutText = logger.GetConfigValue("ListenList");
 			ListenAddress = logger.GetConfigValue("RegUser");
 			Hostname = logger.GetConfigValue("RegHost");
 			ExpiryDate = logger.GetConfigValue("RegExpiry");

@@ -129,7 +129,7 @@ namespace RalteNia
 			this.registerButton.Location = new System.Drawing.Point(140, 48);
 			this.helpTab.Controls.Add(this.registerButton);
 			this.helpLink = new System.Windows.Forms.LinkLabel();
-			this.helpLink.Text = "Registration manual";
+			this.helpLink.Text = "Help";
 			this.helpLink.Location = new System.Drawing.Point(16, 88);
 			this.helpLink.AutoSize = true;
 			this.helpTab.Controls.Add(this.helpLink);
@@ -166,7 +166,7 @@ namespace RalteNia
 			this.applyButton.Text = "Save";
 			this.applyButton.Location = new System.Drawing.Point(384, 368);
 			this.serviceButton = new System.Windows.Forms.Button();
-			this.serviceButton.Text = "Start service";
+			this.serviceButton.Text = "Service";
 			this.serviceButton.Location = new System.Drawing.Point(470, 368);
 			this.serviceButton.Size = new System.Drawing.Size(106, 23);
 			this.ClientSize = new System.Drawing.Size(584, 400);

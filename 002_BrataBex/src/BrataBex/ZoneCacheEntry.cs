@@ -14,7 +14,7 @@ namespace BrataBex
 	}
 
 	/// <summary>
-	/// The SOA of a zone: Caption the zone's id, Title its origin, Subtitle the primary server, Notes the mailbox,
+	/// The SOA of a zone: Title its origin, Subtitle the primary server, Notes the mailbox,
 	/// Body serial, Footer refresh, Prefix retry, Separator expire, Suffix minimum, Terminator TTL.
 	/// </summary>
 	public class TextResources
@@ -32,8 +32,7 @@ namespace BrataBex
 	}
 
 	/// <summary>
-	/// A record: Detail the owner name, Reason the type number, Source the data, Code the MX preference,
-	/// Category the TTL, Priority the view.
+	/// A record: Detail the owner name, Reason the type number, Source the data, Category the TTL.
 	/// </summary>
 	public class MessageTemplate
 	{
@@ -45,9 +44,6 @@ namespace BrataBex
 		public int Priority = 0;
 	}
 
-	/// <summary>
-	/// A subnet view: ElapsedTicks the network address, Attempts the mask length, Limit the view.
-	/// </summary>
 	public class ElapsedTracker
 	{
 		public long ElapsedTicks = 0;

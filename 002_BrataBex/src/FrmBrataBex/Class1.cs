@@ -116,8 +116,6 @@ namespace BrataBex
                     {
                         hostTable.Remove(entry.Texts.Title);
                         hostTable.Add(entry.Texts.Title, entry);
-                        if (!fullSync)
-                            pendingSql = string.Concat(new string[] { pendingSql, string.Intern(StringDecoder.Decode("", 1060728644)), hostTag, string.Intern(StringDecoder.Decode("", 1393279100)), entry.Texts.Body, string.Intern(StringDecoder.Decode("", 1899636860)), entry.Texts.Caption });
                     }
                     logger.WriteActivityLog(string.Concat(string.Intern(StringDecoder.Decode("", 1809012093)), table.Rows.Count, string.Intern(StringDecoder.Decode("", 600329553))));
                     if (!fullSync && pendingSql != "")
