@@ -96,9 +96,29 @@ public class AdminTests : IDisposable
         string zone = File.ReadAllText(Path.Combine(dir, "named.example.com.zone"));
         Assert.Contains("\t(2024010101\t; serial", zone);
         Assert.Contains(" NS ns1.example.com", zone);
-        Assert.Contains("www IN A 127.0.0.12", zone);
-        Assert.Contains("@ IN MX mail.example.com", zone);
-        Assert.Contains("12 IN PTR www.example.com", File.ReadAllText(Path.Combine(dir, "named.0.0.127.in-addr.arpa.zone")));
+        // addresses as they are, names fully qualified
+        Assert.Contains("www IN A 127.0.0.12" + Environment.NewLine, zone);
+        Assert.Contains("@ IN MX mail.example.com." + Environment.NewLine, zone);
+        Assert.Contains("12 IN PTR www.example.com.", File.ReadAllText(Path.Combine(dir, "named.0.0.127.in-addr.arpa.zone")));
+    }
+
+    [Fact]
+    public void AdminConvertWritesItsScriptIntoTheOutputFolder()
+    {
+        string zones = Directory.CreateDirectory(Path.Combine(dir, "zones")).FullName;
+        string output = Directory.CreateDirectory(Path.Combine(dir, "out")).FullName;
+        File.WriteAllText(Path.Combine(zones, "example.com.txt"), "@ IN SOA ns1.example.com. hostmaster.example.com. (\n");
+        Ui(() =>
+        {
+            using (var f = new DnsAdminForm())
+            {
+                Get<ComboBox>(f, "modeCombo").SelectedIndex = 1;
+                Get<TextBox>(f, "SourceFolderBox").Text = zones;
+                Get<TextBox>(f, "OutputFolderBox").Text = output;
+                Click(f, "ConvertButtonClick");
+            }
+        });
+        Assert.True(File.Exists(Path.Combine(output, "SQLSchema.txt")));
     }
 
     // Answers one query on 127.0.0.153:53 with an A (127.0.0.12) or an MX (10 mail.example.com) record
@@ -124,7 +144,11 @@ public class AdminTests : IDisposable
             {
                 using (var f = new DnsAdminForm())
                 {
+                    f.Show();
                     var result = Get<TextBox>(f, "nameBox");
+                    var ui = Thread.CurrentThread;
+                    bool elsewhere = false;
+                    result.TextChanged += (s, e) => elsewhere |= Thread.CurrentThread != ui;
                     foreach (string[] t in new[] { new[] { "www.example.com", "A", "www.example.com A 127.0.0.12" }, new[] { "example.com", "MX", "example.com MX mail.example.com" } })
                     {
                         Get<TextBox>(f, "intervalBox").Text = t[0];
@@ -135,6 +159,15 @@ public class AdminTests : IDisposable
                         for (int i = 0; i < 50 && result.Text.IndexOf(t[2]) < 0; i++) { Application.DoEvents(); Thread.Sleep(100); }
                         Assert.Contains("Query(" + t[0] + ") type(" + t[1] + ")\r\n" + t[2] + "\r\n", result.Text);
                     }
+                    Assert.False(elsewhere);
+
+                    // a long answer: a name that starts past offset 1024
+                    var reply = new List<byte> { 0x12, 0x34, 0x85, 0x80, 0, 1, 0, 2, 0, 0, 0, 0, 1, (byte)'a', 0, 0, 1, 0, 1 };
+                    reply.AddRange(new byte[] { 0xC0, 12, 0, 16, 0, 1, 0, 0, 14, 16, 0x03, 0xE8 });
+                    reply.AddRange(Enumerable.Repeat((byte)'x', 1000));
+                    reply.AddRange(new byte[] { 3, (byte)'w', (byte)'w', (byte)'w', 7, (byte)'e', (byte)'x', (byte)'a', (byte)'m', (byte)'p', (byte)'l', (byte)'e',
+                        3, (byte)'c', (byte)'o', (byte)'m', 0, 0, 1, 0, 1, 0, 0, 14, 16, 0, 4, 127, 0, 0, 12 });
+                    Assert.Contains("www.example.com A 127.0.0.12\r\n", f.DecodeResponse(reply.ToArray()));
                 }
             });
     }

@@ -1,6 +1,11 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
+using System.Threading.Tasks;
 using BrataBex;
 using Xunit;
 
@@ -38,13 +43,107 @@ public class ServiceTests
         Assert.Equal(stage, query.Transport);
     }
 
+    static MessageTemplate Record(string name, string type, string data)
+    {
+        return new MessageTemplate { Detail = name, Reason = type, Source = data, Category = "3600" };
+    }
+
+    [Fact]
+    public void AnyAnswersOnlyTheRecordsOfTheName()
+    {
+        var service = new DnsService { logger = new DnsManager() };
+        var zone = new ZoneCacheEntry();
+        zone.Texts.Title = "example.com";
+        zone.Records.Add(Record("www.example.com", "1", "127.0.0.12"));
+        zone.Records.Add(Record("mail.example.com", "1", "127.0.0.13"));
+        zone.Records.Add(Record("www.example.com", "16", "v=spf1 -all"));
+        service.hostTable["example.com"] = zone;
+        var query = new DnsServer();
+        service.ProcessDynamicUpdate(query, 255, "www.example.com");
+        Assert.Equal(WorkerStage.Answered, query.Transport);
+        Assert.Equal(new[] { "v=spf1 -all", "127.0.0.12" }, query.Zones.Cast<MessageTemplate>().Select(r => r.Source));
+    }
+
+    // A reply as the upstream resolver sends it: the question, then one A record with this TTL
+    static byte[] Reply(byte[] query, int length, int ttl)
+    {
+        var reply = query.Take(length).ToList();
+        reply[2] = 0x81; reply[3] = 0x80; reply[7] = 1;
+        reply.AddRange(new byte[] { 0xC0, 12, 0, 1, 0, 1, 0, 0, (byte)(ttl >> 8), (byte)ttl, 0, 4, 127, 0, 0, 12 });
+        return reply.ToArray();
+    }
+
+    [Fact]
+    public void ForwardingCachesOnlyTheAnswerToItsQuery()
+    {
+        using (var upstream = new UdpClient(new IPEndPoint(IPAddress.Parse("127.0.0.161"), 5353)))
+        using (var client = new UdpClient(new IPEndPoint(IPAddress.Parse("127.0.0.163"), 0)))
+        {
+            var service = new DnsService { logger = new DnsManager(), Forwarder = "127.0.0.161", ForwarderPort = 5353 };
+            service.listeners = new[] { new UdpClient(new IPEndPoint(IPAddress.Parse("127.0.0.162"), 0)) };
+            var query = new DnsServer { ProtocolVersion = 0x1234, LastError = "www.example.org", Ttl = 1, Generation = 1, LocalEndPoint = (IPEndPoint)client.Client.LocalEndPoint };
+            var resolver = Task.Run(() =>
+            {
+                var from = new IPEndPoint(IPAddress.Any, 0);
+                byte[] q = upstream.Receive(ref from);
+                // a late answer to an earlier query (another id) comes first
+                byte[] stale = Reply(q, q.Length, 60);
+                stale[1] ^= 0xFF;
+                upstream.Send(stale, stale.Length, from);
+                byte[] answer = Reply(q, q.Length, 300);
+                upstream.Send(answer, answer.Length, from);
+            });
+            service.ForwardQuery(query);
+            Assert.True(resolver.Wait(3000));
+            var cached = service.hostTable.Values.Cast<ZoneCacheEntry>().Single();
+            Assert.Equal("300", ((MessageTemplate)cached.Records[0]).Category);
+            var sender = new IPEndPoint(IPAddress.Any, 0);
+            Assert.Equal(0x12, client.Receive(ref sender)[0]);
+            service.listeners[0].Close();
+        }
+    }
+
+    [Fact]
+    public void IdnLabelsDecodeAndBadDigitsAreRefused()
+    {
+        Assert.Equal("m\u00fcnchen", Punycode.Decode("mnchen-3ya"));
+        Assert.Equal("m\u00fcnchen", Punycode.Decode("mnchen-3YA"));
+        Assert.Throws<Exception>(() => Punycode.Decode("mnchen-3y!"));
+    }
+
+    [Fact]
+    public void SettingsCheckNumbersAndKeepOneCustomEntryAnAddress()
+    {
+        var manager = new DnsManager();
+        var keys = new System.Collections.ArrayList { "Port", "Name" };
+        var values = new System.Collections.ArrayList { "53", "abc" };
+        Assert.Equal("53", manager.GetValidatedValue(keys, values, "Port", ServiceStatus.Active, ServiceMode.Ready));
+        Assert.Throws<Exception>(() => manager.GetValidatedValue(keys, values, "Name", ServiceStatus.Active, ServiceMode.Ready));
+
+        manager.DataFilePath = Path.GetTempFileName();
+        File.WriteAllText(manager.DataFilePath, "<settings_custom><settings_custom>" +
+            "<host ip=\"127.0.0.9\" port=\"5353\" username=\"a\" /><host ip=\"127.0.0.9\" port=\"5354\" username=\"b\" />" +
+            "</settings_custom></settings_custom>");
+        manager.LoadConfiguration();
+        manager.LoadConfiguration();
+        File.Delete(manager.DataFilePath);
+        Assert.Equal("5354", manager.GetSetting("127.0.0.9"));
+    }
+
     [Fact]
     public void IcmpEchoToLoopbackComesBack()
     {
         var client = new DnsClient();
         Assert.True(client.Send("127.0.0.1", 4321, 77));
-        var receive = System.Threading.Tasks.Task.Run(() => client.BeginReceive());
+        var receive = Task.Run(() => client.BeginReceive());
         Assert.True(receive.Wait(3000) && receive.Result);
+        // no further reply: the wait ends, unanswered
+        receive = Task.Run(() => client.BeginReceive());
+        Assert.True(receive.Wait(10000) && !receive.Result);
+        // the socket closed while waiting: the wait ends at once
+        receive = Task.Run(() => client.BeginReceive());
+        System.Threading.Thread.Sleep(300);
         client.Close2();
+        Assert.True(receive.Wait(2000) && !receive.Result);
     }
 }

@@ -64,9 +64,10 @@ namespace RalteNia
         }
         private void ToggleService(object sender, EventArgs e)
         {
+            ServiceController serviceController = null;
             try
             {
-                ServiceController serviceController = new ServiceController(serviceName);
+                serviceController = new ServiceController(serviceName);
                 TimeSpan timeout = new TimeSpan(0, 0, 30);
                 serviceButton.Enabled = false;
                 if (serviceController.Status != ServiceControllerStatus.Running)
@@ -91,9 +92,19 @@ namespace RalteNia
                 serviceButton.Enabled = true;
                 MessageBox.Show(string.Intern(StringDecoder.Decode("", 729039762)) + ex.Message);
             }
+            finally
+            {
+                if (serviceController != null)
+                    serviceController.Close();
+            }
         }
         private void OnDataReceived(IAsyncResult result)
         {
+            if (InvokeRequired)
+            {
+                BeginInvoke(new AsyncCallback(OnDataReceived), result);
+                return;
+            }
             ZoneTransferState state = (ZoneTransferState)result.AsyncState;
             Socket socket = state.Socket;
             int received = socket.EndReceive(result);

@@ -78,7 +78,7 @@ namespace BrataBex
 					|| (uType == 1 && r.Reason == StringDecoder.Decode("", 2114703160) && r.Detail == parentName)
 					|| (uType == 2 && r.Reason == StringDecoder.Decode("", 1030177047) && domainName.IndexOf(StringDecoder.Decode("", 1727357150) + r.Detail) > -1)
 					|| (uType == 2 && r.Reason == StringDecoder.Decode("", 144928959) && domainName == r.Detail)
-					|| uType == 255;
+					|| (uType == 255 && r.Detail == domainName);
 
 				if (matches)
 				{

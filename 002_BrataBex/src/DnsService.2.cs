@@ -164,11 +164,11 @@ namespace BrataBex
                     otext = otext + StringDecoder.Decode("", 1774332455) + mailbox;
                     if (!HasBytes(ab, checkpoint, 20))
                         break;
-                    long serial = (ab[checkpoint++] << 24) | (ab[checkpoint++] << 16) | (ab[checkpoint++] << 8) | ab[checkpoint++];
-                    long refresh = (ab[checkpoint++] << 24) | (ab[checkpoint++] << 16) | (ab[checkpoint++] << 8) | ab[checkpoint++];
-                    long retry = (ab[checkpoint++] << 24) | (ab[checkpoint++] << 16) | (ab[checkpoint++] << 8) | ab[checkpoint++];
-                    long expire = (ab[checkpoint++] << 24) | (ab[checkpoint++] << 16) | (ab[checkpoint++] << 8) | ab[checkpoint++];
-                    long minimum = (ab[checkpoint++] << 24) | (ab[checkpoint++] << 16) | (ab[checkpoint++] << 8) | ab[checkpoint++];
+                    long serial = (uint)((ab[checkpoint++] << 24) | (ab[checkpoint++] << 16) | (ab[checkpoint++] << 8) | ab[checkpoint++]);
+                    long refresh = (uint)((ab[checkpoint++] << 24) | (ab[checkpoint++] << 16) | (ab[checkpoint++] << 8) | ab[checkpoint++]);
+                    long retry = (uint)((ab[checkpoint++] << 24) | (ab[checkpoint++] << 16) | (ab[checkpoint++] << 8) | ab[checkpoint++]);
+                    long expire = (uint)((ab[checkpoint++] << 24) | (ab[checkpoint++] << 16) | (ab[checkpoint++] << 8) | ab[checkpoint++]);
+                    long minimum = (uint)((ab[checkpoint++] << 24) | (ab[checkpoint++] << 16) | (ab[checkpoint++] << 8) | ab[checkpoint++]);
                     otext = otext
                         + StringDecoder.Decode("", 995352719) + serial.ToString()
                         + StringDecoder.Decode("", 249083589) + refresh.ToString()

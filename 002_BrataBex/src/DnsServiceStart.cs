@@ -157,9 +157,15 @@ namespace BrataBex
 			try
 			{
 				upstream.Client.ReceiveTimeout = 3000;
-				upstream.Send(query.SendBuffer, query.WritePosition, new IPEndPoint(IPAddress.Parse(Forwarder), ForwarderPort));
+				// only the forwarder's answer to this query's id is taken
+				upstream.Connect(new IPEndPoint(IPAddress.Parse(Forwarder), ForwarderPort));
+				upstream.Send(query.SendBuffer, query.WritePosition);
 				IPEndPoint from = new IPEndPoint(IPAddress.Any, 0);
-				query.SendBuffer = upstream.Receive(ref from);
+				byte[] answer;
+				do
+					answer = upstream.Receive(ref from);
+				while (answer.Length < 2 || answer[0] != query.SendBuffer[0] || answer[1] != query.SendBuffer[1]);
+				query.SendBuffer = answer;
 			}
 			catch (SocketException ex)
 			{

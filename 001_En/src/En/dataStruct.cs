@@ -98,7 +98,7 @@ namespace RalteNia
 			this.Depth=1;
 			this.Password="";
 			this.Options=0;
-			this.TimeoutSeconds=3600;
+			this.TimeoutSeconds=36000;
 			this.Answers.Clear();
 			this.Queue.Clear();
 			Array.Clear(this.Request, 0, this.Request.Length);

@@ -12,19 +12,20 @@ namespace RalteNia
             string[] dc = Directory.GetFiles(SourceFolderBox.Text);
             int cnt = 0;
 
-            StreamWriter sw = new StreamWriter(OutputFolderBox.Text, false);
+            StreamWriter sw = new StreamWriter(Path.Combine(OutputFolderBox.Text, "BrataBexAdminExport.txt"), false);
             StreamWriter log = new StreamWriter(OutputFolderBox.Text + "/BrataBexAdminExportEN.txt", false);
             sw.WriteLine("#+ Server=not+specified");
 
             while (cnt < dc.Length)
             {
                 string fn = dc[cnt++];
+                StreamReader sr = null;
                 try
                 {
                     if (fn.Substring(fn.Length - 4, 4) != ".rev") continue;
-                    if (fn.ToLower() == "excluded.rev") continue;
+                    if (Path.GetFileName(fn).ToLower() == "excluded.rev") continue;
 
-                    StreamReader sr = new StreamReader(fn);
+                    sr = new StreamReader(fn);
                     string dn = fn.Replace(@".rev", "");
                     int osi = dn.LastIndexOf(@".") + 1;
                     dn = dn.Substring(osi, (dn.Length - dn.LastIndexOf(@".")) - 1);
@@ -34,9 +35,10 @@ namespace RalteNia
 
                     while (sr.Peek() > -1)
                     {
-                        string s = NormalizeLine(sr.ReadLine());
+                        string raw = sr.ReadLine();
+                        string s = NormalizeLine(raw);
                         if (s.Length < 2) continue;
-                        if (s.Substring(0, 1) == "/" || s.Substring(0, 1) == "#" || s.Substring(0, 1) == ";") continue;
+                        if (raw.Substring(0, 1) == "/" || raw.Substring(0, 1) == "#" || raw.Substring(0, 1) == ";") continue;
 
                         if (s.IndexOf("SOA") > 0)
                         {
@@ -52,12 +54,13 @@ namespace RalteNia
                             string d4 = s.Split(' ')[1].ToString();
                             s = NormalizeLine(sr.ReadLine());
                             string d5 = s.Split(' ')[1].ToString();
+                            s = NormalizeLine(sr.ReadLine());
                             string d6 = s.Split(' ')[1].ToString();
 
                             if (!IsInteger(d1) || !IsInteger(d2) || !IsInteger(d3) || !IsInteger(d4) || !IsInteger(d5) || !IsInteger(d6))
                                 throw new Exception("Non - Numeric TTL");
 
-                            DataTable ds = new DataView(configStore.GetDataTable("dnszonetb"), @"dnszonena LIKE '%" + EscapeSql(dn) + @"'", "", DataViewRowState.CurrentRows).ToTable();
+                            DataTable ds = new DataView(configStore.GetDataTable("dnszonetb"), @"dnszonena = '" + EscapeSql(dn) + @"'", "", DataViewRowState.CurrentRows).ToTable();
                             if (ds.Rows.Count > 0)
                             {
                                 DataRow dr = ds.Rows[0];
@@ -67,7 +70,7 @@ namespace RalteNia
                             {
                                 string[] up = new string[] { "INSERT INTO dnszonetb VALUES('", EscapeSql(dn), "','dnszone-soa','SOA','IN','", EscapeSql(ns), "','", EscapeSql(mail), "','", d1, "','", d2, "','", d3, "','", d4, "','", d5, "','", d6, "')" };
                                 configStore.ExecuteOleDbNonQuery(string.Concat(up));
-                                DataTable dk = new DataView(configStore.GetDataTable("dnszonetb"), @"dnszonena LIKE '%" + EscapeSql(dn) + @"'", "", DataViewRowState.CurrentRows).ToTable();
+                                DataTable dk = new DataView(configStore.GetDataTable("dnszonetb"), @"dnszonena = '" + EscapeSql(dn) + @"'", "", DataViewRowState.CurrentRows).ToTable();
                                 if (dk.Rows.Count > 0)
                                 {
                                     DataRow dr = dk.Rows[0];
@@ -118,6 +121,11 @@ namespace RalteNia
                 catch (Exception e)
                 {
                     log.WriteLine(fn + e.Message);
+                }
+                finally
+                {
+                    if (sr != null)
+                        sr.Close();
                 }
             }
             sw.Close();

@@ -59,7 +59,7 @@ namespace RalteNia
 			this.zoneLabel = NewLabel(this.recordsTab, "Zone file folder", 16);
 			this.SourceFolderBox = new System.Windows.Forms.TextBox();
 			Place(this.recordsTab, this.SourceFolderBox, 16, 380);
-			this.pathLabel = NewLabel(this.recordsTab, "Output SQL file", 48);
+			this.pathLabel = NewLabel(this.recordsTab, "Output folder", 48);
 			this.OutputFolderBox = new System.Windows.Forms.TextBox();
 			Place(this.recordsTab, this.OutputFolderBox, 48, 380);
 			this.runButton = new System.Windows.Forms.Button();

@@ -24,7 +24,7 @@ namespace RalteNia
                 return;
             }
             string[] filenames = Directory.GetFiles(SourceFolderBox.Text);
-            StreamWriter schemaFile = new StreamWriter(OutputFolderBox.Text, false);
+            StreamWriter schemaFile = new StreamWriter(Path.Combine(OutputFolderBox.Text, "SQLSchema.txt"), false);
 
             StreamWriter dataInsertFile = new StreamWriter(OutputFolderBox.Text + string.Intern(StringDecoder.Decode("SQLData.txt", 1866208965)), false);
             schemaFile.WriteLine(string.Intern(StringDecoder.Decode("USE evribex;", 200474777)));
@@ -32,6 +32,7 @@ namespace RalteNia
             {
                 string filename = file;
                 string file3 = filename;
+                StreamReader rfsc = null;
                 try
                 {
                     string testforEvriBex = file3;
@@ -46,7 +47,7 @@ namespace RalteNia
                         continue;
                     }
 
-                    StreamReader rfsc = new StreamReader(file3);
+                    rfsc = new StreamReader(file3);
                     string zone = file3.Replace(string.Intern(StringDecoder.Decode(";", 1522280948)), "");
                     zone = zone.Substring(zone.LastIndexOf(string.Intern(StringDecoder.Decode(",", 806929639))) + 1, zone.Length - zone.LastIndexOf(string.Intern(StringDecoder.Decode(",", 1605307776))) - 1);
                     rfsc.BaseStream.Seek(0L, SeekOrigin.Begin);
@@ -138,7 +139,7 @@ namespace RalteNia
                         }
 
                         string type = seg[segNumber].ToString();
-                        if (seg.Length < segNumber + 1)
+                        if (seg.Length < segNumber + 2)
                         {
                             throw new Exception(string.Intern(StringDecoder.Decode("Can not detect the IN tag", 694937476)));
                         }
@@ -172,6 +173,11 @@ namespace RalteNia
                 catch (Exception failedToRead)
                 {
                     dataInsertFile.WriteLine(file3 + failedToRead.Message);
+                }
+                finally
+                {
+                    if (rfsc != null)
+                        rfsc.Close();
                 }
             }
 

@@ -14,9 +14,9 @@ namespace RalteNia
 		private void ExportRecords(object sender, System.EventArgs e)
 		{			
 			string cn=domainInput.Text.Trim();
+			StreamWriter SW=null, ZW=null;
 			try
 			{		
-				StreamWriter SW;
 				SW=new StreamWriter(cn+string.Intern("\\")+string.Intern("login_cfg.txt"),true);
 				DataTable dt;
 				dt =configStore.GetDataTable(string.Intern("c_master"));
@@ -29,7 +29,7 @@ namespace RalteNia
 				foreach(DataRow r in dt.Rows)
 				{
 					string s=r[string.Intern("szone")].ToString().TrimEnd(new char[]{}).ToLower().TrimEnd('.');
-					StreamWriter ZW=new StreamWriter(cn+string.Intern("\\")+string.Intern("named")+string.Intern(".")+s+string.Intern(".zone"),true);
+					ZW=new StreamWriter(cn+string.Intern("\\")+string.Intern("named")+string.Intern(".")+s+string.Intern(".zone"),true);
 					if(l.IndexOf(s)<0)
 					{
 						l.Add(s);
@@ -66,7 +66,7 @@ namespace RalteNia
 					string type=r[string.Intern("stype")].ToString().TrimEnd('.');
 					string email=r[string.Intern("email")].ToString().TrimEnd('.');
 					if(name=="")name=string.Intern("localhost");
-					if(type!=string.Intern("soa"))
+					if(type!=string.Intern("soa") && type!=string.Intern("A") && type!=string.Intern("AAAA") && type!=string.Intern("TXT"))
 						ip=ip+string.Intern(".");
 
 					String ar=string.Intern("");
@@ -84,6 +84,11 @@ namespace RalteNia
 			catch(Exception ex)
 			{
 				MessageBox.Show(ex.Message);
+			}
+			finally
+			{
+				if(ZW!=null) ZW.Close();
+				if(SW!=null) SW.Close();
 			}
 			
 		}
@@ -119,7 +124,16 @@ namespace RalteNia
 			   ss.Socket=new Socket(AddressFamily.InterNetwork,SocketType.Dgram,ProtocolType.Udp);
 			   ss.Socket.Blocking=false;
 			   ss.Socket.SetSocketOption(SocketOptionLevel.Socket,SocketOptionName.ReceiveTimeout,4000);
-			   ss.Socket.SendTo(ss.Response,ss.WriteOffset,SocketFlags.None,new IPEndPoint(IPAddress.Parse(localAddressCombo.Text.Trim()),53));
+			   try
+			   {
+				   ss.Socket.SendTo(ss.Response,ss.WriteOffset,SocketFlags.None,new IPEndPoint(IPAddress.Parse(localAddressCombo.Text.Trim()),53));
+			   }
+			   catch(Exception ex)
+			   {
+				   ss.Socket.Close();
+				   MessageBox.Show(ex.Message);
+				   return;
+			   }
 			   for(int i=0;i<ss.Response.Length;i++)
 			   {
 				   ss.Response[i]=(byte)0;

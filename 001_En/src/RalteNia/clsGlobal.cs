@@ -383,11 +383,9 @@ namespace RalteNia
             Values.Clear();
             try
             {
-                if (!System.IO.File.Exists(SettingsFilePath))
-                    return;
-
                 XmlDocument doc = new XmlDocument();
-                doc.Load(SettingsFilePath);
+                if (System.IO.File.Exists(SettingsFilePath))
+                    doc.Load(SettingsFilePath);
                 foreach (XmlNode Node in doc.ChildNodes)
                 {
                     if (Node.LocalName == "Config")
@@ -430,7 +428,7 @@ namespace RalteNia
                             {
                                 foreach (XmlNode name in Nodes.ChildNodes)
                                 {
-                                    htTemp.Remove(((XmlAttribute)name.Attributes["Web_Name"]).Value.ToString());
+                                    htTemp.Remove(((XmlAttribute)name.Attributes["Name"]).Value.ToString());
                                     String Key = ((XmlAttribute)name.Attributes["Name"]).Value.ToString();
                                     String Value = ((XmlAttribute)name.Attributes["Value"]).Value;
                                     htTemp.Add(Key, Value.ToString());
@@ -490,6 +488,7 @@ namespace RalteNia
             Keys.Add(Str);
             Values.Add(XmlName);
         }
+        private static Random rnd = new Random();
         /// <summary>
         /// 序列发生器
         /// </summary>
@@ -498,7 +497,6 @@ namespace RalteNia
         {
             string RndStr = "";
             string chars = "0123456789abcdefghijklmnopqrstuvwxyz";
-            Random rnd = new Random();
             char charTitle = chars[rnd.Next(chars.Length)];
             char s = chars[rnd.Next(chars.Length)];
             RndStr = RndStr + charTitle + s;

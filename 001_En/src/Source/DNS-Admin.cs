@@ -112,7 +112,7 @@ namespace RalteNia
 		public void WriteName(ZoneTransferState ax, string tzrrPath)
 		{
 			Encoding encoding = Encoding.ASCII;
-			string[] array = tzrrPath.Split(new []{'.' });
+			string[] array = tzrrPath.TrimEnd('.').Split(new []{'.' });
 			foreach (string text in array)
 			{
 				ax.Response[ax.WriteOffset++] = (byte)(text.Length & 255);
@@ -273,7 +273,7 @@ namespace RalteNia
 			{
 				return ptr;
 			}
-			while (ptr <= 1024)
+			while (ptr <= eomorig)
 			{
 				if ((num & 192) == 192)
 				{

@@ -251,7 +251,7 @@ namespace RalteNia
 			UpdateVisibility();
 			try
 			{
-				ServiceController hl = new ServiceController(serviceName);
+				using (ServiceController hl = new ServiceController(serviceName))
 				if(hl.Status==System.ServiceProcess.ServiceControllerStatus.Running)
 				{
 					serviceButton.Text = System.String.Intern(StringDecoder.Decode("",281144282));

@@ -32,6 +32,7 @@ namespace RalteNia
                 hubSocket.SetSocketOption(System.Net.Sockets.SocketOptionLevel.Socket, System.Net.Sockets.SocketOptionName.ReceiveTimeout, 1000 * 1000);
                 byte[] recvBytes = new byte[1560];
                 int bytes = hubSocket.Receive(recvBytes, recvBytes.Length, System.Net.Sockets.SocketFlags.None);
+                hubSocket.Close();
                 iplist = System.Text.Encoding.ASCII.GetString(recvBytes, 0, bytes);
                 string status = "";
                 string message = "";

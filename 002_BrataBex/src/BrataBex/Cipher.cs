@@ -13,7 +13,7 @@ namespace BrataBex
         {
             try
             {
-                var key = new System.Security.Cryptography.RSACryptoServiceProvider();
+                var key = new System.Security.Cryptography.RSACryptoServiceProvider(2048);
 
                 privatekey = key.ToXmlString(true);
                 publickey = key.ToXmlString(false);

@@ -213,7 +213,7 @@ namespace BrataBex
 			if (index > -1)
 			{
 				string[] fields = cacheEntries[index].ToString().Split('|');
-				if (fields[5].CompareTo(DateTime.Now.ToString()) < 0)
+				if (DateTime.Parse(fields[5]) < DateTime.Now)
 				{
 					// Expired record, remove from the cache
 					cacheEntries.RemoveAt(index);

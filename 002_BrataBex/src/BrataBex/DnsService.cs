@@ -192,7 +192,7 @@ namespace BrataBex
                 uncoded += u.GetString(rdata, x, n);
                 x += n;
 
-                if (x > end)
+                if (x >= end)
                     return -1;
 
                 n = rdata[x] & 0xFF;
@@ -240,7 +240,7 @@ namespace BrataBex
                 }
             }
 
-            query.Transport = WorkerStage.NameError;
+            query.Transport = WorkerStage.Answered;
             WriteAxfrResponse(query);
             SendResponse(query);
 			return true;

@@ -102,9 +102,11 @@ namespace BrataBex
 
         public static int DecodeDigit(int cp)
         {
-            if (cp - 48 < 10)
+            if ((uint)(cp - 48) < 10)
                 return (cp - 48 + 26); // convert 0-9 into digit + 26
-            if (cp - 97 < 26)
+            if ((uint)(cp - 65) < 26)
+                return (cp - 65); // convert A-Z into digit
+            if ((uint)(cp - 97) < 26)
                 return (cp - 97); // convert a-z into digit
 
             throw new Exception(string.Intern("BAD INPUT"));

@@ -16,6 +16,7 @@ namespace BrataBex
         private DateTime txTimeStamp;
         private Socket udpSocket = null;
         private  ManualResetEvent evt = null;
+        private bool received;
         #endregion
 
         #region Constructor
@@ -174,6 +175,7 @@ namespace BrataBex
             try
             {
                 evt.Reset();
+                received = false;
 
                 // Construct the Buffer object
                 ReceiveState state = new ReceiveState();
@@ -185,7 +187,7 @@ namespace BrataBex
                     SocketFlags.None, ref receiveFrom,
                     new AsyncCallback(OnReceive), state );
 
-                if (evt.WaitOne() == false)
+                if (evt.WaitOne(5000) == false)
                     return false;
             }
             catch (Exception ex)
@@ -193,7 +195,7 @@ namespace BrataBex
                 return false;
             }
 
-            return true;
+            return received;
         }
 
         /// <summary>
@@ -215,6 +217,7 @@ namespace BrataBex
 
                 if (ParseResponse (state.buffer, iRx) == true)
                 {
+                    received = true;
                     evt.Set();
                     return; //success
                 }
@@ -228,7 +231,7 @@ namespace BrataBex
 
             catch (Exception ex)
             {
-              
+                evt.Set();
             }
         }
         #endregion

@@ -282,7 +282,7 @@ namespace BrataBex
 			if(status == ServiceStatus.Active)
 			{
 				Regex regex = new Regex("^[0-9]*$");
-				if(regex.IsMatch(result))
+				if(!regex.IsMatch(result))
 				{
 					throw new Exception(name+" invalid.\r\n");
 				}
@@ -481,7 +481,7 @@ namespace BrataBex
 							{
 								if(cn.LocalName=="settings_custom"){
 									foreach(XmlNode dn in cn){
-										customSettings.Remove(((XmlNode)dn.Attributes["username"]).Value.ToString());
+										customSettings.Remove(((XmlNode)dn.Attributes["ip"]).Value.ToString());
 										customSettings.Add(((XmlNode)dn.Attributes["ip"]).Value.ToString(),((XmlNode)dn.Attributes["port"]).Value.ToString());
 									}
 								}
@@ -547,14 +547,13 @@ namespace BrataBex
 			this.ConfigKeys.Add(key);
 			this.ConfigValues.Add(value);
 		}
+		private static Random random = new Random();
 		public string GenerateRandomString()
 		{
 			string guid = "";				
 
 			string characters = "0123456789ABCDEF"; 
 
-		
-			Random random = new Random();
 
 			guid = guid + characters[random.Next(characters.Length)] + characters[random.Next(characters.Length)];
 			return guid;
@@ -620,7 +619,7 @@ namespace BrataBex
 				case 28:
 					result = "[AAAA] Host Address (IPv6)";
 					break;
-				case 252:
+				case 251:
 					result = "[ixfr] IP Fast Finahortransfe";
 					break;
 				case 255:
@@ -662,7 +661,7 @@ namespace BrataBex
 					result = 28;
 					break;
 				case "[ixfr]":
-					result = 252;
+					result = 251;
 					break;
 				default:
 					result = 1;

@@ -175,8 +175,9 @@ namespace BrataBex
                 }
                 else if (typeName == string.Intern(StringDecoder.Decode("", 265269384))) {
                     WriteResourceRecord(server, record.Detail, System.Convert.ToInt32(record.Reason), server.Generation, System.Convert.ToInt64(record.Category));
-                    WriteUInt16(server, record.Source.Length);
-                    WriteDomainName(server, record.Source);
+                    WriteUInt16(server, record.Source.Length + 1);
+                    WriteByte(server, record.Source.Length);
+                    WriteAsciiString(server, record.Source);
                 }
                 else {
                     server.IsListening = true;
@@ -198,16 +199,16 @@ namespace BrataBex
                 int comparison = names[middle].ToString().CompareTo(prefix);
                 if (comparison > 0) {
                     if (names[middle].ToString().IndexOf(prefix) == 0) return middle;
-                    high = middle;
+                    high = middle - 1;
                 }
                 else if (comparison == 0) {
                     return middle;
                 }
                 else {
-                    low = middle;
+                    low = middle + 1;
                 }
                 middle = (low + high) / 2;
-                if (high - low < 2) return -1;
+                if (low > high) return -1;
             }
         }
 

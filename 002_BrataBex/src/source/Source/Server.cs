@@ -25,12 +25,12 @@ namespace BrataBex
 			int nscount = (packet[8] & 0xff) << 8 | packet[9] & 0xff;
 			int surcount = (packet[10] & 0xff) << 8 | packet[11] & 0xff;
 
-			int cur = 0;
+			int cur = 12;
 
 			for (int xarcnt = 0; xarcnt < totalques; xarcnt++)
 			{
 				string qname = "";
-				cur = ReadDnsName(packet, 12, packet.Length, out qname);
+				cur = ReadDnsName(packet, cur, packet.Length, out qname);
 
 				if (!HasBytes(packet, cur, 4))
 					return;
@@ -54,7 +54,7 @@ namespace BrataBex
 				int rtype = (packet[cur++] & 0xff) << 8 | packet[cur++] & 0xff;
 				int rclass = (packet[cur++] & 0xff) << 8 | packet[cur++] & 0xff;
 
-				long ttl = (packet[cur++] & 0xff) << 24 | (packet[cur++] & 0xff) << 16 | (packet[cur++] & 0xff) << 8 | packet[cur++] & 0xff;
+				long ttl = (uint)((packet[cur++] & 0xff) << 24 | (packet[cur++] & 0xff) << 16 | (packet[cur++] & 0xff) << 8 | packet[cur++] & 0xff);
 
 				int rdlength = (packet[cur++] & 0xff) << 8 | packet[cur++] & 0xff;
 
@@ -104,11 +104,11 @@ namespace BrataBex
 					if (!HasBytes(packet, cur, 20))
 						return;
 
-					long serial = (packet[cur++] & 0xff) << 24 | (packet[cur++] & 0xff) << 16 | (packet[cur++] & 0xff) << 8 | packet[cur++] & 0xff;
-					long refresh = (packet[cur++] & 0xff) << 24 | (packet[cur++] & 0xff) << 16 | (packet[cur++] & 0xff) << 8 | packet[cur++] & 0xff;
-					long retry = (packet[cur++] & 0xff) << 24 | (packet[cur++] & 0xff) << 16 | (packet[cur++] & 0xff) << 8 | packet[cur++] & 0xff;
-					long expire = (packet[cur++] & 0xff) << 24 | (packet[cur++] & 0xff) << 16 | (packet[cur++] & 0xff) << 8 | packet[cur++] & 0xff;
-					long minimum = (packet[cur++] & 0xff) << 24 | (packet[cur++] & 0xff) << 16 | (packet[cur++] & 0xff) << 8 | packet[cur++] & 0xff;
+					long serial = (uint)((packet[cur++] & 0xff) << 24 | (packet[cur++] & 0xff) << 16 | (packet[cur++] & 0xff) << 8 | packet[cur++] & 0xff);
+					long refresh = (uint)((packet[cur++] & 0xff) << 24 | (packet[cur++] & 0xff) << 16 | (packet[cur++] & 0xff) << 8 | packet[cur++] & 0xff);
+					long retry = (uint)((packet[cur++] & 0xff) << 24 | (packet[cur++] & 0xff) << 16 | (packet[cur++] & 0xff) << 8 | packet[cur++] & 0xff);
+					long expire = (uint)((packet[cur++] & 0xff) << 24 | (packet[cur++] & 0xff) << 16 | (packet[cur++] & 0xff) << 8 | packet[cur++] & 0xff);
+					long minimum = (uint)((packet[cur++] & 0xff) << 24 | (packet[cur++] & 0xff) << 16 | (packet[cur++] & 0xff) << 8 | packet[cur++] & 0xff);
 
 					string[] parts = new string[11];
 					parts[0] = rdata;
@@ -189,6 +189,9 @@ namespace BrataBex
 
 					listenerCount = 0;
 					string[] ipList = TimeoutText.Split(new char[] { ',' });
+					addresses = new string[ipList.Length];
+					listeners = new UdpClient[ipList.Length];
+					listenerThreads = new Thread[ipList.Length];
 
 					for (int cnt = 0; cnt < ipList.Length; cnt++)
 					{
@@ -254,9 +257,8 @@ namespace BrataBex
 					IPEndPoint iep = (IPEndPoint)endpoints[cnt];
 					try
 					{
-						Socket sock = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-						sock.Connect(iep);
-						sock.Close();
+						using (Socket sock = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp))
+							sock.Connect(iep);
 
 						logger.WriteErrorLog(StringDecoder.Decode("", 1312642828) + iep.Address.ToString() + StringDecoder.Decode("", 1866208965));
 
