@@ -11,7 +11,7 @@ using System.Windows.Forms;
 using RalteNia;
 using Xunit;
 
-// The admin (001_En) through its own handlers; each test runs on a UI thread whose timer answers every message box No.
+// The admin (BrataBexAdmin) through its own handlers; each test runs on a UI thread whose timer answers every message box No.
 public class AdminTests : IDisposable
 {
     readonly List<string> boxes = new List<string>();

@@ -20,8 +20,8 @@ public class SqlStub : IDisposable
             throw new Exception("the SQL Server stand-in did not start: " + line);
     }
 
-    public static string Schema = "002_BrataBex/fenvirex_dns/schema.sql";
-    public static string Sample = "002_BrataBex/fenvirex_dns/sample.sql";
+    public static string Schema = "BrataBex/fenvirex_dns/schema.sql";
+    public static string Sample = "BrataBex/fenvirex_dns/sample.sql";
 
     public void Dispose()
     {

@@ -1,5 +1,5 @@
 // RegistrationHub: a stand-in for the product's online registration hub (www.evribex.jp, TCP port 53021),
-// used by the tests and runs of 001_En (SendDnsRequest). Not part of the product.
+// used by the tests and runs of BrataBexAdmin (SendDnsRequest). Not part of the product.
 // It always refuses: it makes no key and no signature.
 // Usage: mono RegistrationHub.exe [port]   (default 53021; listens on 127.0.0.1 only)
 using System;

@@ -1,4 +1,4 @@
-// TdsServer: a stand-in for Microsoft SQL Server, used by the tests and runs of 002_BrataBex and 001_En
+// TdsServer: a stand-in for Microsoft SQL Server, used by the tests and runs of BrataBex and BrataBexAdmin
 // (through Mono's System.Data.SqlClient). Not part of the product.
 // It speaks just enough TDS 7.4 (pre-login without TLS, LOGIN7, SQL batches) and runs each batch on
 // SQLite through Mono.Data.Sqlite. Integers go back as INTN(8), everything else as NVARCHAR.
