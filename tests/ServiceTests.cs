@@ -40,12 +40,12 @@ public class ServiceTests
         var service = new DnsService { logger = new DnsManager() };
         var query = new DnsServer { RecvBuffer = datagram };
         service.ClassifyRecord(query);
-        Assert.Equal(stage, query.Transport);
+        Assert.Equal(stage, query.Outcome);
     }
 
     static MessageTemplate Record(string name, string type, string data)
     {
-        return new MessageTemplate { Detail = name, Reason = type, Source = data, Category = "3600" };
+        return new MessageTemplate { Name = name, Type = type, Data = data, Ttl = "3600" };
     }
 
     [Fact]
@@ -53,15 +53,15 @@ public class ServiceTests
     {
         var service = new DnsService { logger = new DnsManager() };
         var zone = new ZoneCacheEntry();
-        zone.Texts.Title = "example.com";
+        zone.Soa.Origin = "example.com";
         zone.Records.Add(Record("www.example.com", "1", "127.0.0.12"));
         zone.Records.Add(Record("mail.example.com", "1", "127.0.0.13"));
         zone.Records.Add(Record("www.example.com", "16", "v=spf1 -all"));
         service.hostTable["example.com"] = zone;
         var query = new DnsServer();
         service.ProcessDynamicUpdate(query, 255, "www.example.com");
-        Assert.Equal(WorkerStage.Answered, query.Transport);
-        Assert.Equal(new[] { "v=spf1 -all", "127.0.0.12" }, query.Zones.Cast<MessageTemplate>().Select(r => r.Source));
+        Assert.Equal(WorkerStage.Answered, query.Outcome);
+        Assert.Equal(new[] { "v=spf1 -all", "127.0.0.12" }, query.Answers.Cast<MessageTemplate>().Select(r => r.Data));
     }
 
     // A reply as the upstream resolver sends it: the question, then one A record with this TTL
@@ -81,7 +81,7 @@ public class ServiceTests
         {
             var service = new DnsService { logger = new DnsManager(), Forwarder = "127.0.0.161", ForwarderPort = 5353 };
             service.listeners = new[] { new UdpClient(new IPEndPoint(IPAddress.Parse("127.0.0.162"), 0)) };
-            var query = new DnsServer { ProtocolVersion = 0x1234, LastError = "www.example.org", Ttl = 1, Generation = 1, LocalEndPoint = (IPEndPoint)client.Client.LocalEndPoint };
+            var query = new DnsServer { Id = 0x1234, ReplyName = "www.example.org", ReplyType = 1, ReplyClass = 1, ClientEndPoint = (IPEndPoint)client.Client.LocalEndPoint };
             var resolver = Task.Run(() =>
             {
                 var from = new IPEndPoint(IPAddress.Any, 0);
@@ -96,7 +96,7 @@ public class ServiceTests
             service.ForwardQuery(query);
             Assert.True(resolver.Wait(3000));
             var cached = service.hostTable.Values.Cast<ZoneCacheEntry>().Single();
-            Assert.Equal("300", ((MessageTemplate)cached.Records[0]).Category);
+            Assert.Equal("300", ((MessageTemplate)cached.Records[0]).Ttl);
             var sender = new IPEndPoint(IPAddress.Any, 0);
             Assert.Equal(0x12, client.Receive(ref sender)[0]);
             service.listeners[0].Close();

@@ -674,23 +674,23 @@ namespace BrataBex
 
 		public void CopyFrom(DnsServer target, DnsServer source)
 		{
-			target.ProtocolVersion = source.ProtocolVersion; 
+			target.Id = source.Id; 
 			target.CacheTtl = source.CacheTtl; 
-			target.Ttl = source.Ttl; 
+			target.ReplyType = source.ReplyType; 
 			target.RemoteEndPoint = source.RemoteEndPoint; 
-			target.LocalEndPoint = source.LocalEndPoint; 
+			target.ClientEndPoint = source.ClientEndPoint; 
 			target.HostLabel = source.HostLabel; 
-			target.LastError = source.LastError; 
-			target.BufferIndex = source.BufferIndex; 
+			target.ReplyName = source.ReplyName; 
+			target.AdditionalCount = source.AdditionalCount; 
 			target.Connection = source.Connection; 
 			target.FailureCount = source.FailureCount;
 			target.QueryName = source.QueryName; 
-			target.MaxConnections = source.MaxConnections; 
+			target.ListenerIndex = source.ListenerIndex; 
 			
 			int z = 0;
-			while(z < source.Zones.Count)
+			while(z < source.Answers.Count)
 			{
-				target.Zones.Add(source.Zones[z]);			
+				target.Answers.Add(source.Answers[z]);			
 				z++;
 			}
 		}

@@ -12,37 +12,37 @@ namespace BrataBex
 		public byte[] SendBuffer = new byte[512];
 		public int ReadPosition = 0;
 		public int WritePosition = 0;
-		public WorkerStage Transport = WorkerStage.Idle;
+		public WorkerStage Outcome = WorkerStage.Idle;
 
 		// answer records (MessageTemplate) and SOA answers (TextResources)
-		public ArrayList Zones = new ArrayList();
-		public ArrayList Clients = new ArrayList();
+		public ArrayList Answers = new ArrayList();
+		public ArrayList SoaAnswers = new ArrayList();
 
 		// names written to the reply and their offsets, for compression
-		public ArrayList PendingQueries = new ArrayList();
-		public ArrayList Responses = new ArrayList();
+		public ArrayList WrittenNames = new ArrayList();
+		public ArrayList WrittenOffsets = new ArrayList();
 
-		// the question: name, type and class
-		public QueryOptions ListenerOptions = new QueryOptions();
+		// the question as read
+		public QueryOptions Question = new QueryOptions();
 
-		// the header: id, flags, counts
-		public int ProtocolVersion = 0;
-		public int ThreadCount = 0;
-		public int ErrorCode = 0;
-		public int RetryCount = 0;
-		public int ByteOffset = 0;
-		public int BufferIndex = 0;
+		// the header
+		public int Id = 0;
+		public int Flags = 0;
+		public int QuestionCount = 0;
+		public int AnswerCount = 0;
+		public int AuthorityCount = 0;
+		public int AdditionalCount = 0;
 
-		// the question written back: name, type, class
-		public string LastError = "";
-		public int Ttl = 0;
-		public int Generation = 0;
+		// the question written back in the reply
+		public string ReplyName = "";
+		public int ReplyType = 0;
+		public int ReplyClass = 0;
 
-		public IPEndPoint LocalEndPoint = null;
+		public IPEndPoint ClientEndPoint = null;
 		public IPEndPoint RemoteEndPoint = null;
-		public int MaxConnections = 0;
-		public int SocketTimeout = 0;
-		public bool IsListening = false;
+		public int ListenerIndex = 0;
+		public int View = 0;
+		public bool WriteFailed = false;
 		public int CacheTtl = 0;
 		public string HostLabel = "";
 		public object Connection = null;
@@ -52,8 +52,8 @@ namespace BrataBex
 
 	public class QueryOptions
 	{
-		public string Address = "";
-		public int Workers = 0;
-		public int Backlog = 0;
+		public string Name = "";
+		public int Type = 0;
+		public int Class = 0;
 	}
 }

@@ -21,32 +21,32 @@ namespace BrataBex
 				if (cached == null)
 				{
 					logger.WriteTimestampedLog(string.Concat(new object[] { StringDecoder.Decode("", 517907548), uType, StringDecoder.Decode("", 1971901993), domainName, StringDecoder.Decode("", 788781061) }));
-					d.Transport = WorkerStage.Forward;
+					d.Outcome = WorkerStage.Forward;
 					return true;
 				}
 
 				logger.WriteTimestampedLog(string.Concat(new object[] { StringDecoder.Decode("", 1493511549), uType, StringDecoder.Decode("", 1791717570), domainName, StringDecoder.Decode("", 1520080388) }));
-				if (cached.Timestamp < DateTime.Now)
+				if (cached.Expires < DateTime.Now)
 				{
 					hostTable.Remove(string.Concat(new object[] { StringDecoder.Decode("", 1381253268), uType, StringDecoder.Decode("", 1106759364), domainName }));
 					logger.WriteTimestampedLog(string.Concat(new object[] { StringDecoder.Decode("", 283249381), uType, StringDecoder.Decode("", 483416695), domainName, StringDecoder.Decode("", 2002778737) }));
-					d.Transport = WorkerStage.Forward;
+					d.Outcome = WorkerStage.Forward;
 					return true;
 				}
 
 				for (int i = 0; i < cached.Records.Count; i++)
 				{
 					MessageTemplate cachedRecord = (MessageTemplate)cached.Records[i];
-					d.Zones.Add(cachedRecord);
+					d.Answers.Add(cachedRecord);
 				}
-				d.Transport = WorkerStage.Answered;
+				d.Outcome = WorkerStage.Answered;
 				return true;
 			}
 
 			if (uType == 6)
 			{
-				d.Clients.Add(domain.Texts);
-				d.Transport = WorkerStage.Answered;
+				d.SoaAnswers.Add(domain.Soa);
+				d.Outcome = WorkerStage.Answered;
 				return true;
 			}
 
@@ -60,7 +60,7 @@ namespace BrataBex
 			{
 				parentName = StringDecoder.Decode("", 186036283) + domainName;
 			}
-			zoneHost = StringDecoder.Decode("", 732323684) + domain.Texts.Title.TrimEnd(new char[] { '.' });
+			zoneHost = StringDecoder.Decode("", 732323684) + domain.Soa.Origin.TrimEnd(new char[] { '.' });
 
 			#region DOMAIN RECORD LOOP
 			for (int i = 0; i < domain.Records.Count; i++)
@@ -68,17 +68,17 @@ namespace BrataBex
 				MessageTemplate r = (MessageTemplate)domain.Records[i];
 
 				bool matches =
-					(r.Reason == typeName && r.Detail == domainName)
-					|| (uType == 1 && r.Reason == StringDecoder.Decode("", 688570289) && r.Detail == domainName)
-					|| (r.Reason == typeName && r.Detail == StringDecoder.Decode("", 303721889) + domainName)
-					|| (uType == 1 && r.Reason == StringDecoder.Decode("", 351027873) && r.Detail == StringDecoder.Decode("", 1505446953) + domainName)
-					|| (r.Reason == typeName && r.Detail == zoneHost)
-					|| (uType == 1 && r.Reason == StringDecoder.Decode("", 1684080345) && r.Detail == zoneHost)
-					|| (r.Reason == typeName && r.Detail == parentName)
-					|| (uType == 1 && r.Reason == StringDecoder.Decode("", 2114703160) && r.Detail == parentName)
-					|| (uType == 2 && r.Reason == StringDecoder.Decode("", 1030177047) && domainName.IndexOf(StringDecoder.Decode("", 1727357150) + r.Detail) > -1)
-					|| (uType == 2 && r.Reason == StringDecoder.Decode("", 144928959) && domainName == r.Detail)
-					|| (uType == 255 && r.Detail == domainName);
+					(r.Type == typeName && r.Name == domainName)
+					|| (uType == 1 && r.Type == StringDecoder.Decode("", 688570289) && r.Name == domainName)
+					|| (r.Type == typeName && r.Name == StringDecoder.Decode("", 303721889) + domainName)
+					|| (uType == 1 && r.Type == StringDecoder.Decode("", 351027873) && r.Name == StringDecoder.Decode("", 1505446953) + domainName)
+					|| (r.Type == typeName && r.Name == zoneHost)
+					|| (uType == 1 && r.Type == StringDecoder.Decode("", 1684080345) && r.Name == zoneHost)
+					|| (r.Type == typeName && r.Name == parentName)
+					|| (uType == 1 && r.Type == StringDecoder.Decode("", 2114703160) && r.Name == parentName)
+					|| (uType == 2 && r.Type == StringDecoder.Decode("", 1030177047) && domainName.IndexOf(StringDecoder.Decode("", 1727357150) + r.Name) > -1)
+					|| (uType == 2 && r.Type == StringDecoder.Decode("", 144928959) && domainName == r.Name)
+					|| (uType == 255 && r.Name == domainName);
 
 				if (matches)
 				{
@@ -94,22 +94,22 @@ namespace BrataBex
 				ZoneCacheEntry cachedEntry = (ZoneCacheEntry)hostTable[key];
 				if (cachedEntry != null)
 				{
-					if (cachedEntry.Timestamp < DateTime.Now)
+					if (cachedEntry.Expires < DateTime.Now)
 					{
 						hostTable.Remove(string.Concat(new object[] { StringDecoder.Decode("", 74752440), uType, StringDecoder.Decode("", 952688536), domainName }));
 					}
 					else
 					{
 						MessageTemplate first = (MessageTemplate)cachedEntry.Records[0];
-						if (first.Reason == typeName && first.Detail == domainName)
+						if (first.Type == typeName && first.Name == domainName)
 						{
-							d.Zones.Add(first);
-							d.Transport = WorkerStage.Answered;
+							d.Answers.Add(first);
+							d.Outcome = WorkerStage.Answered;
 							return true;
 						}
 					}
 				}
-				d.Transport = WorkerStage.NotFound;
+				d.Outcome = WorkerStage.NotFound;
 				return true;
 			}
 
@@ -119,7 +119,7 @@ namespace BrataBex
 				for (int i = DomainRecords.Count - 1; i > -1; i--)
 				{
 					MessageTemplate r = (MessageTemplate)DomainRecords[i];
-					if (r.Detail.IndexOf(StringDecoder.Decode("", 1629335683)) < 0)
+					if (r.Name.IndexOf(StringDecoder.Decode("", 1629335683)) < 0)
 					{
 						hasPlain = true;
 						break;
@@ -131,7 +131,7 @@ namespace BrataBex
 					for (int i = DomainRecords.Count - 1; i > -1; i--)
 					{
 						MessageTemplate r = (MessageTemplate)DomainRecords[i];
-						if (r.Detail.IndexOf(StringDecoder.Decode("", 1941407105)) > -1 && DomainRecords.Count > 1)
+						if (r.Name.IndexOf(StringDecoder.Decode("", 1941407105)) > -1 && DomainRecords.Count > 1)
 						{
 							logger.WriteExceptionLog(DescribeRecord(r, new int[] { 2139414249, 1803679560, 1650644493, 1215179712, 661260471, 544701744, 986057638 }));
 							DomainRecords.RemoveAt(i);
@@ -144,7 +144,7 @@ namespace BrataBex
 					for (int i = DomainRecords.Count - 1; i > -1; i--)
 					{
 						MessageTemplate r = (MessageTemplate)DomainRecords[i];
-						if (failedServers.IndexOf(r.Source) > -1 && DomainRecords.Count > 1)
+						if (failedServers.IndexOf(r.Data) > -1 && DomainRecords.Count > 1)
 						{
 							logger.WriteExceptionLog(DescribeRecord(r, new int[] { 851112049, 1557463930, 712043182, 1885162182, 581647467, 133425333, 1304176251 }));
 							DomainRecords.RemoveAt(i);
@@ -152,7 +152,7 @@ namespace BrataBex
 					}
 				}
 
-				if (d.SocketTimeout == -1)
+				if (d.View == -1)
 				{
 					ApplySubnetMapping(d);
 				}
@@ -162,11 +162,11 @@ namespace BrataBex
 				for (int i = DomainRecords.Count - 1; i > -1; i--)
 				{
 					MessageTemplate r = (MessageTemplate)DomainRecords[i];
-					if (r.Priority == d.SocketTimeout)
+					if (r.View == d.View)
 					{
 						hasPreferred = true;
 					}
-					if (r.Priority == 0)
+					if (r.View == 0)
 					{
 						hasDefault = true;
 					}
@@ -177,7 +177,7 @@ namespace BrataBex
 					for (int i = DomainRecords.Count - 1; i > -1; i--)
 					{
 						MessageTemplate r = (MessageTemplate)DomainRecords[i];
-						if (r.Priority != d.SocketTimeout)
+						if (r.View != d.View)
 						{
 							logger.WriteExceptionLog(DescribeRecord(r, new int[] { 1100086740, 209075355, 921451077, 1097393446, 81298442, 1938986706, 953277151 }));
 							DomainRecords.RemoveAt(i);
@@ -189,7 +189,7 @@ namespace BrataBex
 					for (int i = DomainRecords.Count - 1; i > -1; i--)
 					{
 						MessageTemplate r = (MessageTemplate)DomainRecords[i];
-						if (r.Priority != 0)
+						if (r.View != 0)
 						{
 							logger.WriteExceptionLog(DescribeRecord(r, new int[] { 226900525, 406869799, 1906748633, 444577347, 332180675, 1311018485, 1620372027 }));
 							DomainRecords.RemoveAt(i);
@@ -204,7 +204,7 @@ namespace BrataBex
 					for (int i = 0; i < DomainRecords.Count && i < 99; i++)
 					{
 						MessageTemplate r = (MessageTemplate)DomainRecords[i];
-						string weight = (string)hostEntries2[r.Source];
+						string weight = (string)hostEntries2[r.Data];
 						if (weight != null)
 						{
 							Ranges[i, 0] = total + 1;
@@ -234,7 +234,7 @@ namespace BrataBex
 
 			for (int i = DomainRecords.Count - 1; i > -1; i--)
 			{
-				if (d.Zones.Count > 14)
+				if (d.Answers.Count > 14)
 				{
 					continue;
 				}
@@ -243,35 +243,35 @@ namespace BrataBex
 				MessageTemplate answer = new MessageTemplate();
 				if (uType == 2)
 				{
-					answer.Detail = source.Detail;
+					answer.Name = source.Name;
 				}
 				else
 				{
-					answer.Detail = domainName;
+					answer.Name = domainName;
 				}
-				answer.Source = source.Source;
-				answer.Code = source.Code;
-				answer.Category = source.Category;
-				answer.Reason = source.Reason;
-				answer.Priority = source.Priority;
+				answer.Data = source.Data;
+				answer.Preference = source.Preference;
+				answer.Ttl = source.Ttl;
+				answer.Type = source.Type;
+				answer.View = source.View;
 
 				logger.WriteExceptionLog(DescribeRecord(answer, new int[] { 544788106, 259223298, 987921500, 267478979, 1792594030, 744320663, 1257758923 }));
-				d.Zones.Add(answer);
+				d.Answers.Add(answer);
 			}
 
-			d.Transport = WorkerStage.Answered;
+			d.Outcome = WorkerStage.Answered;
 			return true;
 		}
 
 		private static string DescribeRecord(MessageTemplate record, int[] keys)
 		{
 			return string.Concat(new object[] {
-				StringDecoder.Decode("", keys[0]), record.Detail,
-				StringDecoder.Decode("", keys[1]), record.Priority,
-				StringDecoder.Decode("", keys[2]), record.Reason,
-				StringDecoder.Decode("", keys[3]), record.Code,
-				StringDecoder.Decode("", keys[4]), record.Category,
-				StringDecoder.Decode("", keys[5]), record.Source,
+				StringDecoder.Decode("", keys[0]), record.Name,
+				StringDecoder.Decode("", keys[1]), record.View,
+				StringDecoder.Decode("", keys[2]), record.Type,
+				StringDecoder.Decode("", keys[3]), record.Preference,
+				StringDecoder.Decode("", keys[4]), record.Ttl,
+				StringDecoder.Decode("", keys[5]), record.Data,
 				StringDecoder.Decode("", keys[6]) });
 		}
 	}

@@ -38,9 +38,9 @@ namespace BrataBex
 				int qtype = (packet[cur++] & 0xff) << 8 | packet[cur++] & 0xff;
 				int qclass = (packet[cur++] & 0xff) << 8 | packet[cur++] & 0xff;
 
-				message.LastError = qname.ToString();
-				message.Ttl = qtype;
-				message.Generation = qclass;
+				message.ReplyName = qname.ToString();
+				message.ReplyType = qtype;
+				message.ReplyClass = qclass;
 			}
 
 			for (int arcnt = 0; arcnt < anscount + nscount; arcnt++)
@@ -131,12 +131,12 @@ namespace BrataBex
 				}
 
 				MessageTemplate record = new MessageTemplate();
-				record.Detail = rname.ToString();
-				record.Source = rdata.ToString();
-				record.Code = preference.ToString();
-				record.Category = ttl.ToString();
-				record.Reason = rtype.ToString();
-				message.Zones.Add(record);
+				record.Name = rname.ToString();
+				record.Data = rdata.ToString();
+				record.Preference = preference.ToString();
+				record.Ttl = ttl.ToString();
+				record.Type = rtype.ToString();
+				message.Answers.Add(record);
 			}
 		}
 
@@ -295,9 +295,9 @@ namespace BrataBex
 						object ipv = dt.Rows[ip_i][StringDecoder.Decode("", 1893684642)];
 						string[] ipst = ipv.ToString().Split(new char[] { '.' });
 
-						entry.ElapsedTicks = Convert.ToInt64(ipst[0]) << 24 | Convert.ToInt64(ipst[1]) << 16 | Convert.ToInt64(ipst[2]) << 8 | Convert.ToInt64(ipst[3]);
-						entry.Attempts = Convert.ToInt32(dt.Rows[ip_i][StringDecoder.Decode("", 138428644)].ToString());
-						entry.Limit = Convert.ToInt32(dt.Rows[ip_i][StringDecoder.Decode("", 781828264)].ToString());
+						entry.Network = Convert.ToInt64(ipst[0]) << 24 | Convert.ToInt64(ipst[1]) << 16 | Convert.ToInt64(ipst[2]) << 8 | Convert.ToInt64(ipst[3]);
+						entry.MaskBits = Convert.ToInt32(dt.Rows[ip_i][StringDecoder.Decode("", 138428644)].ToString());
+						entry.View = Convert.ToInt32(dt.Rows[ip_i][StringDecoder.Decode("", 781828264)].ToString());
 
 						hostEntries.Add(entry);
 					}

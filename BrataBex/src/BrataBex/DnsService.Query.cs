@@ -96,16 +96,16 @@ namespace BrataBex
                         }
 
                         string zoneKey = zones.Rows[zoneIndex][StringDecoder.Decode("", 1279781121)].ToString().ToLower();
-                        entry.Texts.Caption = zones.Rows[zoneIndex][StringDecoder.Decode("", 1816728186)].ToString();
-                        entry.Texts.Title = origin;
-                        entry.Texts.Subtitle = zones.Rows[zoneIndex][StringDecoder.Decode("", 792180315)].ToString().TrimEnd('.');
-                        entry.Texts.Notes = zones.Rows[zoneIndex][StringDecoder.Decode("", 952401104)].ToString().TrimEnd('.');
-                        entry.Texts.Body = zones.Rows[zoneIndex][StringDecoder.Decode("", 1057583310)].ToString();
-                        entry.Texts.Footer = zones.Rows[zoneIndex]["refresh"].ToString();
-                        entry.Texts.Prefix = zones.Rows[zoneIndex][StringDecoder.Decode("", 695084120)].ToString();
-                        entry.Texts.Separator = zones.Rows[zoneIndex][StringDecoder.Decode("", 893120894)].ToString();
-                        entry.Texts.Suffix = zones.Rows[zoneIndex][StringDecoder.Decode("", 1664765961)].ToString();
-                        entry.Texts.Terminator = zones.Rows[zoneIndex][StringDecoder.Decode("", 1097083056)].ToString();
+                        entry.Soa.Id = zones.Rows[zoneIndex][StringDecoder.Decode("", 1816728186)].ToString();
+                        entry.Soa.Origin = origin;
+                        entry.Soa.Ns = zones.Rows[zoneIndex][StringDecoder.Decode("", 792180315)].ToString().TrimEnd('.');
+                        entry.Soa.Mbox = zones.Rows[zoneIndex][StringDecoder.Decode("", 952401104)].ToString().TrimEnd('.');
+                        entry.Soa.Serial = zones.Rows[zoneIndex][StringDecoder.Decode("", 1057583310)].ToString();
+                        entry.Soa.Refresh = zones.Rows[zoneIndex]["refresh"].ToString();
+                        entry.Soa.Retry = zones.Rows[zoneIndex][StringDecoder.Decode("", 695084120)].ToString();
+                        entry.Soa.Expire = zones.Rows[zoneIndex][StringDecoder.Decode("", 893120894)].ToString();
+                        entry.Soa.Minimum = zones.Rows[zoneIndex][StringDecoder.Decode("", 1664765961)].ToString();
+                        entry.Soa.Ttl = zones.Rows[zoneIndex][StringDecoder.Decode("", 1097083056)].ToString();
 
                         query = StringDecoder.Decode("", 1333060555) + zoneKey.Replace("'", "''") + StringDecoder.Decode("", 1410641494);
                         DataTable records = logger.GetDataTable(query);
@@ -118,27 +118,27 @@ namespace BrataBex
                             name = name.TrimStart('.').Replace(StringDecoder.Decode("", 479181844), StringDecoder.Decode("", 1422294681));
                             if (ConfigPath == StringDecoder.Decode("", 170659911)) name = Punycode.ToAscii(name);
 
-                            record.Detail = name;
-                            record.Reason = logger.NameToRecordType(records.Rows[recordIndex][StringDecoder.Decode("", 1399403264)].ToString()).ToString();
-                            record.Source = records.Rows[recordIndex][StringDecoder.Decode("", 923953233)].ToString().TrimEnd('.');
-                            record.Code = records.Rows[recordIndex][StringDecoder.Decode("", 1284551473)].ToString();
-                            record.Category = records.Rows[recordIndex][StringDecoder.Decode("", 1206659179)].ToString();
+                            record.Name = name;
+                            record.Type = logger.NameToRecordType(records.Rows[recordIndex][StringDecoder.Decode("", 1399403264)].ToString()).ToString();
+                            record.Data = records.Rows[recordIndex][StringDecoder.Decode("", 923953233)].ToString().TrimEnd('.');
+                            record.Preference = records.Rows[recordIndex][StringDecoder.Decode("", 1284551473)].ToString();
+                            record.Ttl = records.Rows[recordIndex][StringDecoder.Decode("", 1206659179)].ToString();
 
                             if (records.Rows[recordIndex][StringDecoder.Decode("", 826886195)] != null &&
                                 records.Rows[recordIndex][StringDecoder.Decode("", 204265130)].ToString() != "")
-                                record.Priority = Convert.ToInt32(records.Rows[recordIndex][StringDecoder.Decode("", 1251289347)].ToString());
+                                record.View = Convert.ToInt32(records.Rows[recordIndex][StringDecoder.Decode("", 1251289347)].ToString());
 
                             entry.Records.Add(record);
                             recordCount++;
                         }
 
-                        hostTable.Remove(entry.Texts.Title);
-                        hostTable.Add(entry.Texts.Title, entry);
+                        hostTable.Remove(entry.Soa.Origin);
+                        hostTable.Add(entry.Soa.Origin, entry);
 
                         if (zoneIndex < 20)
-                            logger.WriteActivityLog(StringDecoder.Decode("", 1242727702) + entry.Texts.Title + StringDecoder.Decode("", 2000579132));
+                            logger.WriteActivityLog(StringDecoder.Decode("", 1242727702) + entry.Soa.Origin + StringDecoder.Decode("", 2000579132));
 
-                        logger.ExecuteOleDbCommand(StringDecoder.Decode("", 1094268476) + entry.Texts.Caption.Replace("'", "''"));
+                        logger.ExecuteOleDbCommand(StringDecoder.Decode("", 1094268476) + entry.Soa.Id.Replace("'", "''"));
                     }
                     catch (Exception e)
                     {
@@ -208,39 +208,39 @@ namespace BrataBex
 		{
             ClassifyRecord(query);
 
-            if (query.Transport != WorkerStage.NoError)
+            if (query.Outcome != WorkerStage.NoError)
                 return true;
 
-            bool answered = ProcessDynamicUpdate(query, query.ListenerOptions.Workers, query.ListenerOptions.Address);
-            if (query.Clients.Count < 1 && query.Zones.Count < 1)
+            bool answered = ProcessDynamicUpdate(query, query.Question.Type, query.Question.Name);
+            if (query.SoaAnswers.Count < 1 && query.Answers.Count < 1)
             {
-                ProcessDynamicUpdate(query, 2, query.ListenerOptions.Address);
-                if (query.Clients.Count < 1 && query.Zones.Count < 1)
+                ProcessDynamicUpdate(query, 2, query.Question.Name);
+                if (query.SoaAnswers.Count < 1 && query.Answers.Count < 1)
                     return answered;
             }
 
-            if (query.Transport != WorkerStage.Answered)
+            if (query.Outcome != WorkerStage.Answered)
                 return false;
 
-            if (query.Zones.Count > 0 && query.Zones.Count < 3)
+            if (query.Answers.Count > 0 && query.Answers.Count < 3)
             {
-                MessageTemplate first = (MessageTemplate)query.Zones[0];
-                if (first.Reason == StringDecoder.Decode("", 44035367) &&
-                    query.ListenerOptions.Workers != 5 && query.ListenerOptions.Workers != 6)
-                    ProcessDynamicUpdate(query, query.ListenerOptions.Workers, first.Source);
+                MessageTemplate first = (MessageTemplate)query.Answers[0];
+                if (first.Type == StringDecoder.Decode("", 44035367) &&
+                    query.Question.Type != 5 && query.Question.Type != 6)
+                    ProcessDynamicUpdate(query, query.Question.Type, first.Data);
 
-                if (query.ListenerOptions.Workers == 2 && first.Reason != StringDecoder.Decode("", 626455859))
-                    ProcessDynamicUpdate(query, 1, first.Source);
+                if (query.Question.Type == 2 && first.Type != StringDecoder.Decode("", 626455859))
+                    ProcessDynamicUpdate(query, 1, first.Data);
 
-                if (query.Zones.Count > 1)
+                if (query.Answers.Count > 1)
                 {
-                    MessageTemplate second = (MessageTemplate)query.Zones[1];
-                    if (query.ListenerOptions.Workers == 2 && second.Reason != StringDecoder.Decode("", 835002947))
-                        ProcessDynamicUpdate(query, 1, second.Source);
+                    MessageTemplate second = (MessageTemplate)query.Answers[1];
+                    if (query.Question.Type == 2 && second.Type != StringDecoder.Decode("", 835002947))
+                        ProcessDynamicUpdate(query, 1, second.Data);
                 }
             }
 
-            query.Transport = WorkerStage.Answered;
+            query.Outcome = WorkerStage.Answered;
             WriteAxfrResponse(query);
             SendResponse(query);
 			return true;
@@ -253,53 +253,53 @@ namespace BrataBex
             if (query.RecvBuffer.Length > 512)
 			{
                 logger.WriteExceptionLog(string.Concat(StringDecoder.Decode("", 2131903234), query.RecvBuffer.Length, StringDecoder.Decode("", 107574509)));
-                query.Transport = WorkerStage.Refused;
+                query.Outcome = WorkerStage.Refused;
                 return true;
 			}
 
-            query.ProtocolVersion = ReadUInt16(query);
-            query.ThreadCount = ReadUInt16(query);
-            query.ErrorCode = ReadUInt16(query);
-            query.RetryCount = ReadUInt16(query);
-            query.ByteOffset = ReadUInt16(query);
-            query.BufferIndex = ReadUInt16(query);
+            query.Id = ReadUInt16(query);
+            query.Flags = ReadUInt16(query);
+            query.QuestionCount = ReadUInt16(query);
+            query.AnswerCount = ReadUInt16(query);
+            query.AuthorityCount = ReadUInt16(query);
+            query.AdditionalCount = ReadUInt16(query);
 
-            query.ListenerOptions.Address = ReadDomainName(query).ToLower();
-            query.ListenerOptions.Workers = ReadUInt16(query);
-            query.ListenerOptions.Backlog = ReadUInt16(query);
+            query.Question.Name = ReadDomainName(query).ToLower();
+            query.Question.Type = ReadUInt16(query);
+            query.Question.Class = ReadUInt16(query);
 
-            query.LastError = query.ListenerOptions.Address;
-            query.Ttl = query.ListenerOptions.Workers;
-            query.Generation = query.ListenerOptions.Backlog;
-            query.Transport = WorkerStage.NoError;
+            query.ReplyName = query.Question.Name;
+            query.ReplyType = query.Question.Type;
+            query.ReplyClass = query.Question.Class;
+            query.Outcome = WorkerStage.NoError;
 
-            if (query.ListenerOptions.Address.Length < 3)
+            if (query.Question.Name.Length < 3)
             {
-                query.Transport = WorkerStage.NotImplemented;
+                query.Outcome = WorkerStage.NotImplemented;
                 return true;
             }
 
-            int type = query.ListenerOptions.Workers;
+            int type = query.Question.Type;
             if (type != 1 && type != 2 && type != 5 && type != 6 && type != 12 &&
                 type != 15 && type != 16 && type != 28 && type != 255)
             {
-                query.Transport = WorkerStage.Refused;
+                query.Outcome = WorkerStage.Refused;
                 return true;
             }
 
-            if (query.ErrorCode != 1)
+            if (query.QuestionCount != 1)
             {
-                query.Transport = WorkerStage.NotImplemented;
+                query.Outcome = WorkerStage.NotImplemented;
                 return true;
             }
 
-            if (query.RetryCount > 0)
+            if (query.AnswerCount > 0)
             {
-                query.Transport = WorkerStage.NotImplemented;
+                query.Outcome = WorkerStage.NotImplemented;
                 return true;
             }
 
-            query.Transport = WorkerStage.NoError;
+            query.Outcome = WorkerStage.NoError;
 			return true;
 		}
 
@@ -309,15 +309,15 @@ namespace BrataBex
             for (int i = 0; i < query.SendBuffer.Length; i++)
                 query.SendBuffer[i] = 0;
 
-            WriteUInt16(query, query.ProtocolVersion);
-            WriteUInt16(query, query.ThreadCount);
+            WriteUInt16(query, query.Id);
+            WriteUInt16(query, query.Flags);
             WriteUInt16(query, 1);
             WriteUInt16(query, 0);
             WriteUInt16(query, 0);
             WriteUInt16(query, 0);
             WriteDomainName(query, name);
             WriteUInt16(query, type);
-            WriteUInt16(query, query.Generation);
+            WriteUInt16(query, query.ReplyClass);
 			return true;
 		}
 	}

@@ -25,7 +25,7 @@ namespace BrataBex
 				ZoneCacheEntry host = (ZoneCacheEntry)hostTable[StringDecoder.Decode("", 1941369188) + RecType + StringDecoder.Decode("", 242249483) + strName];
 				if (host != null)
 				{
-					if (host.Timestamp < DateTime.Now)
+					if (host.Expires < DateTime.Now)
 					{
 						// Expired record, remove it
 						hostTable.Remove(StringDecoder.Decode("", 1658157724) + RecType + StringDecoder.Decode("", 522576319) + strName);
@@ -33,27 +33,27 @@ namespace BrataBex
 					else
 					{
 						MessageTemplate hostRec = (MessageTemplate)host.Records[0];
-						if (hostRec.Reason == RecType.ToString() && hostRec.Detail == strName)
+						if (hostRec.Type == RecType.ToString() && hostRec.Name == strName)
 						{
 							// Add to the Answers
-							reply.Zones.Add(hostRec);
+							reply.Answers.Add(hostRec);
 
 							// Set the outcome to success
-							reply.Transport = WorkerStage.Answered;
+							reply.Outcome = WorkerStage.Answered;
 							return true;
 						}
 					}
 				}
 
-				reply.Transport = WorkerStage.NotFound;
+				reply.Outcome = WorkerStage.NotFound;
 				return true;
 			}
 
 			// SOA request, answer with the zone information
 			if (RecType == 6)
 			{
-				reply.Clients.Add(zone.Texts);
-				reply.Transport = WorkerStage.Answered;
+				reply.SoaAnswers.Add(zone.Soa);
+				reply.Outcome = WorkerStage.Answered;
 				return true;
 			}
 
@@ -63,17 +63,17 @@ namespace BrataBex
 				MessageTemplate rec = (MessageTemplate)zone.Records[i];
 
 				// Found a matching Type and Name
-				if (rec.Reason == RecType.ToString() && rec.Detail == strName)
+				if (rec.Type == RecType.ToString() && rec.Name == strName)
 				{
-					reply.Zones.Add(rec);
-					reply.Transport = WorkerStage.Answered;
+					reply.Answers.Add(rec);
+					reply.Outcome = WorkerStage.Answered;
 					return true;
 				}
 
-				if (RecType == 1 && rec.Reason == StringDecoder.Decode("", 1478273561) && rec.Detail == strName)
+				if (RecType == 1 && rec.Type == StringDecoder.Decode("", 1478273561) && rec.Name == strName)
 				{
-					reply.Zones.Add(rec);
-					reply.Transport = WorkerStage.Answered;
+					reply.Answers.Add(rec);
+					reply.Outcome = WorkerStage.Answered;
 					return true;
 				}
 			}
@@ -93,41 +93,41 @@ namespace BrataBex
 			{
 				MessageTemplate source = (MessageTemplate)zone.Records[i];
 				MessageTemplate rec = new MessageTemplate();
-				rec.Detail = source.Detail;
-				rec.Source = source.Source;
-				rec.Code = source.Code;
-				rec.Category = source.Category;
-				rec.Reason = source.Reason;
+				rec.Name = source.Name;
+				rec.Data = source.Data;
+				rec.Preference = source.Preference;
+				rec.Ttl = source.Ttl;
+				rec.Type = source.Type;
 
-				if (rec.Reason == RecType.ToString() && rec.Detail == StringDecoder.Decode("", 469777896) + strName)
+				if (rec.Type == RecType.ToString() && rec.Name == StringDecoder.Decode("", 469777896) + strName)
 				{
-					rec.Detail = strName;
-					reply.Zones.Add(rec);
-					reply.Transport = WorkerStage.Answered;
+					rec.Name = strName;
+					reply.Answers.Add(rec);
+					reply.Outcome = WorkerStage.Answered;
 					return true;
 				}
 
-				if (RecType == 1 && rec.Reason == StringDecoder.Decode("", 1380897314) && rec.Detail == StringDecoder.Decode("", 1118139968) + strName)
+				if (RecType == 1 && rec.Type == StringDecoder.Decode("", 1380897314) && rec.Name == StringDecoder.Decode("", 1118139968) + strName)
 				{
-					rec.Detail = strName;
-					reply.Zones.Add(rec);
-					reply.Transport = WorkerStage.Answered;
+					rec.Name = strName;
+					reply.Answers.Add(rec);
+					reply.Outcome = WorkerStage.Answered;
 					return true;
 				}
 
-				if (rec.Reason == RecType.ToString() && rec.Detail == strWildcard)
+				if (rec.Type == RecType.ToString() && rec.Name == strWildcard)
 				{
-					rec.Detail = strName;
-					reply.Zones.Add(rec);
-					reply.Transport = WorkerStage.Answered;
+					rec.Name = strName;
+					reply.Answers.Add(rec);
+					reply.Outcome = WorkerStage.Answered;
 					return true;
 				}
 
-				if (RecType == 1 && rec.Reason == StringDecoder.Decode("", 1478340079) && rec.Detail == strWildcard)
+				if (RecType == 1 && rec.Type == StringDecoder.Decode("", 1478340079) && rec.Name == strWildcard)
 				{
-					rec.Detail = strName;
-					reply.Zones.Add(rec);
-					reply.Transport = WorkerStage.Answered;
+					rec.Name = strName;
+					reply.Answers.Add(rec);
+					reply.Outcome = WorkerStage.Answered;
 					return true;
 				}
 			}
@@ -136,7 +136,7 @@ namespace BrataBex
 			ZoneCacheEntry entry = (ZoneCacheEntry)hostTable[StringDecoder.Decode("", 2050092262) + RecType + StringDecoder.Decode("", 1893231580) + strName];
 			if (entry != null)
 			{
-				if (entry.Timestamp < DateTime.Now)
+				if (entry.Expires < DateTime.Now)
 				{
 					// Expired record, remove it
 					hostTable.Remove(StringDecoder.Decode("", 796364851) + RecType + StringDecoder.Decode("", 570423204) + strName);
@@ -144,16 +144,16 @@ namespace BrataBex
 				else
 				{
 					MessageTemplate entryRec = (MessageTemplate)entry.Records[0];
-					if (entryRec.Reason == RecType.ToString() && entryRec.Detail == strName)
+					if (entryRec.Type == RecType.ToString() && entryRec.Name == strName)
 					{
-						reply.Zones.Add(entryRec);
-						reply.Transport = WorkerStage.Answered;
+						reply.Answers.Add(entryRec);
+						reply.Outcome = WorkerStage.Answered;
 						return true;
 					}
 				}
 			}
 
-			reply.Transport = WorkerStage.NotFound;
+			reply.Outcome = WorkerStage.NotFound;
 			return true;
 		}
 
@@ -174,7 +174,7 @@ namespace BrataBex
 			}
 			if (index > -1)
 			{
-				reply.Transport = WorkerStage.Answered;
+				reply.Outcome = WorkerStage.Answered;
 				return true;
 			}
 
@@ -204,7 +204,7 @@ namespace BrataBex
 			}
 			if (index > -1)
 			{
-				reply.Transport = WorkerStage.Answered;
+				reply.Outcome = WorkerStage.Answered;
 				return true;
 			}
 
@@ -223,11 +223,11 @@ namespace BrataBex
 
 			if (index < 0)
 			{
-				reply.Transport = WorkerStage.NotFound;
+				reply.Outcome = WorkerStage.NotFound;
 			}
 			else
 			{
-				reply.Transport = WorkerStage.Answered;
+				reply.Outcome = WorkerStage.Answered;
 			}
 			return true;
 		}
@@ -235,12 +235,12 @@ namespace BrataBex
 		// Send the reply to the client
 		public void SendResponse(DnsServer reply)
 		{
-			UdpClient CurrentSocket = listeners[reply.MaxConnections];
-			CurrentSocket.Send(reply.SendBuffer, reply.WritePosition, reply.LocalEndPoint);
+			UdpClient CurrentSocket = listeners[reply.ListenerIndex];
+			CurrentSocket.Send(reply.SendBuffer, reply.WritePosition, reply.ClientEndPoint);
 
 			if (SecondaryServer == StringDecoder.Decode("", 1860392817))
 			{
-				ProcessQuery(reply.SendBuffer, reply.LocalEndPoint);
+				ProcessQuery(reply.SendBuffer, reply.ClientEndPoint);
 			}
 		}
 
@@ -307,7 +307,7 @@ namespace BrataBex
 			int Result = 0;
 
 			// Already written, only a 2 byte reference is needed
-			if (reply.PendingQueries.IndexOf(strName) > -1)
+			if (reply.WrittenNames.IndexOf(strName) > -1)
 			{
 				return 2;
 			}
@@ -328,18 +328,18 @@ namespace BrataBex
 			string[] strParts;
 
 			// Look for the domain name written earlier in the reply
-			if (reply.PendingQueries.IndexOf(strName) > -1)
+			if (reply.WrittenNames.IndexOf(strName) > -1)
 			{
 				// Output a reference to the earlier occurrence to save space
-				int offset = (int)reply.Responses[reply.PendingQueries.IndexOf(strName)];
+				int offset = (int)reply.WrittenOffsets[reply.WrittenNames.IndexOf(strName)];
 				int pointer = ((offset >> 8 | 192) << 8) | offset << 8 >> 8;
 				WriteUInt16(reply, pointer);
 				return;
 			}
 
 			// Remember this name and where it is written for future references
-			reply.PendingQueries.Add(strName);
-			reply.Responses.Add(reply.WritePosition);
+			reply.WrittenNames.Add(strName);
+			reply.WrittenOffsets.Add(reply.WritePosition);
 
 			Encoding ae = Encoding.ASCII;
 

@@ -8,9 +8,9 @@ namespace BrataBex
     {
         public bool WriteAxfrResponse(DnsServer server)
         {
-            if (server.Generation != 1 && server.Generation != 255)
+            if (server.ReplyClass != 1 && server.ReplyClass != 255)
             {
-                server.Generation = 1;
+                server.ReplyClass = 1;
             }
             server.WritePosition = 0;
             for (int index = 0; index < server.SendBuffer.Length; index++)
@@ -19,10 +19,10 @@ namespace BrataBex
             }
             int answerCount = 0;
             int authorityCount = 0;
-            for (int index = 0; index < server.Zones.Count; index++)
+            for (int index = 0; index < server.Answers.Count; index++)
             {
-                MessageTemplate entry = (MessageTemplate)server.Zones[index];
-                if (entry.Reason == string.Intern(StringDecoder.Decode("", 955646024)))
+                MessageTemplate entry = (MessageTemplate)server.Answers[index];
+                if (entry.Type == string.Intern(StringDecoder.Decode("", 955646024)))
                 {
                     authorityCount = authorityCount + 1;
                 }
@@ -31,9 +31,9 @@ namespace BrataBex
                     answerCount++;
                 }
             }
-            answerCount += server.Clients.Count;
-            WriteUInt16(server, server.ProtocolVersion);
-            if (server.IsListening)
+            answerCount += server.SoaAnswers.Count;
+            WriteUInt16(server, server.Id);
+            if (server.WriteFailed)
             {
                 WriteUInt16(server, 243);
             }
@@ -45,43 +45,43 @@ namespace BrataBex
             WriteUInt16(server, answerCount);
             WriteUInt16(server, authorityCount);
             WriteUInt16(server, 0);
-            WriteDomainName(server, server.LastError);
-            WriteUInt16(server, server.Ttl);
-            WriteUInt16(server, server.Generation);
-            if (server.Clients.Count > 0)
+            WriteDomainName(server, server.ReplyName);
+            WriteUInt16(server, server.ReplyType);
+            WriteUInt16(server, server.ReplyClass);
+            if (server.SoaAnswers.Count > 0)
             {
-                TextResources soa = (TextResources)server.Clients[0];
-                int length = GetDomainNameLength(server, soa.Subtitle) + GetDomainNameLength(server, soa.Notes) + 20;
-                WriteResourceRecord(server, server.LastError, server.Ttl, server.Generation, System.Convert.ToInt64(soa.Terminator));
+                TextResources soa = (TextResources)server.SoaAnswers[0];
+                int length = GetDomainNameLength(server, soa.Ns) + GetDomainNameLength(server, soa.Mbox) + 20;
+                WriteResourceRecord(server, server.ReplyName, server.ReplyType, server.ReplyClass, System.Convert.ToInt64(soa.Ttl));
                 WriteUInt16(server, length);
-                WriteDomainName(server, soa.Subtitle);
-                WriteDomainName(server, soa.Notes);
-                WriteUInt32(server, System.Convert.ToInt64(soa.Body));
-                WriteUInt32(server, System.Convert.ToInt64(soa.Footer));
-                WriteUInt32(server, System.Convert.ToInt64(soa.Prefix));
-                WriteUInt32(server, System.Convert.ToInt64(soa.Separator));
-                WriteUInt32(server, System.Convert.ToInt64(soa.Suffix));
+                WriteDomainName(server, soa.Ns);
+                WriteDomainName(server, soa.Mbox);
+                WriteUInt32(server, System.Convert.ToInt64(soa.Serial));
+                WriteUInt32(server, System.Convert.ToInt64(soa.Refresh));
+                WriteUInt32(server, System.Convert.ToInt64(soa.Retry));
+                WriteUInt32(server, System.Convert.ToInt64(soa.Expire));
+                WriteUInt32(server, System.Convert.ToInt64(soa.Minimum));
             }
-            for (int index = 0; index < server.Zones.Count; index++)
+            for (int index = 0; index < server.Answers.Count; index++)
             {
-                MessageTemplate record = (MessageTemplate)server.Zones[index];
-                string typeName = logger.RecordTypeToName(System.Convert.ToInt32(record.Reason));
+                MessageTemplate record = (MessageTemplate)server.Answers[index];
+                string typeName = logger.RecordTypeToName(System.Convert.ToInt32(record.Type));
                 if (typeName == string.Intern(StringDecoder.Decode("", 429174828)))
                 {
-                    WriteResourceRecord(server, record.Detail, System.Convert.ToInt32(record.Reason), server.Generation, System.Convert.ToInt64(record.Category));
-                    WriteUInt16(server, 2 + GetDomainNameLength(server, record.Source));
-                    WriteUInt16(server, System.Convert.ToInt32(record.Code));
-                    WriteDomainName(server, record.Source);
+                    WriteResourceRecord(server, record.Name, System.Convert.ToInt32(record.Type), server.ReplyClass, System.Convert.ToInt64(record.Ttl));
+                    WriteUInt16(server, 2 + GetDomainNameLength(server, record.Data));
+                    WriteUInt16(server, System.Convert.ToInt32(record.Preference));
+                    WriteDomainName(server, record.Data);
                 }
                 else if (typeName == string.Intern(StringDecoder.Decode("", 1583147648)))
                 {
-                    WriteResourceRecord(server, record.Detail, System.Convert.ToInt32(record.Reason), server.Generation, System.Convert.ToInt64(record.Category));
+                    WriteResourceRecord(server, record.Name, System.Convert.ToInt32(record.Type), server.ReplyClass, System.Convert.ToInt64(record.Ttl));
                     WriteUInt16(server, 4);
                     char[] separators = new char[] { '.' };
-                    string[] octets = record.Source.Split(separators);
+                    string[] octets = record.Data.Split(separators);
                     if (octets.Length < 4)
                     {
-                        throw new Exception(string.Intern(StringDecoder.Decode("", 2022451676)) + record.Source + string.Intern(StringDecoder.Decode("", 746633046)));
+                        throw new Exception(string.Intern(StringDecoder.Decode("", 2022451676)) + record.Data + string.Intern(StringDecoder.Decode("", 746633046)));
                     }
                     WriteByte(server, Convert.ToInt32(octets[0].ToString()));
                     WriteByte(server, Convert.ToInt32(octets[1].ToString()));
@@ -92,21 +92,21 @@ namespace BrataBex
                     || typeName == string.Intern(StringDecoder.Decode("", 409340652))
                     || typeName == string.Intern(StringDecoder.Decode("", 1425022664)))
                 {
-                    WriteResourceRecord(server, record.Detail, System.Convert.ToInt32(record.Reason), server.Generation, System.Convert.ToInt64(record.Category));
-                    WriteUInt16(server, GetDomainNameLength(server, record.Source));
-                    WriteDomainName(server, record.Source);
+                    WriteResourceRecord(server, record.Name, System.Convert.ToInt32(record.Type), server.ReplyClass, System.Convert.ToInt64(record.Ttl));
+                    WriteUInt16(server, GetDomainNameLength(server, record.Data));
+                    WriteDomainName(server, record.Data);
                 }
                 else if (typeName == string.Intern(StringDecoder.Decode("", 81667753)))
                 {
-                    WriteResourceRecord(server, record.Detail, System.Convert.ToInt32(record.Reason), server.Generation, System.Convert.ToInt64(record.Category));
-                    WriteUInt16(server, record.Source.Length + 1);
-                    WriteByte(server, record.Source.Length);
-                    WriteAsciiString(server, record.Source);
+                    WriteResourceRecord(server, record.Name, System.Convert.ToInt32(record.Type), server.ReplyClass, System.Convert.ToInt64(record.Ttl));
+                    WriteUInt16(server, record.Data.Length + 1);
+                    WriteByte(server, record.Data.Length);
+                    WriteAsciiString(server, record.Data);
                 }
                 else
                 {
-                    server.IsListening = true;
-                    logger.WriteExceptionLog(string.Intern(StringDecoder.Decode("", 712772290)), string.Intern(StringDecoder.Decode("", 1651549376)) + record.Source + string.Intern(StringDecoder.Decode("", 830513902)));
+                    server.WriteFailed = true;
+                    logger.WriteExceptionLog(string.Intern(StringDecoder.Decode("", 712772290)), string.Intern(StringDecoder.Decode("", 1651549376)) + record.Data + string.Intern(StringDecoder.Decode("", 830513902)));
                 }
             }
             return true;
@@ -118,49 +118,49 @@ namespace BrataBex
             for (var index = 0; index < server.SendBuffer.Length; index++) server.SendBuffer[index] = 0;
             var answerCount = 0;
             var authorityCount = 0;
-            for (var index = 0; index < server.Zones.Count; index++)
+            for (var index = 0; index < server.Answers.Count; index++)
             {
-                var entry = (MessageTemplate)server.Zones[index];
-                if (entry.Reason == string.Intern(StringDecoder.Decode("", 2006438993))) authorityCount++; else answerCount++;
+                var entry = (MessageTemplate)server.Answers[index];
+                if (entry.Type == string.Intern(StringDecoder.Decode("", 2006438993))) authorityCount++; else answerCount++;
             }
-            authorityCount += server.Clients.Count;
-            WriteUInt16(server, server.ProtocolVersion);
-            if (server.IsListening) WriteUInt16(server, 243); else WriteUInt16(server, 34176);
+            authorityCount += server.SoaAnswers.Count;
+            WriteUInt16(server, server.Id);
+            if (server.WriteFailed) WriteUInt16(server, 243); else WriteUInt16(server, 34176);
             WriteUInt16(server, 1);
             WriteUInt16(server, answerCount);
             WriteUInt16(server, authorityCount);
             WriteUInt16(server, 0);
-            WriteDomainName(server, server.LastError);
-            WriteUInt16(server, server.Ttl);
-            WriteUInt16(server, server.Generation);
-            if (server.Clients.Count > 0) {
-                TextResources soa = (TextResources)server.Clients[0];
-                int length = GetDomainNameLength(server, soa.Subtitle) + GetDomainNameLength(server, soa.Notes) + 20;
-                WriteResourceRecord(server, server.LastError, server.Ttl, server.Generation, System.Convert.ToInt64(soa.Terminator));
+            WriteDomainName(server, server.ReplyName);
+            WriteUInt16(server, server.ReplyType);
+            WriteUInt16(server, server.ReplyClass);
+            if (server.SoaAnswers.Count > 0) {
+                TextResources soa = (TextResources)server.SoaAnswers[0];
+                int length = GetDomainNameLength(server, soa.Ns) + GetDomainNameLength(server, soa.Mbox) + 20;
+                WriteResourceRecord(server, server.ReplyName, server.ReplyType, server.ReplyClass, System.Convert.ToInt64(soa.Ttl));
                 WriteUInt16(server, length);
-                WriteDomainName(server, soa.Subtitle);
-                WriteDomainName(server, soa.Notes);
-                WriteUInt32(server, System.Convert.ToInt64(soa.Body));
-                WriteUInt32(server, System.Convert.ToInt64(soa.Footer));
-                WriteUInt32(server, System.Convert.ToInt64(soa.Prefix));
-                WriteUInt32(server, System.Convert.ToInt64(soa.Separator));
-                WriteUInt32(server, System.Convert.ToInt64(soa.Suffix));
+                WriteDomainName(server, soa.Ns);
+                WriteDomainName(server, soa.Mbox);
+                WriteUInt32(server, System.Convert.ToInt64(soa.Serial));
+                WriteUInt32(server, System.Convert.ToInt64(soa.Refresh));
+                WriteUInt32(server, System.Convert.ToInt64(soa.Retry));
+                WriteUInt32(server, System.Convert.ToInt64(soa.Expire));
+                WriteUInt32(server, System.Convert.ToInt64(soa.Minimum));
             }
-            for (var index = 0; index < server.Zones.Count; index++) {
-                var record = (MessageTemplate)server.Zones[index];
-                var typeName = logger.RecordTypeToName(System.Convert.ToInt32(record.Reason));
+            for (var index = 0; index < server.Answers.Count; index++) {
+                var record = (MessageTemplate)server.Answers[index];
+                var typeName = logger.RecordTypeToName(System.Convert.ToInt32(record.Type));
                 if (typeName == string.Intern(StringDecoder.Decode("", 1256831288))) {
-                    WriteResourceRecord(server, record.Detail, System.Convert.ToInt32(record.Reason), server.Generation, System.Convert.ToInt64(record.Category));
-                    WriteUInt16(server, 2 + GetDomainNameLength(server, record.Source));
-                    WriteUInt16(server, System.Convert.ToInt32(record.Code));
-                    WriteDomainName(server, record.Source);
+                    WriteResourceRecord(server, record.Name, System.Convert.ToInt32(record.Type), server.ReplyClass, System.Convert.ToInt64(record.Ttl));
+                    WriteUInt16(server, 2 + GetDomainNameLength(server, record.Data));
+                    WriteUInt16(server, System.Convert.ToInt32(record.Preference));
+                    WriteDomainName(server, record.Data);
                 }
                 else if (typeName == string.Intern(StringDecoder.Decode("", 1050233109))) {
-                    WriteResourceRecord(server, record.Detail, System.Convert.ToInt32(record.Reason), server.Generation, System.Convert.ToInt64(record.Category));
+                    WriteResourceRecord(server, record.Name, System.Convert.ToInt32(record.Type), server.ReplyClass, System.Convert.ToInt64(record.Ttl));
                     WriteUInt16(server, 4);
-                    var values = record.Source.Split(new char[] { '.' });
+                    var values = record.Data.Split(new char[] { '.' });
                     if (values.Length < 4)
-                        throw new Exception(string.Intern(StringDecoder.Decode("", 1238830478)) + record.Source + string.Intern(StringDecoder.Decode("", 2057150794)));
+                        throw new Exception(string.Intern(StringDecoder.Decode("", 1238830478)) + record.Data + string.Intern(StringDecoder.Decode("", 2057150794)));
                     WriteByte(server, Convert.ToInt32(values[0].ToString()));
                     WriteByte(server, Convert.ToInt32(values[1].ToString()));
                     WriteByte(server, Convert.ToInt32(values[2].ToString()));
@@ -169,20 +169,20 @@ namespace BrataBex
                 else if (typeName == string.Intern(StringDecoder.Decode("", 2016159545))
                     || typeName == string.Intern(StringDecoder.Decode("", 669909842))
                     || typeName == string.Intern(StringDecoder.Decode("", 1250966973))) {
-                    WriteResourceRecord(server, record.Detail, System.Convert.ToInt32(record.Reason), server.Generation, System.Convert.ToInt64(record.Category));
-                    WriteUInt16(server, GetDomainNameLength(server, record.Source));
-                    WriteDomainName(server, record.Source);
+                    WriteResourceRecord(server, record.Name, System.Convert.ToInt32(record.Type), server.ReplyClass, System.Convert.ToInt64(record.Ttl));
+                    WriteUInt16(server, GetDomainNameLength(server, record.Data));
+                    WriteDomainName(server, record.Data);
                 }
                 else if (typeName == string.Intern(StringDecoder.Decode("", 265269384))) {
-                    WriteResourceRecord(server, record.Detail, System.Convert.ToInt32(record.Reason), server.Generation, System.Convert.ToInt64(record.Category));
-                    WriteUInt16(server, record.Source.Length + 1);
-                    WriteByte(server, record.Source.Length);
-                    WriteAsciiString(server, record.Source);
+                    WriteResourceRecord(server, record.Name, System.Convert.ToInt32(record.Type), server.ReplyClass, System.Convert.ToInt64(record.Ttl));
+                    WriteUInt16(server, record.Data.Length + 1);
+                    WriteByte(server, record.Data.Length);
+                    WriteAsciiString(server, record.Data);
                 }
                 else {
-                    server.IsListening = true;
+                    server.WriteFailed = true;
                     var title = string.Intern(StringDecoder.Decode("", 1067000350));
-                    var msg = string.Intern(StringDecoder.Decode("", 1423562091)) + record.Source + string.Intern(StringDecoder.Decode("", 86193239));
+                    var msg = string.Intern(StringDecoder.Decode("", 1423562091)) + record.Data + string.Intern(StringDecoder.Decode("", 86193239));
                     logger.WriteExceptionLog(title, msg);
                 }
             }

@@ -7,7 +7,7 @@ namespace BrataBex {
 
 		public void ApplySubnetMapping(DnsServer server) {
 			try {
-				string address = server.LocalEndPoint.Address.ToString();
+				string address = server.ClientEndPoint.Address.ToString();
 				string[] parts = address.Split(new char[]{'.'});
 				long ipValue = Convert.ToInt64(parts[0]) << 24
 						| Convert.ToInt64(parts[1]) << 16
@@ -15,18 +15,18 @@ namespace BrataBex {
 						| Convert.ToInt64(parts[3]);
 				for (int i = 0; i < hostEntries.Count; i++) {
 					ElapsedTracker entry = (ElapsedTracker) hostEntries[i];
-					long shifted = ipValue >> 32 - entry.Attempts;
-					if (shifted == entry.ElapsedTicks >> 32 - entry.Attempts) {
-						server.SocketTimeout = entry.Limit;
+					long shifted = ipValue >> 32 - entry.MaskBits;
+					if (shifted == entry.Network >> 32 - entry.MaskBits) {
+						server.View = entry.View;
 						logger.WriteExceptionLog ("mask " + ipValue
-														+ " dmask " + entry.ElapsedTicks
+														+ " dmask " + entry.Network
 														+ " matched");
 						break;
 					}
 				}
 				logger.WriteExceptionLog ("zone + ip + "
-												+ server.LocalEndPoint.Address
-												+ " +name " + server.SocketTimeout
+												+ server.ClientEndPoint.Address
+												+ " +name " + server.View
 												+ " mask " + ipValue + " ");
 			} catch (System.Exception ex) {
 				logger.WriteExceptionLog ("adapatation zone: " + ex.Message + " wrong name");

@@ -62,14 +62,14 @@ namespace BrataBex
                             }
                             if (entry == null)
                                 entry = new ZoneCacheEntry();
-                            else if (entry.Texts.Title != hostName)
+                            else if (entry.Soa.Origin != hostName)
                             {
-                                hostTable.Remove(entry.Texts.Title);
-                                hostTable.Add(entry.Texts.Title, entry);
+                                hostTable.Remove(entry.Soa.Origin);
+                                hostTable.Add(entry.Soa.Origin, entry);
                                 if (entryCount < 20)
-                                    logger.WriteActivityLog(string.Concat(string.Intern(StringDecoder.Decode("", 1284507903)), entry.Texts.Title, string.Intern(StringDecoder.Decode("", 868187625))));
+                                    logger.WriteActivityLog(string.Concat(string.Intern(StringDecoder.Decode("", 1284507903)), entry.Soa.Origin, string.Intern(StringDecoder.Decode("", 868187625))));
                                 if (!fullSync)
-                                    pendingSql = string.Concat(new string[] { pendingSql, string.Intern(StringDecoder.Decode("", 1060728644)), hostTag, string.Intern(StringDecoder.Decode("", 1393279100)), entry.Texts.Body, string.Intern(StringDecoder.Decode("", 1899636860)), entry.Texts.Caption });
+                                    pendingSql = string.Concat(new string[] { pendingSql, string.Intern(StringDecoder.Decode("", 1060728644)), hostTag, string.Intern(StringDecoder.Decode("", 1393279100)), entry.Soa.Serial, string.Intern(StringDecoder.Decode("", 1899636860)), entry.Soa.Id });
                                 entryCount++;
                                 if (entryCount > retryLimit)
                                 {
@@ -78,16 +78,16 @@ namespace BrataBex
                                 }
                                 entry = new ZoneCacheEntry();
                             }
-                            entry.Texts.Caption = row[string.Intern(StringDecoder.Decode("", 1245760899))].ToString();
-                            entry.Texts.Title = hostName;
-                            entry.Texts.Subtitle = row[string.Intern(StringDecoder.Decode("", 33653063))].ToString().TrimEnd(new char[] { '.' });
-                            entry.Texts.Notes = row[string.Intern(StringDecoder.Decode("", 1416505273))].ToString().TrimEnd(new char[] { '.' });
-                            entry.Texts.Body = row[string.Intern(StringDecoder.Decode("", 488995366))].ToString();
-                            entry.Texts.Footer = row["refresh"].ToString();
-                            entry.Texts.Prefix = row[string.Intern(StringDecoder.Decode("", 723534468))].ToString();
-                            entry.Texts.Separator = row[string.Intern(StringDecoder.Decode("", 133442876))].ToString();
-                            entry.Texts.Suffix = row[string.Intern(StringDecoder.Decode("", 700801407))].ToString();
-                            entry.Texts.Terminator = row[string.Intern(StringDecoder.Decode("", 1596395275))].ToString();
+                            entry.Soa.Id = row[string.Intern(StringDecoder.Decode("", 1245760899))].ToString();
+                            entry.Soa.Origin = hostName;
+                            entry.Soa.Ns = row[string.Intern(StringDecoder.Decode("", 33653063))].ToString().TrimEnd(new char[] { '.' });
+                            entry.Soa.Mbox = row[string.Intern(StringDecoder.Decode("", 1416505273))].ToString().TrimEnd(new char[] { '.' });
+                            entry.Soa.Serial = row[string.Intern(StringDecoder.Decode("", 488995366))].ToString();
+                            entry.Soa.Refresh = row["refresh"].ToString();
+                            entry.Soa.Retry = row[string.Intern(StringDecoder.Decode("", 723534468))].ToString();
+                            entry.Soa.Expire = row[string.Intern(StringDecoder.Decode("", 133442876))].ToString();
+                            entry.Soa.Minimum = row[string.Intern(StringDecoder.Decode("", 700801407))].ToString();
+                            entry.Soa.Ttl = row[string.Intern(StringDecoder.Decode("", 1596395275))].ToString();
                             if (row[string.Intern(StringDecoder.Decode("", 1066067291))] != null && row[string.Intern(StringDecoder.Decode("", 1904999539))].ToString() != "")
                             {
                                 var record = new MessageTemplate();
@@ -95,16 +95,16 @@ namespace BrataBex
                                 recordName = recordName.ToLower().TrimEnd(new char[] { '.' }).TrimStart(new char[] { '.' }).Replace(string.Intern(StringDecoder.Decode("", 1021224694)), string.Intern(StringDecoder.Decode("", 1305013917)));
                                 if (ConfigPath == string.Intern(StringDecoder.Decode("", 1075591705)))
                                     recordName = Punycode.ToAscii(recordName);
-                                record.Detail = recordName;
-                                record.Reason = logger.NameToRecordType(row[string.Intern(StringDecoder.Decode("", 44063963))].ToString()).ToString();
-                                record.Source = row[string.Intern(StringDecoder.Decode("", 239805851))].ToString().TrimEnd(new char[] { '.' });
-                                record.Code = row[string.Intern(StringDecoder.Decode("", 20284915))].ToString();
-                                record.Category = row[string.Intern(StringDecoder.Decode("", 107733573))].ToString();
+                                record.Name = recordName;
+                                record.Type = logger.NameToRecordType(row[string.Intern(StringDecoder.Decode("", 44063963))].ToString()).ToString();
+                                record.Data = row[string.Intern(StringDecoder.Decode("", 239805851))].ToString().TrimEnd(new char[] { '.' });
+                                record.Preference = row[string.Intern(StringDecoder.Decode("", 20284915))].ToString();
+                                record.Ttl = row[string.Intern(StringDecoder.Decode("", 107733573))].ToString();
                                 if (row[string.Intern(StringDecoder.Decode("", 311309655))] != null && row[string.Intern(StringDecoder.Decode("", 1644522071))].ToString() != "")
-                                    record.Priority = Convert.ToInt32(row[string.Intern(StringDecoder.Decode("", 589108360))].ToString());
+                                    record.View = Convert.ToInt32(row[string.Intern(StringDecoder.Decode("", 589108360))].ToString());
                                 entry.Records.Add(record);
                                 if (entryCount < 20)
-                                    logger.WriteTimestampedLog(string.Concat(new string[] { string.Intern(StringDecoder.Decode("", 1699230338)), record.Detail, string.Intern(StringDecoder.Decode("", 1019747590)), entry.Texts.Title, string.Intern(StringDecoder.Decode("", 934848545)), record.Reason, string.Intern(StringDecoder.Decode("", 1581456689)), record.Code, string.Intern(StringDecoder.Decode("", 525980652)), record.Category, string.Intern(StringDecoder.Decode("", 1472151719)), record.Source, string.Intern(StringDecoder.Decode("", 2108693073)) }));
+                                    logger.WriteTimestampedLog(string.Concat(new string[] { string.Intern(StringDecoder.Decode("", 1699230338)), record.Name, string.Intern(StringDecoder.Decode("", 1019747590)), entry.Soa.Origin, string.Intern(StringDecoder.Decode("", 934848545)), record.Type, string.Intern(StringDecoder.Decode("", 1581456689)), record.Preference, string.Intern(StringDecoder.Decode("", 525980652)), record.Ttl, string.Intern(StringDecoder.Decode("", 1472151719)), record.Data, string.Intern(StringDecoder.Decode("", 2108693073)) }));
                             }
                         }
                         catch (Exception it)
@@ -114,8 +114,8 @@ namespace BrataBex
                     }
                     if (entry != null)
                     {
-                        hostTable.Remove(entry.Texts.Title);
-                        hostTable.Add(entry.Texts.Title, entry);
+                        hostTable.Remove(entry.Soa.Origin);
+                        hostTable.Add(entry.Soa.Origin, entry);
                     }
                     logger.WriteActivityLog(string.Concat(string.Intern(StringDecoder.Decode("", 1809012093)), table.Rows.Count, string.Intern(StringDecoder.Decode("", 600329553))));
                     if (!fullSync && pendingSql != "")

@@ -133,11 +133,11 @@ namespace BrataBex
 				{
 					DnsServer query = new DnsServer();
 					query.RecvBuffer = datagram;
-					query.LocalEndPoint = client;
-					query.MaxConnections = index;
-					query.SocketTimeout = -1;
+					query.ClientEndPoint = client;
+					query.ListenerIndex = index;
+					query.View = -1;
 					CheckRecordState(query);
-					if (query.Transport == WorkerStage.Forward)
+					if (query.Outcome == WorkerStage.Forward)
 						ForwardQuery(query);
 				}
 				catch (Exception ex)
@@ -152,7 +152,7 @@ namespace BrataBex
 		{
 			if (Forwarder == "")
 				return;
-			WriteRecord(query, query.LastError, query.Ttl);
+			WriteRecord(query, query.ReplyName, query.ReplyType);
 			UdpClient upstream = new UdpClient(new IPEndPoint(IPAddress.Any, 0));
 			try
 			{
@@ -169,26 +169,26 @@ namespace BrataBex
 			}
 			catch (SocketException ex)
 			{
-				logger.WriteExceptionLog("no answer from " + Forwarder + " for " + query.LastError + ": " + ex.Message + "\r\n");
+				logger.WriteExceptionLog("no answer from " + Forwarder + " for " + query.ReplyName + ": " + ex.Message + "\r\n");
 				return;
 			}
 			finally
 			{
 				upstream.Close();
 			}
-			query.Zones.Clear();
+			query.Answers.Clear();
 			ParseMessage(query);
-			if (query.Zones.Count > 0)
+			if (query.Answers.Count > 0)
 			{
 				ZoneCacheEntry cached = new ZoneCacheEntry();
 				long ttl = long.MaxValue;
-				foreach (MessageTemplate record in query.Zones)
+				foreach (MessageTemplate record in query.Answers)
 				{
 					cached.Records.Add(record);
-					ttl = Math.Min(ttl, Convert.ToInt64(record.Category));
+					ttl = Math.Min(ttl, Convert.ToInt64(record.Ttl));
 				}
-				cached.Timestamp = DateTime.Now.AddSeconds(ttl);
-				hostTable[StringDecoder.Decode("", 277412950) + query.Ttl + StringDecoder.Decode("", 1150594131) + query.LastError] = cached;
+				cached.Expires = DateTime.Now.AddSeconds(ttl);
+				hostTable[StringDecoder.Decode("", 277412950) + query.ReplyType + StringDecoder.Decode("", 1150594131) + query.ReplyName] = cached;
 			}
 			DnsServer reply = new DnsServer();
 			logger.CopyFrom(reply, query);

@@ -4,50 +4,52 @@ using System.Collections;
 namespace BrataBex
 {
 	/// <summary>
-	/// A zone (its SOA in Texts, its records) or a cached answer (records until Timestamp).
+	/// A zone (its SOA, its records) or a cached answer (records until Expires).
 	/// </summary>
 	public class ZoneCacheEntry
 	{
-		public TextResources Texts = new TextResources();
+		public TextResources Soa = new TextResources();
 		public ArrayList Records = new ArrayList();
-		public DateTime Timestamp = DateTime.MaxValue;
+		public DateTime Expires = DateTime.MaxValue;
 	}
 
 	/// <summary>
-	/// The SOA of a zone: Title its origin, Subtitle the primary server, Notes the mailbox,
-	/// Body serial, Footer refresh, Prefix retry, Separator expire, Suffix minimum, Terminator TTL.
+	/// The SOA of a zone, by the columns of the soa table.
 	/// </summary>
 	public class TextResources
 	{
-		public string Caption = "";
-		public string Title = "";
-		public string Subtitle = "";
-		public string Notes = "";
-		public string Body = "";
-		public string Footer = "";
-		public string Prefix = "";
-		public string Separator = "";
-		public string Suffix = "";
-		public string Terminator = "";
+		public string Id = "";
+		public string Origin = "";
+		public string Ns = "";
+		public string Mbox = "";
+		public string Serial = "";
+		public string Refresh = "";
+		public string Retry = "";
+		public string Expire = "";
+		public string Minimum = "";
+		public string Ttl = "";
 	}
 
 	/// <summary>
-	/// A record: Detail the owner name, Reason the type number, Source the data, Category the TTL.
+	/// A record: Type is the type number; View the subnet view it is answered in (0: every view).
 	/// </summary>
 	public class MessageTemplate
 	{
-		public string Detail = "";
-		public string Reason = "";
-		public string Source = "";
-		public string Code = "";
-		public string Category = "";
-		public int Priority = 0;
+		public string Name = "";
+		public string Type = "";
+		public string Data = "";
+		public string Preference = "";
+		public string Ttl = "";
+		public int View = 0;
 	}
 
+	/// <summary>
+	/// A subnet: its network address and mask length as numbers, and the view of its clients.
+	/// </summary>
 	public class ElapsedTracker
 	{
-		public long ElapsedTicks = 0;
-		public int Attempts = 0;
-		public int Limit = 0;
+		public long Network = 0;
+		public int MaskBits = 0;
+		public int View = 0;
 	}
 }
