@@ -35,11 +35,11 @@ public class ServiceTests
     };
 
     [Theory, MemberData(nameof(Classified))]
-    public void ClassifyRecordSortsOutBadQueries(byte[] datagram, WorkerStage stage)
+    public void ClassifyQuerySortsOutBadQueries(byte[] datagram, WorkerStage stage)
     {
         var service = new DnsService { logger = new DnsManager() };
         var query = new DnsServer { RecvBuffer = datagram };
-        service.ClassifyRecord(query);
+        service.ClassifyQuery(query);
         Assert.Equal(stage, query.Outcome);
     }
 
@@ -59,7 +59,7 @@ public class ServiceTests
         zone.Records.Add(Record("www.example.com", "16", "v=spf1 -all"));
         service.hostTable["example.com"] = zone;
         var query = new DnsServer();
-        service.ProcessDynamicUpdate(query, 255, "www.example.com");
+        service.LookupRecords(query, 255, "www.example.com");
         Assert.Equal(WorkerStage.Answered, query.Outcome);
         Assert.Equal(new[] { "v=spf1 -all", "127.0.0.12" }, query.Answers.Cast<MessageTemplate>().Select(r => r.Data));
     }
@@ -120,14 +120,14 @@ public class ServiceTests
         Assert.Equal("53", manager.GetValidatedValue(keys, values, "Port", ServiceStatus.Active, ServiceMode.Ready));
         Assert.Throws<Exception>(() => manager.GetValidatedValue(keys, values, "Name", ServiceStatus.Active, ServiceMode.Ready));
 
-        manager.DataFilePath = Path.GetTempFileName();
-        File.WriteAllText(manager.DataFilePath, "<settings_custom><settings_custom>" +
+        manager.CustomConfigFilePath = Path.GetTempFileName();
+        File.WriteAllText(manager.CustomConfigFilePath, "<settings_custom><settings_custom>" +
             "<host ip=\"127.0.0.9\" port=\"5353\" username=\"a\" /><host ip=\"127.0.0.9\" port=\"5354\" username=\"b\" />" +
             "</settings_custom></settings_custom>");
         manager.LoadConfiguration();
         manager.LoadConfiguration();
-        File.Delete(manager.DataFilePath);
-        Assert.Equal("5354", manager.GetSetting("127.0.0.9"));
+        File.Delete(manager.CustomConfigFilePath);
+        Assert.Equal("5354", manager.GetCustomSetting("127.0.0.9"));
     }
 
     [Fact]
@@ -143,7 +143,7 @@ public class ServiceTests
         // the socket closed while waiting: the wait ends at once
         receive = Task.Run(() => client.BeginReceive());
         System.Threading.Thread.Sleep(300);
-        client.Close2();
+        client.Close();
         Assert.True(receive.Wait(2000) && !receive.Result);
     }
 }

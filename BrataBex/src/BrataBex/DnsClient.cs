@@ -10,41 +10,41 @@ namespace BrataBex
     {
         #region Members
 
-        private int dnsPort;
+        private int identifier;
         private uint transactionID;
-        private uint nCount;
+        private uint sequenceNumber;
         private DateTime txTimeStamp;
-        private Socket udpSocket = null;
-        private  ManualResetEvent evt = null;
+        private Socket icmpSocket = null;
+        private  ManualResetEvent replyEvent = null;
         private bool received;
         #endregion
 
         #region Constructor
         public DnsClient()
         {
-            nCount= 0;
-            evt = new ManualResetEvent( false );
+            sequenceNumber= 0;
+            replyEvent = new ManualResetEvent( false );
             // Make a socket
-            udpSocket= new Socket(AddressFamily.InterNetwork,
+            icmpSocket= new Socket(AddressFamily.InterNetwork,
                 SocketType.Raw, ProtocolType.Icmp );
         }
         #endregion
 
         #region Send methods
 
-        public bool Send( string ipAddress, int port, uint transactionID)
+        public bool Send( string ipAddress, int identifier, uint transactionID)
         {
             try
             {
 
-                dnsPort= port;
+                this.identifier= identifier;
                 this.transactionID= transactionID;
 
                 // Convert datagram to byte array
                 byte [] bytes= this.Format();
 
                 IPEndPoint iep =   new IPEndPoint(IPAddress.Parse(ipAddress), 0); 
-				udpSocket.SendTo(bytes, iep );
+				icmpSocket.SendTo(bytes, iep );
 
             }
             catch ( Exception ex)
@@ -56,18 +56,18 @@ namespace BrataBex
 
         byte[] Format()
         {
-            nCount++;
+            sequenceNumber++;
 
-            if (nCount > 1000) //just in case it wanders off
-                nCount= 1;
+            if (sequenceNumber > 1000) //just in case it wanders off
+                sequenceNumber= 1;
 
             //write out 8 padding 'E' bytes
             Packet packet= new Packet(8, 'E');
             
 			packet.body.MessageType = 8;
 			packet.body.Code = 0;
-            packet.body.Identifier =(ushort)dnsPort;
-            packet.body.SequenceNumber = (ushort)nCount;
+            packet.body.Identifier =(ushort)identifier;
+            packet.body.SequenceNumber = (ushort)sequenceNumber;
             packet.body.TransactionId = (int)transactionID;
 
             txTimeStamp= DateTime.Now;
@@ -99,7 +99,7 @@ namespace BrataBex
         public bool Receive()
         {
             // Check bytes
-            uint nBytes = GetAvailBytes(udpSocket);
+            uint nBytes = GetAvailBytes(icmpSocket);
 
             if ( nBytes <= 0 )
                 return false;
@@ -108,7 +108,7 @@ namespace BrataBex
             {
                 // Get data
                 byte[] buffer= new Byte[ (int)nBytes ];  
-                udpSocket.Receive( buffer);
+                icmpSocket.Receive( buffer);
 
                 return ( ParseResponse (buffer, (int)nBytes) );
             }
@@ -128,8 +128,8 @@ namespace BrataBex
                 if (header[20] != 0)
                     return false;
 
-                int portNo = header[24] + (header[25] << 8);
-                if (portNo != dnsPort)
+                int replyIdentifier = header[24] + (header[25] << 8);
+                if (replyIdentifier != identifier)
                     return false;
 
                 int id = header[32] + (header[33] << 8) + (header[34] << 16) + (header[35] << 24);
@@ -158,10 +158,10 @@ namespace BrataBex
             memStream.Close();
 
             byte replyType = message.body.MessageType;
-            int portNo = message.body.Identifier;
+            int replyIdentifier = message.body.Identifier;
             uint id = (uint)message.body.TransactionId;
 
-            if (replyType != 0 || portNo != dnsPort)
+            if (replyType != 0 || replyIdentifier != identifier)
                 return false;
 
             if (this.transactionID != id)
@@ -174,20 +174,20 @@ namespace BrataBex
         {
             try
             {
-                evt.Reset();
+                replyEvent.Reset();
                 received = false;
 
                 // Construct the Buffer object
                 ReceiveState state = new ReceiveState();
-                state.socket = udpSocket;
+                state.socket = icmpSocket;
 
                 EndPoint receiveFrom= (EndPoint)new IPEndPoint(IPAddress.Any, 0);
                 // Communicate with the socket
-                udpSocket.BeginReceiveFrom( state.buffer, 0, ReceiveState.BufferSize,
+                icmpSocket.BeginReceiveFrom( state.buffer, 0, ReceiveState.BufferSize,
                     SocketFlags.None, ref receiveFrom,
                     new AsyncCallback(OnReceive), state );
 
-                if (evt.WaitOne(5000) == false)
+                if (replyEvent.WaitOne(5000) == false)
                     return false;
             }
             catch (Exception ex)
@@ -218,7 +218,7 @@ namespace BrataBex
                 if (ParseResponse (state.buffer, iRx) == true)
                 {
                     received = true;
-                    evt.Set();
+                    replyEvent.Set();
                     return; //success
                 }
                 // Start another receive operation
@@ -231,16 +231,16 @@ namespace BrataBex
 
             catch (Exception ex)
             {
-                evt.Set();
+                replyEvent.Set();
             }
         }
         #endregion
 
         #region Close Methods
 
-        public void Close2()
+        public void Close()
         {
-            udpSocket.Close();
+            icmpSocket.Close();
         }
         #endregion
     }

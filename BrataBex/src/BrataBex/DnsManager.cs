@@ -30,7 +30,7 @@ namespace BrataBex
 		// the base directory with its closing separator, which mono-service leaves out
 		private static readonly string BaseDirectory = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\') + "\\";
 		public string ConfigFilePath =BaseDirectory+"fenvirex_dns\\servers.xml";
-		public string DataFilePath =BaseDirectory+"fenvirex_dns\\servers_custom.xml";
+		public string CustomConfigFilePath =BaseDirectory+"fenvirex_dns\\servers_custom.xml";
 		public string DailyLogPath ="";
 		public string DailyTraceLogPath ="";
 		public string ActivityLogPath ="";
@@ -469,11 +469,11 @@ namespace BrataBex
 			//custom config file
 			try
 			{
-				if(System.IO.File.Exists(DataFilePath))
+				if(System.IO.File.Exists(CustomConfigFilePath))
 				{
 					XmlDocument doc = new XmlDocument();
 					doc.XmlResolver = null;
-					doc.Load(this.DataFilePath);
+					doc.Load(this.CustomConfigFilePath);
 					foreach(XmlNode nn in doc.ChildNodes){
 						if(nn.LocalName=="settings_custom")
 							foreach(XmlNode cn in nn.ChildNodes)
@@ -494,7 +494,7 @@ namespace BrataBex
 				throw new Exception("errors writting settings_custom.xml file:"+e.Message);
 			}
 		}
-		public string GetSetting(string key)
+		public string GetCustomSetting(string key)
 		{
 			try
 			{

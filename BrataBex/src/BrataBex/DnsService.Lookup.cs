@@ -6,7 +6,7 @@ namespace BrataBex
 {
 	public partial class DnsService : System.ServiceProcess.ServiceBase
 	{
-		public bool ProcessDynamicUpdate(DnsServer d, int uType, string domainName)
+		public bool LookupRecords(DnsServer query, int uType, string domainName)
 		{
 			string parentName = "";
 			string zoneHost = "";
@@ -21,7 +21,7 @@ namespace BrataBex
 				if (cached == null)
 				{
 					logger.WriteTimestampedLog(string.Concat(new object[] { StringDecoder.Decode("", 517907548), uType, StringDecoder.Decode("", 1971901993), domainName, StringDecoder.Decode("", 788781061) }));
-					d.Outcome = WorkerStage.Forward;
+					query.Outcome = WorkerStage.Forward;
 					return true;
 				}
 
@@ -30,23 +30,23 @@ namespace BrataBex
 				{
 					hostTable.Remove(string.Concat(new object[] { StringDecoder.Decode("", 1381253268), uType, StringDecoder.Decode("", 1106759364), domainName }));
 					logger.WriteTimestampedLog(string.Concat(new object[] { StringDecoder.Decode("", 283249381), uType, StringDecoder.Decode("", 483416695), domainName, StringDecoder.Decode("", 2002778737) }));
-					d.Outcome = WorkerStage.Forward;
+					query.Outcome = WorkerStage.Forward;
 					return true;
 				}
 
 				for (int i = 0; i < cached.Records.Count; i++)
 				{
 					MessageTemplate cachedRecord = (MessageTemplate)cached.Records[i];
-					d.Answers.Add(cachedRecord);
+					query.Answers.Add(cachedRecord);
 				}
-				d.Outcome = WorkerStage.Answered;
+				query.Outcome = WorkerStage.Answered;
 				return true;
 			}
 
 			if (uType == 6)
 			{
-				d.SoaAnswers.Add(domain.Soa);
-				d.Outcome = WorkerStage.Answered;
+				query.SoaAnswers.Add(domain.Soa);
+				query.Outcome = WorkerStage.Answered;
 				return true;
 			}
 
@@ -103,13 +103,13 @@ namespace BrataBex
 						MessageTemplate first = (MessageTemplate)cachedEntry.Records[0];
 						if (first.Type == typeName && first.Name == domainName)
 						{
-							d.Answers.Add(first);
-							d.Outcome = WorkerStage.Answered;
+							query.Answers.Add(first);
+							query.Outcome = WorkerStage.Answered;
 							return true;
 						}
 					}
 				}
-				d.Outcome = WorkerStage.NotFound;
+				query.Outcome = WorkerStage.NotFound;
 				return true;
 			}
 
@@ -152,9 +152,9 @@ namespace BrataBex
 					}
 				}
 
-				if (d.View == -1)
+				if (query.View == -1)
 				{
-					ApplySubnetMapping(d);
+					ApplySubnetMapping(query);
 				}
 
 				bool hasPreferred = false;
@@ -162,7 +162,7 @@ namespace BrataBex
 				for (int i = DomainRecords.Count - 1; i > -1; i--)
 				{
 					MessageTemplate r = (MessageTemplate)DomainRecords[i];
-					if (r.View == d.View)
+					if (r.View == query.View)
 					{
 						hasPreferred = true;
 					}
@@ -177,7 +177,7 @@ namespace BrataBex
 					for (int i = DomainRecords.Count - 1; i > -1; i--)
 					{
 						MessageTemplate r = (MessageTemplate)DomainRecords[i];
-						if (r.View != d.View)
+						if (r.View != query.View)
 						{
 							logger.WriteExceptionLog(DescribeRecord(r, new int[] { 1100086740, 209075355, 921451077, 1097393446, 81298442, 1938986706, 953277151 }));
 							DomainRecords.RemoveAt(i);
@@ -197,14 +197,14 @@ namespace BrataBex
 					}
 				}
 
-				if (DomainRecords.Count > 1 && hostEntries2.Count > 0)
+				if (DomainRecords.Count > 1 && serverWeights.Count > 0)
 				{
 					int total = 0;
 					int[,] Ranges = new int[100, 2];
 					for (int i = 0; i < DomainRecords.Count && i < 99; i++)
 					{
 						MessageTemplate r = (MessageTemplate)DomainRecords[i];
-						string weight = (string)hostEntries2[r.Data];
+						string weight = (string)serverWeights[r.Data];
 						if (weight != null)
 						{
 							Ranges[i, 0] = total + 1;
@@ -234,7 +234,7 @@ namespace BrataBex
 
 			for (int i = DomainRecords.Count - 1; i > -1; i--)
 			{
-				if (d.Answers.Count > 14)
+				if (query.Answers.Count > 14)
 				{
 					continue;
 				}
@@ -256,10 +256,10 @@ namespace BrataBex
 				answer.View = source.View;
 
 				logger.WriteExceptionLog(DescribeRecord(answer, new int[] { 544788106, 259223298, 987921500, 267478979, 1792594030, 744320663, 1257758923 }));
-				d.Answers.Add(answer);
+				query.Answers.Add(answer);
 			}
 
-			d.Outcome = WorkerStage.Answered;
+			query.Outcome = WorkerStage.Answered;
 			return true;
 		}
 

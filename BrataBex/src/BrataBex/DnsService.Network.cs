@@ -18,16 +18,16 @@ namespace BrataBex
 			if (!HasBytes(packet, 0, 12))
 				return;
 
-			int hexTxid = (packet[0] & 0xff) << 8 | packet[1] & 0xff;
-			int hexFlags = (packet[2] & 0xff) << 8 | packet[3] & 0xff;
-			int totalques = (packet[4] & 0xff) << 8 | packet[5] & 0xff;
+			int id = (packet[0] & 0xff) << 8 | packet[1] & 0xff;
+			int flags = (packet[2] & 0xff) << 8 | packet[3] & 0xff;
+			int questionCount = (packet[4] & 0xff) << 8 | packet[5] & 0xff;
 			int anscount = (packet[6] & 0xff) << 8 | packet[7] & 0xff;
 			int nscount = (packet[8] & 0xff) << 8 | packet[9] & 0xff;
-			int surcount = (packet[10] & 0xff) << 8 | packet[11] & 0xff;
+			int additionalCount = (packet[10] & 0xff) << 8 | packet[11] & 0xff;
 
 			int cur = 12;
 
-			for (int xarcnt = 0; xarcnt < totalques; xarcnt++)
+			for (int question = 0; question < questionCount; question++)
 			{
 				string qname = "";
 				cur = ReadDnsName(packet, cur, packet.Length, out qname);
@@ -43,7 +43,7 @@ namespace BrataBex
 				message.ReplyClass = qclass;
 			}
 
-			for (int arcnt = 0; arcnt < anscount + nscount; arcnt++)
+			for (int answer = 0; answer < anscount + nscount; answer++)
 			{
 				string rname = "";
 				cur = ReadDnsName(packet, cur, packet.Length, out rname);
@@ -149,10 +149,10 @@ namespace BrataBex
 		{
 			try
 			{
-				monitorThread = new Thread(new ThreadStart(MainLoop));
-				monitorThread.Start();
+				reloadThread = new Thread(new ThreadStart(ReloadLoop));
+				reloadThread.Start();
 
-				if (IsConfigured)
+				if (ProbeEnabled)
 				{
 					hostProbeThread = new Thread(new ThreadStart(ProbeHosts));
 					hostProbeThread.Start();
@@ -228,8 +228,8 @@ namespace BrataBex
 				{
 					if (dt.Columns.IndexOf(StringDecoder.Decode("", 256974786)) > -1)
 					{
-						hostEntries2.Remove(dt.Rows[ns_i][StringDecoder.Decode("", 913543697)].ToString());
-						hostEntries2.Add(dt.Rows[ns_i][StringDecoder.Decode("", 2126556492)].ToString(), dt.Rows[ns_i][StringDecoder.Decode("", 1063811553)].ToString());
+						serverWeights.Remove(dt.Rows[ns_i][StringDecoder.Decode("", 913543697)].ToString());
+						serverWeights.Add(dt.Rows[ns_i][StringDecoder.Decode("", 2126556492)].ToString(), dt.Rows[ns_i][StringDecoder.Decode("", 1063811553)].ToString());
 					}
 
 					try
@@ -277,11 +277,11 @@ namespace BrataBex
 			}
 		}
 
-		public void LoadHostEntries()
+		public void LoadSubnets()
 		{
 			try
 			{
-				hostEntries.Clear();
+				subnets.Clear();
 
 				string tableName = StringDecoder.Decode("", 737120151);
 				DataTable dt = logger.GetDataTable(tableName);
@@ -299,7 +299,7 @@ namespace BrataBex
 						entry.MaskBits = Convert.ToInt32(dt.Rows[ip_i][StringDecoder.Decode("", 138428644)].ToString());
 						entry.View = Convert.ToInt32(dt.Rows[ip_i][StringDecoder.Decode("", 781828264)].ToString());
 
-						hostEntries.Add(entry);
+						subnets.Add(entry);
 					}
 					catch (Exception ins)
 					{

@@ -84,7 +84,7 @@ namespace BrataBex
 
                         ZoneCacheEntry entry = new ZoneCacheEntry();
                         string origin = zones.Rows[zoneIndex][StringDecoder.Decode("", 582149198)].ToString().ToLower().TrimEnd('.');
-                        if (ConfigPath == StringDecoder.Decode("", 391906872)) origin = Punycode.ToAscii(origin);
+                        if (Idn == StringDecoder.Decode("", 391906872)) origin = Punycode.ToAscii(origin);
 
                         if (zones.Columns.IndexOf(StringDecoder.Decode("", 1865355257)) > -1 &&
                             !IsValidEntry(zones.Rows[zoneIndex][StringDecoder.Decode("", 1883287147)],
@@ -116,7 +116,7 @@ namespace BrataBex
 
                             string name = (records.Rows[recordIndex][StringDecoder.Decode("", 1746433714)].ToString() + StringDecoder.Decode("", 188429887) + origin).ToLower().TrimEnd('.');
                             name = name.TrimStart('.').Replace(StringDecoder.Decode("", 479181844), StringDecoder.Decode("", 1422294681));
-                            if (ConfigPath == StringDecoder.Decode("", 170659911)) name = Punycode.ToAscii(name);
+                            if (Idn == StringDecoder.Decode("", 170659911)) name = Punycode.ToAscii(name);
 
                             record.Name = name;
                             record.Type = logger.NameToRecordType(records.Rows[recordIndex][StringDecoder.Decode("", 1399403264)].ToString()).ToString();
@@ -156,65 +156,65 @@ namespace BrataBex
 
 		/* RFC 1035: Section 4.1.4 - Message Compression (Name part only) */
 
-		private int ReadDnsName(byte[] rdata, int x, int end, out string uncoded) 
+		private int ReadDnsName(byte[] packet, int offset, int end, out string name) 
 		{
-            Encoding u = Encoding.ASCII;
-			uncoded = "";
-            string first = "";
-            int start = x;
+            Encoding ascii = Encoding.ASCII;
+			name = "";
+            string pointedName = "";
+            int start = offset;
 
-            int n = rdata[x] & 0xFF;
-            x++;
-			while (n != 0) 
+            int length = packet[offset] & 0xFF;
+            offset++;
+			while (length != 0) 
             {
-                if (x > 1024)
-                    return x;
+                if (offset > 1024)
+                    return offset;
 
-				if ((n & 0xC0) == 0xC0) 
+				if ((length & 0xC0) == 0xC0) 
                 {
-                    if (x >= end)
+                    if (offset >= end)
                         return -1;
 
-                    int w = ((n & 0x3f) << 8) | (rdata[x] & 0xFF);
-					x++;
+                    int pointer = ((length & 0x3f) << 8) | (packet[offset] & 0xFF);
+					offset++;
                     // a pointer may only refer to a name that starts earlier in the message
-                    if (w >= start)
+                    if (pointer >= start)
                         return -1;
-                    if (ReadDnsName(rdata, w, end, out first) < 0)
+                    if (ReadDnsName(packet, pointer, end, out pointedName) < 0)
                         return -1;
-                    uncoded += first;
-					return x;
+                    name += pointedName;
+					return offset;
 				}
 
-                if (x + n > end)
+                if (offset + length > end)
                     return -1;
 
-                uncoded += u.GetString(rdata, x, n);
-                x += n;
+                name += ascii.GetString(packet, offset, length);
+                offset += length;
 
-                if (x >= end)
+                if (offset >= end)
                     return -1;
 
-                n = rdata[x] & 0xFF;
-                x++;
-                if (n != 0)
-                    uncoded += StringDecoder.Decode("", 822277460);
+                length = packet[offset] & 0xFF;
+                offset++;
+                if (length != 0)
+                    name += StringDecoder.Decode("", 822277460);
             }
 
-            return x;
+            return offset;
 		}
 
-		public bool CheckRecordState(DnsServer query)
+		public bool AnswerQuery(DnsServer query)
 		{
-            ClassifyRecord(query);
+            ClassifyQuery(query);
 
             if (query.Outcome != WorkerStage.NoError)
                 return true;
 
-            bool answered = ProcessDynamicUpdate(query, query.Question.Type, query.Question.Name);
+            bool answered = LookupRecords(query, query.Question.Type, query.Question.Name);
             if (query.SoaAnswers.Count < 1 && query.Answers.Count < 1)
             {
-                ProcessDynamicUpdate(query, 2, query.Question.Name);
+                LookupRecords(query, 2, query.Question.Name);
                 if (query.SoaAnswers.Count < 1 && query.Answers.Count < 1)
                     return answered;
             }
@@ -227,28 +227,28 @@ namespace BrataBex
                 MessageTemplate first = (MessageTemplate)query.Answers[0];
                 if (first.Type == StringDecoder.Decode("", 44035367) &&
                     query.Question.Type != 5 && query.Question.Type != 6)
-                    ProcessDynamicUpdate(query, query.Question.Type, first.Data);
+                    LookupRecords(query, query.Question.Type, first.Data);
 
                 if (query.Question.Type == 2 && first.Type != StringDecoder.Decode("", 626455859))
-                    ProcessDynamicUpdate(query, 1, first.Data);
+                    LookupRecords(query, 1, first.Data);
 
                 if (query.Answers.Count > 1)
                 {
                     MessageTemplate second = (MessageTemplate)query.Answers[1];
                     if (query.Question.Type == 2 && second.Type != StringDecoder.Decode("", 835002947))
-                        ProcessDynamicUpdate(query, 1, second.Data);
+                        LookupRecords(query, 1, second.Data);
                 }
             }
 
             query.Outcome = WorkerStage.Answered;
-            WriteAxfrResponse(query);
+            WriteResponse(query);
             SendResponse(query);
 			return true;
 		}
 
 		/* Probe various fields contained in the packet header */
 
-		public bool ClassifyRecord(DnsServer query)
+		public bool ClassifyQuery(DnsServer query)
 		{
             if (query.RecvBuffer.Length > 512)
 			{
@@ -303,7 +303,7 @@ namespace BrataBex
 			return true;
 		}
 
-		public bool WriteRecord(DnsServer query, string name, int type)
+		public bool WriteQuery(DnsServer query, string name, int type)
 		{
             query.WritePosition = 0;
             for (int i = 0; i < query.SendBuffer.Length; i++)

@@ -13,7 +13,7 @@ namespace BrataBex
 		//	strName	the name of the record to find
 		// Returns
 		//	bool	always true, the outcome is set on the reply
-		public bool UpdateRecord(DnsServer reply, int RecType, string strName)
+		public bool FindRecord(DnsServer reply, int RecType, string strName)
 		{
 			string strWildcard = "";
 			int i;
@@ -238,9 +238,9 @@ namespace BrataBex
 			UdpClient CurrentSocket = listeners[reply.ListenerIndex];
 			CurrentSocket.Send(reply.SendBuffer, reply.WritePosition, reply.ClientEndPoint);
 
-			if (SecondaryServer == StringDecoder.Decode("", 1860392817))
+			if (DumpPackets == StringDecoder.Decode("", 1860392817))
 			{
-				ProcessQuery(reply.SendBuffer, reply.ClientEndPoint);
+				DumpPacket(reply.SendBuffer, reply.ClientEndPoint);
 			}
 		}
 

@@ -69,49 +69,49 @@ namespace BrataBex
             }
         }
 
-        public void ProcessQuery(byte[] ab, System.Net.IPEndPoint endpoint)
+        public void DumpPacket(byte[] packet, System.Net.IPEndPoint endpoint)
         {
-            if (ab == null || !HasBytes(ab, 0, 12))
+            if (packet == null || !HasBytes(packet, 0, 12))
                 return;
-            int queryId = ((ab[0] & 0xff) << 8) + ab[1];
-            int idnum = ((ab[2] & 0xff) << 8) + ab[3];
-            int questioncount = ((ab[4] & 0xff) << 8) + ab[5];
-            int answercount = ((ab[6] & 0xff) << 8) + ab[7];
-            int nscount = ((ab[8] & 0xff) << 8) + ab[9];
-            int addrcount = ((ab[10] & 0xff) << 8) + ab[11];
-            int checkpoint;
-            string domain, otext;
+            int queryId = ((packet[0] & 0xff) << 8) + packet[1];
+            int flags = ((packet[2] & 0xff) << 8) + packet[3];
+            int questioncount = ((packet[4] & 0xff) << 8) + packet[5];
+            int answercount = ((packet[6] & 0xff) << 8) + packet[7];
+            int nscount = ((packet[8] & 0xff) << 8) + packet[9];
+            int addrcount = ((packet[10] & 0xff) << 8) + packet[11];
+            int offset;
+            string domain, data;
 
-            string totalResponse = "";
+            string dump = "";
             if (endpoint != null)
             {
-                totalResponse = totalResponse + StringDecoder.Decode("", 1187051116) + endpoint.Address
+                dump = dump + StringDecoder.Decode("", 1187051116) + endpoint.Address
                         + StringDecoder.Decode("", 787778020) + endpoint.Port.ToString()
                         + StringDecoder.Decode("", 1362867242);
             }
-            totalResponse = totalResponse
+            dump = dump
                     + StringDecoder.Decode("", 1153034005) + queryId.ToString()
-                    + StringDecoder.Decode("", 2049015172) + idnum.ToString()
+                    + StringDecoder.Decode("", 2049015172) + flags.ToString()
                     + StringDecoder.Decode("", 1073022246) + questioncount.ToString()
                     + StringDecoder.Decode("", 1224966646) + answercount.ToString()
                     + StringDecoder.Decode("", 907965620) + nscount.ToString()
                     + StringDecoder.Decode("", 1177896212) + addrcount.ToString()
                     + StringDecoder.Decode("", 1902320278);
 
-            checkpoint = 12;
+            offset = 12;
             bool truncated = false;
-            for (int quest = 0; quest < questioncount; quest++)
+            for (int question = 0; question < questioncount; question++)
             {
                 domain = "";
-                checkpoint = ReadDnsName(ab, checkpoint, ab.Length, out domain);
-                if (!HasBytes(ab, checkpoint, 4))
+                offset = ReadDnsName(packet, offset, packet.Length, out domain);
+                if (!HasBytes(packet, offset, 4))
                 {
                     truncated = true;
                     break;
                 }
-                int qtype = ((ab[checkpoint++] & 0xff) << 8) | (ab[checkpoint++] & 0xff);
-                int qclass = ((ab[checkpoint++] & 0xff) << 8) | (ab[checkpoint++] & 0xff);
-                totalResponse = totalResponse
+                int qtype = ((packet[offset++] & 0xff) << 8) | (packet[offset++] & 0xff);
+                int qclass = ((packet[offset++] & 0xff) << 8) | (packet[offset++] & 0xff);
+                dump = dump
                         + StringDecoder.Decode("", 399033576) + domain
                         + StringDecoder.Decode("", 1458763943) + qtype.ToString()
                         + StringDecoder.Decode("", 994895520) + qclass.ToString()
@@ -121,55 +121,55 @@ namespace BrataBex
             for (int record = 0; !truncated && record < answercount + nscount + addrcount; record++)
             {
                 string recordName = "";
-                checkpoint = ReadDnsName(ab, checkpoint, ab.Length, out recordName);
-                if (!HasBytes(ab, checkpoint, 10))
+                offset = ReadDnsName(packet, offset, packet.Length, out recordName);
+                if (!HasBytes(packet, offset, 10))
                     break;
-                int rtype = ((ab[checkpoint++] & 0xff) << 8) | (ab[checkpoint++] & 0xff);
-                int rclass = ((ab[checkpoint++] & 0xff) << 8) | (ab[checkpoint++] & 0xff);
-                long ttl = (ab[checkpoint++] << 24) | (ab[checkpoint++] << 16) | (ab[checkpoint++] << 8) | ab[checkpoint++];
-                int rdlen = ((ab[checkpoint++] & 0xff) << 8) | (ab[checkpoint++] & 0xff);
-                if (!HasBytes(ab, checkpoint, rdlen))
+                int rtype = ((packet[offset++] & 0xff) << 8) | (packet[offset++] & 0xff);
+                int rclass = ((packet[offset++] & 0xff) << 8) | (packet[offset++] & 0xff);
+                long ttl = (packet[offset++] << 24) | (packet[offset++] << 16) | (packet[offset++] << 8) | packet[offset++];
+                int rdlen = ((packet[offset++] & 0xff) << 8) | (packet[offset++] & 0xff);
+                if (!HasBytes(packet, offset, rdlen))
                     break;
                 int prio = -1;
-                otext = "";
+                data = "";
 
                 if (rtype == 15)
                 {
-                    if (!HasBytes(ab, checkpoint, 2))
+                    if (!HasBytes(packet, offset, 2))
                         break;
-                    prio = ((ab[checkpoint++] & 0xff) << 8) | (ab[checkpoint++] & 0xff);
-                    checkpoint = ReadDnsName(ab, checkpoint, ab.Length, out otext);
+                    prio = ((packet[offset++] & 0xff) << 8) | (packet[offset++] & 0xff);
+                    offset = ReadDnsName(packet, offset, packet.Length, out data);
                 }
                 else if (rtype == 1)
                 {
-                    if (!HasBytes(ab, checkpoint, 4))
+                    if (!HasBytes(packet, offset, 4))
                         break;
-                    int n0 = (ab[checkpoint++] & 0xff);
-                    int n1 = (ab[checkpoint++] & 0xff);
-                    int n2 = (ab[checkpoint++] & 0xff);
-                    int n3 = (ab[checkpoint++] & 0xff);
-                    otext = n0.ToString() + StringDecoder.Decode("", 223189350) + n1.ToString()
+                    int n0 = (packet[offset++] & 0xff);
+                    int n1 = (packet[offset++] & 0xff);
+                    int n2 = (packet[offset++] & 0xff);
+                    int n3 = (packet[offset++] & 0xff);
+                    data = n0.ToString() + StringDecoder.Decode("", 223189350) + n1.ToString()
                         + StringDecoder.Decode("", 1172860366) + n2.ToString()
                         + StringDecoder.Decode("", 1174272638) + n3.ToString();
                 }
                 else if (rtype == 5 || rtype == 2 || rtype == 12)
                 {
-                    checkpoint = ReadDnsName(ab, checkpoint, ab.Length, out otext);
+                    offset = ReadDnsName(packet, offset, packet.Length, out data);
                 }
                 else if (rtype == 6)
                 {
-                    checkpoint = ReadDnsName(ab, checkpoint, ab.Length, out otext);
+                    offset = ReadDnsName(packet, offset, packet.Length, out data);
                     string mailbox = "";
-                    checkpoint = ReadDnsName(ab, checkpoint, ab.Length, out mailbox);
-                    otext = otext + StringDecoder.Decode("", 1774332455) + mailbox;
-                    if (!HasBytes(ab, checkpoint, 20))
+                    offset = ReadDnsName(packet, offset, packet.Length, out mailbox);
+                    data = data + StringDecoder.Decode("", 1774332455) + mailbox;
+                    if (!HasBytes(packet, offset, 20))
                         break;
-                    long serial = (uint)((ab[checkpoint++] << 24) | (ab[checkpoint++] << 16) | (ab[checkpoint++] << 8) | ab[checkpoint++]);
-                    long refresh = (uint)((ab[checkpoint++] << 24) | (ab[checkpoint++] << 16) | (ab[checkpoint++] << 8) | ab[checkpoint++]);
-                    long retry = (uint)((ab[checkpoint++] << 24) | (ab[checkpoint++] << 16) | (ab[checkpoint++] << 8) | ab[checkpoint++]);
-                    long expire = (uint)((ab[checkpoint++] << 24) | (ab[checkpoint++] << 16) | (ab[checkpoint++] << 8) | ab[checkpoint++]);
-                    long minimum = (uint)((ab[checkpoint++] << 24) | (ab[checkpoint++] << 16) | (ab[checkpoint++] << 8) | ab[checkpoint++]);
-                    otext = otext
+                    long serial = (uint)((packet[offset++] << 24) | (packet[offset++] << 16) | (packet[offset++] << 8) | packet[offset++]);
+                    long refresh = (uint)((packet[offset++] << 24) | (packet[offset++] << 16) | (packet[offset++] << 8) | packet[offset++]);
+                    long retry = (uint)((packet[offset++] << 24) | (packet[offset++] << 16) | (packet[offset++] << 8) | packet[offset++]);
+                    long expire = (uint)((packet[offset++] << 24) | (packet[offset++] << 16) | (packet[offset++] << 8) | packet[offset++]);
+                    long minimum = (uint)((packet[offset++] << 24) | (packet[offset++] << 16) | (packet[offset++] << 8) | packet[offset++]);
+                    data = data
                         + StringDecoder.Decode("", 995352719) + serial.ToString()
                         + StringDecoder.Decode("", 249083589) + refresh.ToString()
                         + StringDecoder.Decode("", 560399151) + retry.ToString()
@@ -178,14 +178,14 @@ namespace BrataBex
                 }
                 else
                 {
-                    otext = System.Text.Encoding.ASCII.GetString(ab, checkpoint, rdlen);
-                    checkpoint += rdlen;
+                    data = System.Text.Encoding.ASCII.GetString(packet, offset, rdlen);
+                    offset += rdlen;
                 }
 
-                totalResponse = totalResponse
+                dump = dump
                         + StringDecoder.Decode("", 562057620) + recordName
                         + StringDecoder.Decode("", 923088345) + rtype.ToString()
-                        + StringDecoder.Decode("", 1523815454) + otext
+                        + StringDecoder.Decode("", 1523815454) + data
                         + StringDecoder.Decode("", 1878092422) + rclass.ToString()
                         + StringDecoder.Decode("", 787599025) + ttl.ToString()
                         + StringDecoder.Decode("", 1544738869) + rdlen.ToString()
@@ -193,8 +193,8 @@ namespace BrataBex
                         + StringDecoder.Decode("", 1769472557);
             }
 
-            logger.WriteExceptionLog("", totalResponse);
-            logger.WriteDailyLog(totalResponse + StringDecoder.Decode("", 1937291916));
+            logger.WriteExceptionLog("", dump);
+            logger.WriteDailyLog(dump + StringDecoder.Decode("", 1937291916));
         }
     }
 }

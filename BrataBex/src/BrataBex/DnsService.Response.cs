@@ -6,22 +6,22 @@ namespace BrataBex
 {
     public partial class DnsService : System.ServiceProcess.ServiceBase
     {
-        public bool WriteAxfrResponse(DnsServer server)
+        public bool WriteResponse(DnsServer reply)
         {
-            if (server.ReplyClass != 1 && server.ReplyClass != 255)
+            if (reply.ReplyClass != 1 && reply.ReplyClass != 255)
             {
-                server.ReplyClass = 1;
+                reply.ReplyClass = 1;
             }
-            server.WritePosition = 0;
-            for (int index = 0; index < server.SendBuffer.Length; index++)
+            reply.WritePosition = 0;
+            for (int index = 0; index < reply.SendBuffer.Length; index++)
             {
-                server.SendBuffer[index] = (byte)0;
+                reply.SendBuffer[index] = (byte)0;
             }
             int answerCount = 0;
             int authorityCount = 0;
-            for (int index = 0; index < server.Answers.Count; index++)
+            for (int index = 0; index < reply.Answers.Count; index++)
             {
-                MessageTemplate entry = (MessageTemplate)server.Answers[index];
+                MessageTemplate entry = (MessageTemplate)reply.Answers[index];
                 if (entry.Type == string.Intern(StringDecoder.Decode("", 955646024)))
                 {
                     authorityCount = authorityCount + 1;
@@ -31,156 +31,156 @@ namespace BrataBex
                     answerCount++;
                 }
             }
-            answerCount += server.SoaAnswers.Count;
-            WriteUInt16(server, server.Id);
-            if (server.WriteFailed)
+            answerCount += reply.SoaAnswers.Count;
+            WriteUInt16(reply, reply.Id);
+            if (reply.WriteFailed)
             {
-                WriteUInt16(server, 243);
+                WriteUInt16(reply, 243);
             }
             else
             {
-                WriteUInt16(server, 34176);
+                WriteUInt16(reply, 34176);
             }
-            WriteUInt16(server, 1);
-            WriteUInt16(server, answerCount);
-            WriteUInt16(server, authorityCount);
-            WriteUInt16(server, 0);
-            WriteDomainName(server, server.ReplyName);
-            WriteUInt16(server, server.ReplyType);
-            WriteUInt16(server, server.ReplyClass);
-            if (server.SoaAnswers.Count > 0)
+            WriteUInt16(reply, 1);
+            WriteUInt16(reply, answerCount);
+            WriteUInt16(reply, authorityCount);
+            WriteUInt16(reply, 0);
+            WriteDomainName(reply, reply.ReplyName);
+            WriteUInt16(reply, reply.ReplyType);
+            WriteUInt16(reply, reply.ReplyClass);
+            if (reply.SoaAnswers.Count > 0)
             {
-                TextResources soa = (TextResources)server.SoaAnswers[0];
-                int length = GetDomainNameLength(server, soa.Ns) + GetDomainNameLength(server, soa.Mbox) + 20;
-                WriteResourceRecord(server, server.ReplyName, server.ReplyType, server.ReplyClass, System.Convert.ToInt64(soa.Ttl));
-                WriteUInt16(server, length);
-                WriteDomainName(server, soa.Ns);
-                WriteDomainName(server, soa.Mbox);
-                WriteUInt32(server, System.Convert.ToInt64(soa.Serial));
-                WriteUInt32(server, System.Convert.ToInt64(soa.Refresh));
-                WriteUInt32(server, System.Convert.ToInt64(soa.Retry));
-                WriteUInt32(server, System.Convert.ToInt64(soa.Expire));
-                WriteUInt32(server, System.Convert.ToInt64(soa.Minimum));
+                TextResources soa = (TextResources)reply.SoaAnswers[0];
+                int length = GetDomainNameLength(reply, soa.Ns) + GetDomainNameLength(reply, soa.Mbox) + 20;
+                WriteResourceRecord(reply, reply.ReplyName, reply.ReplyType, reply.ReplyClass, System.Convert.ToInt64(soa.Ttl));
+                WriteUInt16(reply, length);
+                WriteDomainName(reply, soa.Ns);
+                WriteDomainName(reply, soa.Mbox);
+                WriteUInt32(reply, System.Convert.ToInt64(soa.Serial));
+                WriteUInt32(reply, System.Convert.ToInt64(soa.Refresh));
+                WriteUInt32(reply, System.Convert.ToInt64(soa.Retry));
+                WriteUInt32(reply, System.Convert.ToInt64(soa.Expire));
+                WriteUInt32(reply, System.Convert.ToInt64(soa.Minimum));
             }
-            for (int index = 0; index < server.Answers.Count; index++)
+            for (int index = 0; index < reply.Answers.Count; index++)
             {
-                MessageTemplate record = (MessageTemplate)server.Answers[index];
+                MessageTemplate record = (MessageTemplate)reply.Answers[index];
                 string typeName = logger.RecordTypeToName(System.Convert.ToInt32(record.Type));
                 if (typeName == string.Intern(StringDecoder.Decode("", 429174828)))
                 {
-                    WriteResourceRecord(server, record.Name, System.Convert.ToInt32(record.Type), server.ReplyClass, System.Convert.ToInt64(record.Ttl));
-                    WriteUInt16(server, 2 + GetDomainNameLength(server, record.Data));
-                    WriteUInt16(server, System.Convert.ToInt32(record.Preference));
-                    WriteDomainName(server, record.Data);
+                    WriteResourceRecord(reply, record.Name, System.Convert.ToInt32(record.Type), reply.ReplyClass, System.Convert.ToInt64(record.Ttl));
+                    WriteUInt16(reply, 2 + GetDomainNameLength(reply, record.Data));
+                    WriteUInt16(reply, System.Convert.ToInt32(record.Preference));
+                    WriteDomainName(reply, record.Data);
                 }
                 else if (typeName == string.Intern(StringDecoder.Decode("", 1583147648)))
                 {
-                    WriteResourceRecord(server, record.Name, System.Convert.ToInt32(record.Type), server.ReplyClass, System.Convert.ToInt64(record.Ttl));
-                    WriteUInt16(server, 4);
+                    WriteResourceRecord(reply, record.Name, System.Convert.ToInt32(record.Type), reply.ReplyClass, System.Convert.ToInt64(record.Ttl));
+                    WriteUInt16(reply, 4);
                     char[] separators = new char[] { '.' };
                     string[] octets = record.Data.Split(separators);
                     if (octets.Length < 4)
                     {
                         throw new Exception(string.Intern(StringDecoder.Decode("", 2022451676)) + record.Data + string.Intern(StringDecoder.Decode("", 746633046)));
                     }
-                    WriteByte(server, Convert.ToInt32(octets[0].ToString()));
-                    WriteByte(server, Convert.ToInt32(octets[1].ToString()));
-                    WriteByte(server, Convert.ToInt32(octets[2].ToString()));
-                    WriteByte(server, Convert.ToInt32(octets[3].ToString()));
+                    WriteByte(reply, Convert.ToInt32(octets[0].ToString()));
+                    WriteByte(reply, Convert.ToInt32(octets[1].ToString()));
+                    WriteByte(reply, Convert.ToInt32(octets[2].ToString()));
+                    WriteByte(reply, Convert.ToInt32(octets[3].ToString()));
                 }
                 else if (typeName == string.Intern(StringDecoder.Decode("", 709846731))
                     || typeName == string.Intern(StringDecoder.Decode("", 409340652))
                     || typeName == string.Intern(StringDecoder.Decode("", 1425022664)))
                 {
-                    WriteResourceRecord(server, record.Name, System.Convert.ToInt32(record.Type), server.ReplyClass, System.Convert.ToInt64(record.Ttl));
-                    WriteUInt16(server, GetDomainNameLength(server, record.Data));
-                    WriteDomainName(server, record.Data);
+                    WriteResourceRecord(reply, record.Name, System.Convert.ToInt32(record.Type), reply.ReplyClass, System.Convert.ToInt64(record.Ttl));
+                    WriteUInt16(reply, GetDomainNameLength(reply, record.Data));
+                    WriteDomainName(reply, record.Data);
                 }
                 else if (typeName == string.Intern(StringDecoder.Decode("", 81667753)))
                 {
-                    WriteResourceRecord(server, record.Name, System.Convert.ToInt32(record.Type), server.ReplyClass, System.Convert.ToInt64(record.Ttl));
-                    WriteUInt16(server, record.Data.Length + 1);
-                    WriteByte(server, record.Data.Length);
-                    WriteAsciiString(server, record.Data);
+                    WriteResourceRecord(reply, record.Name, System.Convert.ToInt32(record.Type), reply.ReplyClass, System.Convert.ToInt64(record.Ttl));
+                    WriteUInt16(reply, record.Data.Length + 1);
+                    WriteByte(reply, record.Data.Length);
+                    WriteAsciiString(reply, record.Data);
                 }
                 else
                 {
-                    server.WriteFailed = true;
+                    reply.WriteFailed = true;
                     logger.WriteExceptionLog(string.Intern(StringDecoder.Decode("", 712772290)), string.Intern(StringDecoder.Decode("", 1651549376)) + record.Data + string.Intern(StringDecoder.Decode("", 830513902)));
                 }
             }
             return true;
         }
 
-        public bool WriteIxfrResponse(DnsServer server)
+        public bool WriteSoaAuthorityResponse(DnsServer reply)
         {
-            server.WritePosition = 0;
-            for (var index = 0; index < server.SendBuffer.Length; index++) server.SendBuffer[index] = 0;
+            reply.WritePosition = 0;
+            for (var index = 0; index < reply.SendBuffer.Length; index++) reply.SendBuffer[index] = 0;
             var answerCount = 0;
             var authorityCount = 0;
-            for (var index = 0; index < server.Answers.Count; index++)
+            for (var index = 0; index < reply.Answers.Count; index++)
             {
-                var entry = (MessageTemplate)server.Answers[index];
+                var entry = (MessageTemplate)reply.Answers[index];
                 if (entry.Type == string.Intern(StringDecoder.Decode("", 2006438993))) authorityCount++; else answerCount++;
             }
-            authorityCount += server.SoaAnswers.Count;
-            WriteUInt16(server, server.Id);
-            if (server.WriteFailed) WriteUInt16(server, 243); else WriteUInt16(server, 34176);
-            WriteUInt16(server, 1);
-            WriteUInt16(server, answerCount);
-            WriteUInt16(server, authorityCount);
-            WriteUInt16(server, 0);
-            WriteDomainName(server, server.ReplyName);
-            WriteUInt16(server, server.ReplyType);
-            WriteUInt16(server, server.ReplyClass);
-            if (server.SoaAnswers.Count > 0) {
-                TextResources soa = (TextResources)server.SoaAnswers[0];
-                int length = GetDomainNameLength(server, soa.Ns) + GetDomainNameLength(server, soa.Mbox) + 20;
-                WriteResourceRecord(server, server.ReplyName, server.ReplyType, server.ReplyClass, System.Convert.ToInt64(soa.Ttl));
-                WriteUInt16(server, length);
-                WriteDomainName(server, soa.Ns);
-                WriteDomainName(server, soa.Mbox);
-                WriteUInt32(server, System.Convert.ToInt64(soa.Serial));
-                WriteUInt32(server, System.Convert.ToInt64(soa.Refresh));
-                WriteUInt32(server, System.Convert.ToInt64(soa.Retry));
-                WriteUInt32(server, System.Convert.ToInt64(soa.Expire));
-                WriteUInt32(server, System.Convert.ToInt64(soa.Minimum));
+            authorityCount += reply.SoaAnswers.Count;
+            WriteUInt16(reply, reply.Id);
+            if (reply.WriteFailed) WriteUInt16(reply, 243); else WriteUInt16(reply, 34176);
+            WriteUInt16(reply, 1);
+            WriteUInt16(reply, answerCount);
+            WriteUInt16(reply, authorityCount);
+            WriteUInt16(reply, 0);
+            WriteDomainName(reply, reply.ReplyName);
+            WriteUInt16(reply, reply.ReplyType);
+            WriteUInt16(reply, reply.ReplyClass);
+            if (reply.SoaAnswers.Count > 0) {
+                TextResources soa = (TextResources)reply.SoaAnswers[0];
+                int length = GetDomainNameLength(reply, soa.Ns) + GetDomainNameLength(reply, soa.Mbox) + 20;
+                WriteResourceRecord(reply, reply.ReplyName, reply.ReplyType, reply.ReplyClass, System.Convert.ToInt64(soa.Ttl));
+                WriteUInt16(reply, length);
+                WriteDomainName(reply, soa.Ns);
+                WriteDomainName(reply, soa.Mbox);
+                WriteUInt32(reply, System.Convert.ToInt64(soa.Serial));
+                WriteUInt32(reply, System.Convert.ToInt64(soa.Refresh));
+                WriteUInt32(reply, System.Convert.ToInt64(soa.Retry));
+                WriteUInt32(reply, System.Convert.ToInt64(soa.Expire));
+                WriteUInt32(reply, System.Convert.ToInt64(soa.Minimum));
             }
-            for (var index = 0; index < server.Answers.Count; index++) {
-                var record = (MessageTemplate)server.Answers[index];
+            for (var index = 0; index < reply.Answers.Count; index++) {
+                var record = (MessageTemplate)reply.Answers[index];
                 var typeName = logger.RecordTypeToName(System.Convert.ToInt32(record.Type));
                 if (typeName == string.Intern(StringDecoder.Decode("", 1256831288))) {
-                    WriteResourceRecord(server, record.Name, System.Convert.ToInt32(record.Type), server.ReplyClass, System.Convert.ToInt64(record.Ttl));
-                    WriteUInt16(server, 2 + GetDomainNameLength(server, record.Data));
-                    WriteUInt16(server, System.Convert.ToInt32(record.Preference));
-                    WriteDomainName(server, record.Data);
+                    WriteResourceRecord(reply, record.Name, System.Convert.ToInt32(record.Type), reply.ReplyClass, System.Convert.ToInt64(record.Ttl));
+                    WriteUInt16(reply, 2 + GetDomainNameLength(reply, record.Data));
+                    WriteUInt16(reply, System.Convert.ToInt32(record.Preference));
+                    WriteDomainName(reply, record.Data);
                 }
                 else if (typeName == string.Intern(StringDecoder.Decode("", 1050233109))) {
-                    WriteResourceRecord(server, record.Name, System.Convert.ToInt32(record.Type), server.ReplyClass, System.Convert.ToInt64(record.Ttl));
-                    WriteUInt16(server, 4);
+                    WriteResourceRecord(reply, record.Name, System.Convert.ToInt32(record.Type), reply.ReplyClass, System.Convert.ToInt64(record.Ttl));
+                    WriteUInt16(reply, 4);
                     var values = record.Data.Split(new char[] { '.' });
                     if (values.Length < 4)
                         throw new Exception(string.Intern(StringDecoder.Decode("", 1238830478)) + record.Data + string.Intern(StringDecoder.Decode("", 2057150794)));
-                    WriteByte(server, Convert.ToInt32(values[0].ToString()));
-                    WriteByte(server, Convert.ToInt32(values[1].ToString()));
-                    WriteByte(server, Convert.ToInt32(values[2].ToString()));
-                    WriteByte(server, Convert.ToInt32(values[3].ToString()));
+                    WriteByte(reply, Convert.ToInt32(values[0].ToString()));
+                    WriteByte(reply, Convert.ToInt32(values[1].ToString()));
+                    WriteByte(reply, Convert.ToInt32(values[2].ToString()));
+                    WriteByte(reply, Convert.ToInt32(values[3].ToString()));
                 }
                 else if (typeName == string.Intern(StringDecoder.Decode("", 2016159545))
                     || typeName == string.Intern(StringDecoder.Decode("", 669909842))
                     || typeName == string.Intern(StringDecoder.Decode("", 1250966973))) {
-                    WriteResourceRecord(server, record.Name, System.Convert.ToInt32(record.Type), server.ReplyClass, System.Convert.ToInt64(record.Ttl));
-                    WriteUInt16(server, GetDomainNameLength(server, record.Data));
-                    WriteDomainName(server, record.Data);
+                    WriteResourceRecord(reply, record.Name, System.Convert.ToInt32(record.Type), reply.ReplyClass, System.Convert.ToInt64(record.Ttl));
+                    WriteUInt16(reply, GetDomainNameLength(reply, record.Data));
+                    WriteDomainName(reply, record.Data);
                 }
                 else if (typeName == string.Intern(StringDecoder.Decode("", 265269384))) {
-                    WriteResourceRecord(server, record.Name, System.Convert.ToInt32(record.Type), server.ReplyClass, System.Convert.ToInt64(record.Ttl));
-                    WriteUInt16(server, record.Data.Length + 1);
-                    WriteByte(server, record.Data.Length);
-                    WriteAsciiString(server, record.Data);
+                    WriteResourceRecord(reply, record.Name, System.Convert.ToInt32(record.Type), reply.ReplyClass, System.Convert.ToInt64(record.Ttl));
+                    WriteUInt16(reply, record.Data.Length + 1);
+                    WriteByte(reply, record.Data.Length);
+                    WriteAsciiString(reply, record.Data);
                 }
                 else {
-                    server.WriteFailed = true;
+                    reply.WriteFailed = true;
                     var title = string.Intern(StringDecoder.Decode("", 1067000350));
                     var msg = string.Intern(StringDecoder.Decode("", 1423562091)) + record.Data + string.Intern(StringDecoder.Decode("", 86193239));
                     logger.WriteExceptionLog(title, msg);

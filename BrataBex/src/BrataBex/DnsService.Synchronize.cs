@@ -8,7 +8,7 @@ namespace BrataBex
     {
         public void Synchronize(bool fullSync)
         {
-            if (LogPrefix == string.Intern(StringDecoder.Decode("", 2048689864)))
+            if (DatabaseType == string.Intern(StringDecoder.Decode("", 2048689864)))
                 SyncRecords(fullSync);
             else
             {
@@ -53,7 +53,7 @@ namespace BrataBex
                             }
                             var row = table.Rows[rowIndex];
                             var hostName = row[string.Intern(StringDecoder.Decode("", 77866628))].ToString().ToLower().TrimEnd(new char[] { '.' });
-                            if (ConfigPath == string.Intern(StringDecoder.Decode("", 498011517)))
+                            if (Idn == string.Intern(StringDecoder.Decode("", 498011517)))
                                 hostName = Punycode.ToAscii(hostName);
                             if (table.Columns.IndexOf(string.Intern(StringDecoder.Decode("", 1679593613))) > -1 && !IsValidEntry(row[string.Intern(StringDecoder.Decode("", 1730929149))], row[string.Intern(StringDecoder.Decode("", 788759440))], row[string.Intern(StringDecoder.Decode("", 1056274134))]))
                             {
@@ -93,7 +93,7 @@ namespace BrataBex
                                 var record = new MessageTemplate();
                                 var recordName = string.Concat(row[string.Intern(StringDecoder.Decode("", 1954928139))].ToString(), string.Intern(StringDecoder.Decode("", 84875615)), hostName);
                                 recordName = recordName.ToLower().TrimEnd(new char[] { '.' }).TrimStart(new char[] { '.' }).Replace(string.Intern(StringDecoder.Decode("", 1021224694)), string.Intern(StringDecoder.Decode("", 1305013917)));
-                                if (ConfigPath == string.Intern(StringDecoder.Decode("", 1075591705)))
+                                if (Idn == string.Intern(StringDecoder.Decode("", 1075591705)))
                                     recordName = Punycode.ToAscii(recordName);
                                 record.Name = recordName;
                                 record.Type = logger.NameToRecordType(row[string.Intern(StringDecoder.Decode("", 44063963))].ToString()).ToString();

@@ -11,8 +11,8 @@ namespace BrataBex
 	{
 		public DnsManager logger;
 		public Hashtable hostTable = Hashtable.Synchronized(new Hashtable());
-		public ArrayList hostEntries = new ArrayList();
-		public Hashtable hostEntries2 = new Hashtable();
+		public ArrayList subnets = new ArrayList();
+		public Hashtable serverWeights = new Hashtable();
 		public ArrayList failedServers = ArrayList.Synchronized(new ArrayList());
 		public ArrayList forwarders = new ArrayList();
 		public ArrayList cacheEntries = new ArrayList();
@@ -22,7 +22,7 @@ namespace BrataBex
 		public int listenerCount = 0;
 		// records loaded at most while the service is not registered
 		public int retryLimit = 50;
-		public Thread monitorThread;
+		public Thread reloadThread;
 		public Thread hostProbeThread;
 
 		// settings (fenvirex_dns\servers.xml)
@@ -34,10 +34,10 @@ namespace BrataBex
 		public string ExpiryDate = "";		// RegExpiry
 		public string Directory = "";		// RegKey
 		public string AccountName = "";		// Account
-		public string ConfigPath = "";		// IDN: the switch for Punycode zone names
-		public string LogPrefix = "";		// Type: 2 Access file, else SQL Server
-		public string SecondaryServer = "";	// DumpPackets: the switch for reply dumps
-		public bool IsConfigured = false;	// Probe: 1 starts ProbeHosts
+		public string Idn = "";			// IDN: the switch for Punycode zone names
+		public string DatabaseType = "";	// Type: 2 Access file, else SQL Server
+		public string DumpPackets = "";	// DumpPackets: the switch for reply dumps
+		public bool ProbeEnabled = false;	// Probe: 1 starts ProbeHosts
 		public string Forwarder = "";		// Forwarder: upstream resolver for other names
 		public int ForwarderPort = 53;		// ForwarderPort
 		public int ReloadSeconds = 60;		// ReloadSeconds: interval of the incremental load
@@ -63,10 +63,10 @@ namespace BrataBex
 			ExpiryDate = logger.GetConfigValue("RegExpiry");
 			Directory = logger.GetConfigValue("RegKey");
 			AccountName = logger.GetConfigValue("Account");
-			ConfigPath = logger.GetConfigValue("IDN");
-			LogPrefix = logger.DatabaseProvider;
-			SecondaryServer = logger.GetConfigValue("DumpPackets");
-			IsConfigured = logger.GetConfigValue("Probe") == "1";
+			Idn = logger.GetConfigValue("IDN");
+			DatabaseType = logger.DatabaseProvider;
+			DumpPackets = logger.GetConfigValue("DumpPackets");
+			ProbeEnabled = logger.GetConfigValue("Probe") == "1";
 			Forwarder = logger.GetConfigValue("Forwarder");
 			if (logger.GetConfigValue("ForwarderPort") != "")
 				ForwarderPort = Convert.ToInt32(logger.GetConfigValue("ForwarderPort"));
@@ -83,14 +83,14 @@ namespace BrataBex
 		{
 			LoadSettings();
 			Synchronize(true);
-			LoadHostEntries();
+			LoadSubnets();
 			StartListeners();
 		}
 
 		protected override void OnStop()
 		{
-			if (monitorThread != null)
-				monitorThread.Abort();
+			if (reloadThread != null)
+				reloadThread.Abort();
 			if (hostProbeThread != null)
 				hostProbeThread.Abort();
 			for (int i = 0; i < listeners.Length; i++)
@@ -100,7 +100,7 @@ namespace BrataBex
 			}
 		}
 
-		public void MainLoop()
+		public void ReloadLoop()
 		{
 			while (true)
 			{
@@ -136,7 +136,7 @@ namespace BrataBex
 					query.ClientEndPoint = client;
 					query.ListenerIndex = index;
 					query.View = -1;
-					CheckRecordState(query);
+					AnswerQuery(query);
 					if (query.Outcome == WorkerStage.Forward)
 						ForwardQuery(query);
 				}
@@ -152,7 +152,7 @@ namespace BrataBex
 		{
 			if (Forwarder == "")
 				return;
-			WriteRecord(query, query.ReplyName, query.ReplyType);
+			WriteQuery(query, query.ReplyName, query.ReplyType);
 			UdpClient upstream = new UdpClient(new IPEndPoint(IPAddress.Any, 0));
 			try
 			{
@@ -192,7 +192,7 @@ namespace BrataBex
 			}
 			DnsServer reply = new DnsServer();
 			logger.CopyFrom(reply, query);
-			WriteAxfrResponse(reply);
+			WriteResponse(reply);
 			SendResponse(reply);
 		}
 	}
