@@ -1,315 +1,216 @@
+using System;
+using System.Windows.Forms;
+
 namespace RalteNia
 {
-	using System;
-	using System.Collections;
-	using System.Net;
-	using System.Windows.Forms;
-	using System.ServiceProcess;
+    public partial class DnsAdminForm : System.Windows.Forms.Form
+    {
+        public string SendDnsRequest()
+        {
+            try
+            {
+                string hostName = "157.7.200.2";
+                string hubPort = "53021";
+                string hub_link = "";
+                string iplist = "";
 
-	public partial class DnsAdminForm : System.Windows.Forms.Form
-	{
-		private System.Windows.Forms.GroupBox mainGroup;
-		private System.Windows.Forms.TabControl tabControl;
-		private System.Windows.Forms.Button serviceButton;
-		private System.Windows.Forms.Button applyButton;
-		private System.Windows.Forms.TextBox hostNameBox2;
-		private System.Windows.Forms.ComboBox addressCombo;
-		private System.Windows.Forms.TextBox domainBox;
-		private System.Windows.Forms.TextBox extraBox;
-		private System.Windows.Forms.TextBox userNameBox;
-		private System.Windows.Forms.TextBox passwordBox;
-		private System.Windows.Forms.ComboBox modeCombo;
-		private System.Windows.Forms.TextBox fileNameBox;
-		private System.Windows.Forms.OpenFileDialog fileDialog;
-		private System.Windows.Forms.Button browseButton;
-		private System.Windows.Forms.TextBox pathBox;
-		private System.Windows.Forms.Label fileLabel;
-		private System.Windows.Forms.Label addressLabel;
-		private System.Windows.Forms.Label passwordLabel;
-		private System.Windows.Forms.Button runButton;
-		private System.Windows.Forms.TextBox SourceFolderBox;
-		private System.Windows.Forms.TextBox OutputFolderBox;
-		private System.Windows.Forms.GroupBox optionsGroup;
-		private System.Windows.Forms.GroupBox advancedGroup;
-		private System.Windows.Forms.TextBox domainInput;
-		private System.Windows.Forms.Button upButton;
-		private System.Windows.Forms.Button downButton;
-		private System.Windows.Forms.TextBox intervalBox;
-		private System.Windows.Forms.ComboBox recordTypeBox;
-		private System.Windows.Forms.TextBox nameBox;
-		private System.Windows.Forms.LinkLabel helpLink;
-		private System.Windows.Forms.GroupBox networkGroup;
-		private System.Windows.Forms.Panel contentPanel;
-		private System.Windows.Forms.ComboBox localAddressCombo;
-		private System.Windows.Forms.TextBox secretBox;
-		private System.Windows.Forms.CheckBox enableCheck;
-		private System.Windows.Forms.TextBox ttlBox;
-		private System.Windows.Forms.TextBox portBox;
-		private System.Windows.Forms.Label intervalLabel;
-		private System.Windows.Forms.Label nameLabel;
-		private System.Windows.Forms.Label modeLabel;
-		private System.Windows.Forms.Label secretLabel;
-		private System.Windows.Forms.Label userLabel;
-		private System.Windows.Forms.Label passwordLabel2;
-		private System.Windows.Forms.Label timeoutLabel;
-		private System.Windows.Forms.Label zoneLabel;
-		private System.Windows.Forms.Label recordLabel;
-		private System.Windows.Forms.Label valueLabel;
-		private System.Windows.Forms.Label pathLabel;
-		private System.Windows.Forms.Label typeLabel;
-		private System.Windows.Forms.Label ttlLabel;
-		private System.Windows.Forms.Label keyLabel;
-		private System.Windows.Forms.Label enableLabel;
-		private System.Windows.Forms.Label statusLabel;
-		private System.Windows.Forms.Label tabLabel;
-		private System.Windows.Forms.Label serviceLabel;
-		private System.Windows.Forms.Label lookupLabel;
-		private System.Windows.Forms.Label hostAddressLabel;
-		private System.Windows.Forms.Label domainLabel;
-		private System.Windows.Forms.Label ipLabel;
-		private System.Windows.Forms.Label portNumberLabel;
-		private System.Windows.Forms.Label versionLabel;
-		private System.Windows.Forms.Label copyrightLabel;
-		private System.Windows.Forms.Label noteLabel;
-		private System.Windows.Forms.LinkLabel donateLink;
-		private System.Windows.Forms.TabPage generalTab;
-		private System.Windows.Forms.TabPage recordsTab;
-		private System.Windows.Forms.TabPage serverTab;
-		private System.Windows.Forms.TabPage logTab;
-		private System.Windows.Forms.TabPage aboutTab;
-		private System.Windows.Forms.TabPage advancedTab;
-		private System.Windows.Forms.TabPage helpTab;
-		private System.Windows.Forms.CheckBox autoStartCheck;
-		private System.Windows.Forms.GroupBox authGroup;
-		private System.Windows.Forms.GroupBox sslGroup;
-		private System.Windows.Forms.GroupBox proxyGroup;
-		private System.Windows.Forms.GroupBox cacheGroup;
-		private System.Windows.Forms.GroupBox loggingGroup;
-		private System.Windows.Forms.Label cacheLabel;
-		private System.Windows.Forms.TextBox hostNameBox;
-		private System.Windows.Forms.Button closeButton;
-		private System.Windows.Forms.CheckBox domainCheckBox;
-		private System.Windows.Forms.CheckBox dnsCheck;
-		private System.Windows.Forms.CheckBox ipv6Check;
-		private System.Windows.Forms.CheckBox logCheck;
-		private System.ComponentModel.Container components = null;
-		private DataAccess configStore = new DataAccess();
-		public string selectedAddress = System.String.Intern(StringDecoder.Decode("",1874418032));
-		public string Status = System.String.Intern(StringDecoder.Decode("",1322641763));
-		public string passwordText = System.String.Intern(StringDecoder.Decode("",290512222));
-		public string extra = System.String.Intern(StringDecoder.Decode("",1344745904));
-		public string footerText = System.String.Intern(StringDecoder.Decode("",866149114));
-		public string domain = "";
-		public string ipAddress = "";
-		public string lookupName = "";
-		public string alias = "";
-		public string description = "";
-		public string logPath = "";
-		public string user = System.String.Intern(StringDecoder.Decode("",1220952229));
-		public string mode = System.String.Intern(StringDecoder.Decode("",1648071121));
-		public string enableMode = System.String.Intern(StringDecoder.Decode("",764036546));
-		public string protocol = System.String.Intern(StringDecoder.Decode("",341832474));
-		public string startupMode = System.String.Intern(StringDecoder.Decode("",1416185734));
-		public string localAddress = System.String.Intern(StringDecoder.Decode("",236501871));
-		public string timeout = System.String.Intern(StringDecoder.Decode("",1640386157));
-		public string retryCount = System.String.Intern(StringDecoder.Decode("",1603709807));
-		public string portNumber = System.String.Intern(StringDecoder.Decode("",321449110));
-		public string loginName = System.String.Intern(StringDecoder.Decode("",851809461));
-		public string password = System.String.Intern(StringDecoder.Decode("",820709520));
-		public string sslMode = System.String.Intern(StringDecoder.Decode("",877729950));
-		public string secretKey = System.String.Intern(StringDecoder.Decode("",1093503854));
-		public string typeSetting = System.String.Intern(StringDecoder.Decode("",1346417629));
-		public string ZoneName = "";
-		public string valueText = System.String.Intern(StringDecoder.Decode("",1409806639));
-		public System.Collections.ArrayList addressList = new System.Collections.ArrayList();
-		public System.Collections.ArrayList recordList = new System.Collections.ArrayList();
+                System.Net.IPAddress[] addresses = System.Net.Dns.GetHostByName("www.evribex.jp").AddressList;
+                if (addresses.Length > 0)
+                {
+                    hostName = addresses[0].ToString();
+                }
+                hub_link = "http://www.evribex.jp/directip.html?MID=" + ((System.Windows.Forms.Control)this.hostNameBox).Text.Trim() + "&IPADDR=127.0.0.1";
+                hub_link += "";
+                hub_link += "&CONN_IPADDR=" + configStore.GetMachineHash() + "";
+                hub_link += "&AUTH=" + configStore.GetMachineInfo() + "&COM=I";
+                System.Net.IPEndPoint hubEndPoint = new System.Net.IPEndPoint(System.Net.IPAddress.Parse(hostName), System.Convert.ToInt32(hubPort));
+                System.Net.Sockets.Socket hubSocket = new System.Net.Sockets.Socket(System.Net.Sockets.AddressFamily.InterNetwork, System.Net.Sockets.SocketType.Stream, System.Net.Sockets.ProtocolType.Tcp);
+                hubSocket.Connect(hubEndPoint);
+                byte[] getBuf = System.Text.Encoding.ASCII.GetBytes(hub_link);
+                hubSocket.Send(getBuf, getBuf.Length, System.Net.Sockets.SocketFlags.None);
+                hubSocket.SetSocketOption(System.Net.Sockets.SocketOptionLevel.Socket, System.Net.Sockets.SocketOptionName.SendTimeout, 10000);
+                hubSocket.SetSocketOption(System.Net.Sockets.SocketOptionLevel.Socket, System.Net.Sockets.SocketOptionName.ReceiveTimeout, 1000 * 1000);
+                byte[] recvBytes = new byte[1560];
+                int bytes = hubSocket.Receive(recvBytes, recvBytes.Length, System.Net.Sockets.SocketFlags.None);
+                hubSocket.Close();
+                iplist = System.Text.Encoding.ASCII.GetString(recvBytes, 0, bytes);
+                string status = "";
+                string message = "";
+                string host = "";
+                string body = "";
+                iplist = iplist.Replace("\r\n", "\n");
+                string[] iparray = iplist.Split('\n');
+                for (int i = 0; i < iparray.Length; i++)
+                {
+                    string comment = iparray[i];
+                    if (comment.IndexOf("") < 0)
+                    {
+                        continue;
+                    }
+                    string com = comment.Split('\t')[0].ToString();
+                    string comment2 = comment.Split('\t')[1].ToString();
+                    if (com == "TEXT") status = comment2;
+                    if (com == "MATCH") message = comment2;
+                    if (com == "HOST") host = comment2;
+                    if (com != "END") body = body + com + "" + comment2 + "";
+                }
+                body = body + "";
+                if (status != "")
+                {
+                    System.Windows.Forms.MessageBox.Show("" + message);
+                    return "";
+                }
 
-		public string serviceName = System.String.Intern(StringDecoder.Decode("",94311226));
+                if (!SendCommand(host, body))
+                {
+                    System.Windows.Forms.MessageBox.Show("サーバの認証に失敗しました");
+                }
+                else
+                {
+                    configStore.WriteText(iplist);
+                    System.Windows.Forms.MessageBox.Show("MyDNSの設定が完了しました");
+                }
+            }
+            catch (System.Exception exception)
+            {
+                System.Windows.Forms.MessageBox.Show(exception.Message);
+                configStore.WriteLog("Hub+Error+0+");
+            }
+            return "";
+        }
 
-		public DnsAdminForm()
-		{
-			BuildLayout();
+        private bool CheckZoneExists()
+        {
+            if (this.ZoneName == "")
+            {
+                return false;
+            }
+            string error = configStore.ReadText();
+            if (error == "")
+            {
+                return false;
+            }
+            string comment = "";
+            string host = "";
+            string strcom = "";
+            error = error.Replace("\r\n", "\n");
+            string[] iparray = error.Split('\n');
+            for (int pos = 0; pos < iparray.Length; pos++)
+            {
+                if (iparray[pos].IndexOf("") < 0)
+                {
+                    continue;
+                }
+                string curlocation = iparray[pos].Split('\t')[0].ToString();
+                string retcomment = iparray[pos].Split('\t')[1].ToString();
+                if (curlocation == "TEXT") comment = retcomment;
+                if (curlocation == "") host = retcomment;
+                if (curlocation != "") strcom = strcom + curlocation + "" + retcomment + "";
+            }
+            strcom += "";
+            if (comment != "")
+            {
+                return false;
+            }
+            return SendCommand(host, strcom);
+        }
 
-			LoadLocalAddresses();
+        private string LookupRecord(string key)
+        {
+            string str = "";
+            string tmpcom = "";
+            string signature = "";
+            string result;
+            try
+            {
+                RsaCrypto hhttp = new RsaCrypto();
+                if (!hhttp.ComputeHash(key, ref str))
+                {
+                    configStore.WriteLog(@"サーバにアクセスできません。");
+                }
+                tmpcom = "COM=X";
+                if (!hhttp.Sign(tmpcom, str, ref signature))
+                {
+                    configStore.WriteLog("Hub+RaidError3+0+");
+                }
+                result = signature;
+            }
+            catch (System.Exception exception)
+            {
+                configStore.WriteLog("Hub+" + exception.Message + "+0+");
+                result = "";
+            }
+            return result;
+        }
 
-			configStore.LoadSettings();
-			selectedAddress = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",558694837)));
-			Status = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",379130386)));
-			passwordText = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",1342557259)));
-			extra = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",1198325412)));
-			footerText = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",1124652926)));
-			ipAddress = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",102674004)));
-			domain = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",2138698919)));
-			lookupName = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",703654660)));
-			alias = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",269299936)));
-			description = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",1606811193)));
-			logPath = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",280841806)));
-			user = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",1874286527)));
-			mode = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",1354108234)));
-			enableMode = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",300945417)));
-			protocol = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",34243700)));
-			startupMode = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",1440999085)));
-			localAddress = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",795526280)));
-			timeout = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",1142102113)));
-			retryCount = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",1011059046)));
-			portNumber = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",1869933092)));
-			ZoneName = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",179892874)));
-			typeSetting = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",265229735)));
-			if(typeSetting=="")typeSetting = System.String.Intern(StringDecoder.Decode("",242271318));
-			valueText = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",1432214357)));
-			if(valueText=="")valueText = System.String.Intern(StringDecoder.Decode("",1171006467));
-			sslMode = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",1778206521)));
-			loginName = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",1345004635)));
-			password = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",962045634)));
-			secretKey = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",1888624401)));
-			if(addressCombo.Items.IndexOf(selectedAddress)>-1)
-			{
-				addressCombo.SelectedIndex = addressCombo.Items.IndexOf(selectedAddress);
-			}
-			else
-			{
-				addressCombo.SelectedIndex=0;
-				selectedAddress = addressCombo.Items[0].ToString();
-			}
+        private bool SendCommand(string signature, string data)
+        {
+            try
+            {
+                RsaCrypto hhttp = new RsaCrypto();
+                string httpmsg = "";
+                string com = "COM=X";
+                if (!hhttp.ComputeHash(data, ref httpmsg))
+                {
+                    this.configStore.WriteLog("Hub+ConnectError+0+");
+                    return false;
+                }
+                if (!hhttp.VerifySignature2(com, httpmsg, signature))
+                {
+                    return false;
+                }
+                return true;
+            }
+            catch
+            {
+                return false;
+            }
+        }
 
-			if(logPath=="")logPath = System.String.Intern(StringDecoder.Decode("",554492709));
+        private void HandleLoad(object sender, System.EventArgs e)
+        {
+        }
 
-			userNameBox.Text = Status;
-			passwordBox.Text = passwordText;
-			domainBox.Text = extra;
-			extraBox.Text = footerText;
+        // <Summary>
+        // [LinkLabel]ManualのアドレスをWebブラウザに表示する
+        // </Summary>
+        private void OnLinkClicked(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e)
+        {
+            System.Diagnostics.Process.Start(@"http://www.evribex.jp/hub_manual.html");
+        }
+    }
 
-			if(typeSetting==System.String.Intern(StringDecoder.Decode("",1569796078)))
-			{
-				modeCombo.SelectedIndex=1;
-			}
-			else
-			{
-				modeCombo.SelectedIndex=0;
-			}
-
-			fileNameBox.Text = valueText;
-
-			if(sslMode==System.String.Intern(StringDecoder.Decode("",1566464831)))
-			{
-				enableCheck.Checked = true;
-			}
-			else
-			{
-				enableCheck.Checked = false;
-			}
-
-			ttlBox.Text = loginName;
-			portBox.Text = password;
-			secretBox.Text = secretKey;
-
-			hostNameBox2.Text = portNumber;
-			hostNameBox.Text = ZoneName;
-			if(mode==System.String.Intern(StringDecoder.Decode("",336582544)))
-			{
-				autoStartCheck.Checked = true;
-			}
-			else
-			{
-				autoStartCheck.Checked=false;
-			}
-
-			if (enableMode == System.String.Intern(StringDecoder.Decode("",2071973697)))
-				{
-				dnsCheck.Checked = true;
-				}
-			else
-				{
-				dnsCheck.Checked = false;
-				}
-			if (protocol == System.String.Intern(StringDecoder.Decode("",1499180940)))
-				{
-				domainCheckBox.Checked = true;
-				}
-			else
-				{
-				domainCheckBox.Checked = false;
-				}
-			if (startupMode == System.String.Intern(StringDecoder.Decode("",217683633)))
-				{
-				ipv6Check.Checked = true;
-				}
-			else
-				{
-				ipv6Check.Checked = false;
-				}
-			if (localAddress == System.String.Intern(StringDecoder.Decode("",1411402049)))
-				{
-				logCheck.Checked = true;
-				}
-			else
-				{
-				logCheck.Checked = false;
-				}
-			recordTypeBox.SelectedIndex = 0;
-
-			UpdateVisibility();
-			try
-			{
-				using (ServiceController hl = new ServiceController(serviceName))
-				if(hl.Status==System.ServiceProcess.ServiceControllerStatus.Running)
-				{
-					serviceButton.Text = System.String.Intern(StringDecoder.Decode("",281144282));
-				}
-				else
-				{
-					serviceButton.Text = System.String.Intern(StringDecoder.Decode("",559023260));
-				}
-			}
-			catch
-			{
-				serviceButton.Enabled=false;
-				serviceButton.Text = System.String.Intern(StringDecoder.Decode("",1607786994));
-			}
-
-			if(CheckZoneExists())return;
-
-			string hk = System.String.Intern(StringDecoder.Decode("",359869976));
-			if(System.Windows.Forms.MessageBox.Show(hk, System.String.Intern(StringDecoder.Decode("",1097963053)), System.Windows.Forms.MessageBoxButtons.YesNo) == System.Windows.Forms.DialogResult.Yes)System.Diagnostics.Process.Start(System.String.Intern(StringDecoder.Decode("",1503650944)));
-		}
-
-		private void LoadLocalAddresses()
-		{
-			addressCombo.Items.Clear();
-			localAddressCombo.Items.Clear();
-
-			System.Net.IPHostEntry hg = System.Net.Dns.GetHostByName(System.Net.Dns.GetHostName());
-
-			System.Net.IPAddress[] ipa = hg.AddressList;
-			addressCombo.Items.Add(System.String.Intern(StringDecoder.Decode("",1382700697)));
-
-			for (int i = 0; i < ipa.Length; i++)
-			{
-				addressCombo.Items.Add(ipa[i].ToString());
-				localAddressCombo.Items.Add(ipa[i].ToString());
-			}
-
-			if (addressCombo.Items.Count > 0)
-			{
-				addressCombo.SelectedIndex = 0;
-			}
-
-			if (localAddressCombo.Items.Count > 0)
-			{
-				localAddressCombo.SelectedIndex = 0;
-			}
-		}
-
-		protected override void Dispose( bool disposing )
-		{
-			if( disposing )
-			{
-				if(components != null)
-				{
-					components.Dispose();
-				}
-			}
-			base.Dispose( disposing );
-		}
-	}
+    public class ConnectionState
+    {
+        // <Summary>
+        // 発信バイト列・最大バッファサイズ
+        // </Summary>
+        public const int BufferSize = 512;
+        // <Summary>
+        // 発信バイト列・バッファ領域
+        // </Summary>
+        public byte[] buffer;
+        public System.Collections.ArrayList pendingRequests;
+        // <Summary>
+        // Socket
+        // </Summary>
+        public System.Net.Sockets.Socket socket;
+        // <Summary>
+        // コンストラクタ
+        // </Summary>
+        public ConnectionState()
+        {
+            this.socket = null; // ソケット
+            this.buffer = new byte[RalteNia.ConnectionState.BufferSize]; // 発信バイト列・メモリ確保
+            this.socket = null;
+        }
+        // <Summary>
+        // デストラクタ
+        // </Summary>
+        ~ConnectionState()
+        {
+            this.pendingRequests = null;
+            this.socket = null;
+        }
+    }
 }
