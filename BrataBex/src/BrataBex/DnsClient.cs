@@ -181,7 +181,7 @@ namespace BrataBex
                 ReceiveState state = new ReceiveState();
                 state.socket = icmpSocket;
 
-                EndPoint receiveFrom= (EndPoint)new IPEndPoint(IPAddress.Any, 0);
+                EndPoint receiveFrom= new IPEndPoint(IPAddress.Any, 0);
                 // Communicate with the socket
                 icmpSocket.BeginReceiveFrom( state.buffer, 0, ReceiveState.BufferSize,
                     SocketFlags.None, ref receiveFrom,
@@ -211,8 +211,7 @@ namespace BrataBex
                 Socket handler = state.socket;
 
                 // Complete the BeginReceiveFrom() asynchronous operation
-                IPEndPoint iep= new IPEndPoint(IPAddress.Any,0);
-                EndPoint receiveFrom= (EndPoint)iep;
+                EndPoint receiveFrom= new IPEndPoint(IPAddress.Any,0);
                 int iRx = handler.EndReceiveFrom( ar, ref receiveFrom );
 
                 if (ParseResponse (state.buffer, iRx) == true)

@@ -450,8 +450,8 @@ namespace BrataBex
 							{
 								if(cn.LocalName=="settings"){
 									foreach(XmlNode dn in cn){
-										ConfigKeys.Add(((XmlNode)dn.Attributes["name"]).Value.ToString());
-										ConfigValues.Add(((XmlNode)dn.Attributes["value"]).Value.ToString());
+										ConfigKeys.Add(dn.Attributes["name"].Value);
+										ConfigValues.Add(dn.Attributes["value"].Value);
 									}
 								}
 							}
@@ -481,8 +481,8 @@ namespace BrataBex
 							{
 								if(cn.LocalName=="settings_custom"){
 									foreach(XmlNode dn in cn){
-										customSettings.Remove(((XmlNode)dn.Attributes["ip"]).Value.ToString());
-										customSettings.Add(((XmlNode)dn.Attributes["ip"]).Value.ToString(),((XmlNode)dn.Attributes["port"]).Value.ToString());
+										customSettings.Remove(dn.Attributes["ip"].Value);
+										customSettings.Add(dn.Attributes["ip"].Value,dn.Attributes["port"].Value);
 									}
 								}
 							}
@@ -530,7 +530,7 @@ namespace BrataBex
 			foreach(string se in this.ConfigKeys)
 			{
 				XmlElement name = xmldoc.CreateElement("binok");
-				name.SetAttribute("name", (string)se);
+				name.SetAttribute("name", se);
 				name.SetAttribute("value", ConfigValues[this.ConfigKeys.IndexOf(se)].ToString());
 				names.AppendChild(name);
 			}

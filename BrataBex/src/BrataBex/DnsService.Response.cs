@@ -15,14 +15,14 @@ namespace BrataBex
             reply.WritePosition = 0;
             for (int index = 0; index < reply.SendBuffer.Length; index++)
             {
-                reply.SendBuffer[index] = (byte)0;
+                reply.SendBuffer[index] = 0;
             }
             int answerCount = 0;
             int authorityCount = 0;
             for (int index = 0; index < reply.Answers.Count; index++)
             {
                 MessageTemplate entry = (MessageTemplate)reply.Answers[index];
-                if (entry.Type == string.Intern(StringDecoder.Decode("", 955646024)))
+                if (entry.Type == StringDecoder.Decode("", 955646024))
                 {
                     authorityCount = authorityCount + 1;
                 }
@@ -66,14 +66,14 @@ namespace BrataBex
             {
                 MessageTemplate record = (MessageTemplate)reply.Answers[index];
                 string typeName = logger.RecordTypeToName(System.Convert.ToInt32(record.Type));
-                if (typeName == string.Intern(StringDecoder.Decode("", 429174828)))
+                if (typeName == StringDecoder.Decode("", 429174828))
                 {
                     WriteResourceRecord(reply, record.Name, System.Convert.ToInt32(record.Type), reply.ReplyClass, System.Convert.ToInt64(record.Ttl));
                     WriteUInt16(reply, 2 + GetDomainNameLength(reply, record.Data));
                     WriteUInt16(reply, System.Convert.ToInt32(record.Preference));
                     WriteDomainName(reply, record.Data);
                 }
-                else if (typeName == string.Intern(StringDecoder.Decode("", 1583147648)))
+                else if (typeName == StringDecoder.Decode("", 1583147648))
                 {
                     WriteResourceRecord(reply, record.Name, System.Convert.ToInt32(record.Type), reply.ReplyClass, System.Convert.ToInt64(record.Ttl));
                     WriteUInt16(reply, 4);
@@ -81,22 +81,22 @@ namespace BrataBex
                     string[] octets = record.Data.Split(separators);
                     if (octets.Length < 4)
                     {
-                        throw new Exception(string.Intern(StringDecoder.Decode("", 2022451676)) + record.Data + string.Intern(StringDecoder.Decode("", 746633046)));
+                        throw new Exception(StringDecoder.Decode("", 2022451676) + record.Data + StringDecoder.Decode("", 746633046));
                     }
                     WriteByte(reply, Convert.ToInt32(octets[0].ToString()));
                     WriteByte(reply, Convert.ToInt32(octets[1].ToString()));
                     WriteByte(reply, Convert.ToInt32(octets[2].ToString()));
                     WriteByte(reply, Convert.ToInt32(octets[3].ToString()));
                 }
-                else if (typeName == string.Intern(StringDecoder.Decode("", 709846731))
-                    || typeName == string.Intern(StringDecoder.Decode("", 409340652))
-                    || typeName == string.Intern(StringDecoder.Decode("", 1425022664)))
+                else if (typeName == StringDecoder.Decode("", 709846731)
+                    || typeName == StringDecoder.Decode("", 409340652)
+                    || typeName == StringDecoder.Decode("", 1425022664))
                 {
                     WriteResourceRecord(reply, record.Name, System.Convert.ToInt32(record.Type), reply.ReplyClass, System.Convert.ToInt64(record.Ttl));
                     WriteUInt16(reply, GetDomainNameLength(reply, record.Data));
                     WriteDomainName(reply, record.Data);
                 }
-                else if (typeName == string.Intern(StringDecoder.Decode("", 81667753)))
+                else if (typeName == StringDecoder.Decode("", 81667753))
                 {
                     WriteResourceRecord(reply, record.Name, System.Convert.ToInt32(record.Type), reply.ReplyClass, System.Convert.ToInt64(record.Ttl));
                     WriteUInt16(reply, record.Data.Length + 1);
@@ -106,7 +106,7 @@ namespace BrataBex
                 else
                 {
                     reply.WriteFailed = true;
-                    logger.WriteExceptionLog(string.Intern(StringDecoder.Decode("", 712772290)), string.Intern(StringDecoder.Decode("", 1651549376)) + record.Data + string.Intern(StringDecoder.Decode("", 830513902)));
+                    logger.WriteExceptionLog(StringDecoder.Decode("", 712772290), StringDecoder.Decode("", 1651549376) + record.Data + StringDecoder.Decode("", 830513902));
                 }
             }
             return true;
@@ -121,7 +121,7 @@ namespace BrataBex
             for (var index = 0; index < reply.Answers.Count; index++)
             {
                 var entry = (MessageTemplate)reply.Answers[index];
-                if (entry.Type == string.Intern(StringDecoder.Decode("", 2006438993))) authorityCount++; else answerCount++;
+                if (entry.Type == StringDecoder.Decode("", 2006438993)) authorityCount++; else answerCount++;
             }
             authorityCount += reply.SoaAnswers.Count;
             WriteUInt16(reply, reply.Id);
@@ -149,31 +149,31 @@ namespace BrataBex
             for (var index = 0; index < reply.Answers.Count; index++) {
                 var record = (MessageTemplate)reply.Answers[index];
                 var typeName = logger.RecordTypeToName(System.Convert.ToInt32(record.Type));
-                if (typeName == string.Intern(StringDecoder.Decode("", 1256831288))) {
+                if (typeName == StringDecoder.Decode("", 1256831288)) {
                     WriteResourceRecord(reply, record.Name, System.Convert.ToInt32(record.Type), reply.ReplyClass, System.Convert.ToInt64(record.Ttl));
                     WriteUInt16(reply, 2 + GetDomainNameLength(reply, record.Data));
                     WriteUInt16(reply, System.Convert.ToInt32(record.Preference));
                     WriteDomainName(reply, record.Data);
                 }
-                else if (typeName == string.Intern(StringDecoder.Decode("", 1050233109))) {
+                else if (typeName == StringDecoder.Decode("", 1050233109)) {
                     WriteResourceRecord(reply, record.Name, System.Convert.ToInt32(record.Type), reply.ReplyClass, System.Convert.ToInt64(record.Ttl));
                     WriteUInt16(reply, 4);
                     var values = record.Data.Split(new char[] { '.' });
                     if (values.Length < 4)
-                        throw new Exception(string.Intern(StringDecoder.Decode("", 1238830478)) + record.Data + string.Intern(StringDecoder.Decode("", 2057150794)));
+                        throw new Exception(StringDecoder.Decode("", 1238830478) + record.Data + StringDecoder.Decode("", 2057150794));
                     WriteByte(reply, Convert.ToInt32(values[0].ToString()));
                     WriteByte(reply, Convert.ToInt32(values[1].ToString()));
                     WriteByte(reply, Convert.ToInt32(values[2].ToString()));
                     WriteByte(reply, Convert.ToInt32(values[3].ToString()));
                 }
-                else if (typeName == string.Intern(StringDecoder.Decode("", 2016159545))
-                    || typeName == string.Intern(StringDecoder.Decode("", 669909842))
-                    || typeName == string.Intern(StringDecoder.Decode("", 1250966973))) {
+                else if (typeName == StringDecoder.Decode("", 2016159545)
+                    || typeName == StringDecoder.Decode("", 669909842)
+                    || typeName == StringDecoder.Decode("", 1250966973)) {
                     WriteResourceRecord(reply, record.Name, System.Convert.ToInt32(record.Type), reply.ReplyClass, System.Convert.ToInt64(record.Ttl));
                     WriteUInt16(reply, GetDomainNameLength(reply, record.Data));
                     WriteDomainName(reply, record.Data);
                 }
-                else if (typeName == string.Intern(StringDecoder.Decode("", 265269384))) {
+                else if (typeName == StringDecoder.Decode("", 265269384)) {
                     WriteResourceRecord(reply, record.Name, System.Convert.ToInt32(record.Type), reply.ReplyClass, System.Convert.ToInt64(record.Ttl));
                     WriteUInt16(reply, record.Data.Length + 1);
                     WriteByte(reply, record.Data.Length);
@@ -181,9 +181,7 @@ namespace BrataBex
                 }
                 else {
                     reply.WriteFailed = true;
-                    var title = string.Intern(StringDecoder.Decode("", 1067000350));
-                    var msg = string.Intern(StringDecoder.Decode("", 1423562091)) + record.Data + string.Intern(StringDecoder.Decode("", 86193239));
-                    logger.WriteExceptionLog(title, msg);
+                    logger.WriteExceptionLog(StringDecoder.Decode("", 1067000350), StringDecoder.Decode("", 1423562091) + record.Data + StringDecoder.Decode("", 86193239));
                 }
             }
             return true;
@@ -192,7 +190,7 @@ namespace BrataBex
         public int FindNameIndex(System.Collections.ArrayList names, string name) {
             var low = 0;
             var high = names.Count - 1;
-            var prefix = name + string.Intern(StringDecoder.Decode("", 182440127));
+            var prefix = name + StringDecoder.Decode("", 182440127);
             if (high < 0) return -1;
             var middle = (low + high) / 2;
             while (true) {
@@ -217,10 +215,10 @@ namespace BrataBex
             ZoneCacheEntry zone = (ZoneCacheEntry)hostTable[name];
             if (zone != null)
             {
-                logger.WriteTimestampedLog(string.Intern(StringDecoder.Decode("", 1018152865)) + name + string.Intern(StringDecoder.Decode("", 918132915)));
+                logger.WriteTimestampedLog(StringDecoder.Decode("", 1018152865) + name + StringDecoder.Decode("", 918132915));
                 return zone;
             }
-            logger.WriteTimestampedLog(string.Intern(StringDecoder.Decode("", 141437032)) + name + string.Intern(StringDecoder.Decode("", 118164088)));
+            logger.WriteTimestampedLog(StringDecoder.Decode("", 141437032) + name + StringDecoder.Decode("", 118164088));
             if (name.IndexOf('.') > -1)
             {
                 return FindZone(name.Substring(name.IndexOf('.') + 1));

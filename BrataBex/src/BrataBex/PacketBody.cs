@@ -80,8 +80,7 @@ namespace BrataBex
 		public void ReadFrom(BinaryReader binReader)
         {
             MessageType = binReader.ReadByte();
-            byte codeByte = binReader.ReadByte();
-            Code = codeByte;
+            Code = binReader.ReadByte();
             Checksum = binReader.ReadUInt16();
             Identifier = binReader.ReadUInt16();
             SequenceNumber = binReader.ReadUInt16();

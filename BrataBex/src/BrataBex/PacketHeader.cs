@@ -83,20 +83,16 @@ namespace BrataBex
             set{destinationAddress= value;}
         }
 		
-        public static string FormatAddress(ulong rd)
+        public static string FormatAddress(ulong address)
         {
-            byte left= (byte) rd;
-            ulong old= rd;
-            int remaining= 8;
+            byte first= (byte) address;
 
             const string  format= "{0}.{1}.{2}.{3}";
-            byte second= (byte)(old >> remaining);
-            byte third= (byte)(rd >> 16);
-            byte fourth= (byte)(rd >> 24);
+            byte second= (byte)(address >> 8);
+            byte third= (byte)(address >> 16);
+            byte fourth= (byte)(address >> 24);
 
-            object[] obj= { left, second, third, fourth }; 
-
-            return string.Format(format,obj);
+            return string.Format(format, first, second, third, fourth);
 
         }
 		#endregion
@@ -123,11 +119,9 @@ namespace BrataBex
 
         public void ReadFrom(BinaryReader binReader)
         {
-            byte first = binReader.ReadByte();
-            VersionLength = first;
+            VersionLength = binReader.ReadByte();
             TypeOfService = binReader.ReadByte();
-            short length = binReader.ReadInt16();
-            TotalLength = length;
+            TotalLength = binReader.ReadInt16();
             Identification = binReader.ReadInt16();
             FragmentOffset = binReader.ReadInt16();
             TimeToLive = binReader.ReadByte();

@@ -44,7 +44,7 @@ namespace BrataBex
                 string decoded;
 
                 if (rawname)
-                    decoded = string.Intern("xn--") + Punycode.Encode(value);
+                    decoded = "xn--" + Punycode.Encode(value);
                 else
                     decoded = value;
 
@@ -54,7 +54,7 @@ namespace BrataBex
                     continue;
                 }
 
-                result = result + string.Intern(".") + decoded;
+                result = result + "." + decoded;
             }
 
             return (result);
@@ -75,7 +75,7 @@ namespace BrataBex
 
             while (delta > ((Base - MinThreshold) * MaxThreshold) / 2)
             {
-                delta /= 35;
+                delta /= Base - MinThreshold;
                 k += Base;
             }
             return (k + (Base - MinThreshold + 1) * delta / (delta + SkewBias));
@@ -92,7 +92,7 @@ namespace BrataBex
             if (d >= MaxThreshold) // 26 to 35 are the digits 0-9
             {
                 if (d >= Base)
-                    throw new Exception(string.Intern("BAD INPUT"));
+                    throw new Exception("BAD INPUT");
 
                 return d + 48 - 26; // convert into 0-9
             }
@@ -109,7 +109,7 @@ namespace BrataBex
             if ((uint)(cp - 97) < 26)
                 return (cp - 97); // convert a-z into digit
 
-            throw new Exception(string.Intern("BAD INPUT"));
+            throw new Exception("BAD INPUT");
         }
 
         /**
@@ -160,7 +160,7 @@ namespace BrataBex
                 }
 
                 if (m1 - n > (int.MaxValue - delta) / (h + 1))
-                    throw new Exception(string.Intern("OVERFLOW")); // overflow
+                    throw new Exception("OVERFLOW"); // overflow
 
                 delta += (m1 - n) * (h + 1);
                 n = m1;
@@ -176,7 +176,7 @@ namespace BrataBex
                     {
                         delta++;
                         if (delta == 0)
-                            throw new Exception(string.Intern("OVERFLOW"));
+                            throw new Exception("OVERFLOW");
                     }
 
                     if (c == n)
@@ -247,7 +247,7 @@ namespace BrataBex
                 {
                     char c = input[q];
                     if (!IsBasic(c))
-                        throw new Exception(string.Intern("BAD INPUT"));
+                        throw new Exception("BAD INPUT");
 
                     output.Append(c);
                 }
@@ -262,12 +262,12 @@ namespace BrataBex
                 for (w = 1, k = Base; ; k += Base)
                 {
                     if (pos == input.Length)
-                        throw new Exception(string.Intern("BAD DATA"));
+                        throw new Exception("BAD DATA");
 
                     digit = DecodeDigit(input[pos++]);
 
                     if (digit > (int.MaxValue - i) / w)
-                        throw new Exception(string.Intern("OVERFLOW"));
+                        throw new Exception("OVERFLOW");
 
                     i += digit * w;
 
@@ -286,14 +286,12 @@ namespace BrataBex
 
                 bias = Adapt(i - oldi, output.Length + 1, oldi == 0);
                 if (i / (output.Length + 1) > int.MaxValue - n)
-                    throw new Exception(string.Intern("OVERFLOW"));
+                    throw new Exception("OVERFLOW");
 
                 n += i / (output.Length + 1);
                 i %= (output.Length + 1);
 
-                char[] cn = new char[1];
-                cn[0] = (char)n;
-                output.Insert(i, cn);
+                output.Insert(i, (char)n);
 
                 ++i;
             }
