@@ -64,7 +64,7 @@ public class AdminTests : IDisposable
                 foreach (int mode in new[] { 1, 0 })
                 {
                     combo.SelectedIndex = mode;
-                    Assert.Equal(mode == 1, Get<TextBox>(f, "domainBox").Visible && Get<TextBox>(f, "passwordBox").Visible && Get<Label>(f, "addressLabel").Visible);
+                    Assert.Equal(mode == 1, Get<TextBox>(f, "serverBox").Visible && Get<TextBox>(f, "passwordBox").Visible && Get<Label>(f, "serverLabel").Visible);
                     Assert.Equal(mode == 0, Get<TextBox>(f, "fileNameBox").Visible && Get<Button>(f, "browseButton").Visible);
                 }
             }
@@ -85,7 +85,7 @@ public class AdminTests : IDisposable
             {
                 using (var f = new DnsAdminForm())
                 {
-                    Get<TextBox>(f, "domainInput").Text = dir;
+                    Get<TextBox>(f, "exportFolderBox").Text = dir;
                     Click(f, "ExportRecords");
                 }
             });
@@ -145,13 +145,13 @@ public class AdminTests : IDisposable
                 using (var f = new DnsAdminForm())
                 {
                     f.Show();
-                    var result = Get<TextBox>(f, "nameBox");
+                    var result = Get<TextBox>(f, "queryResultBox");
                     var ui = Thread.CurrentThread;
                     bool elsewhere = false;
                     result.TextChanged += (s, e) => elsewhere |= Thread.CurrentThread != ui;
                     foreach (string[] t in new[] { new[] { "www.example.com", "A", "www.example.com A 127.0.0.12" }, new[] { "example.com", "MX", "example.com MX mail.example.com" } })
                     {
-                        Get<TextBox>(f, "intervalBox").Text = t[0];
+                        Get<TextBox>(f, "queryNameBox").Text = t[0];
                         Get<ComboBox>(f, "recordTypeBox").SelectedItem = t[1];
                         Get<ComboBox>(f, "localAddressCombo").Text = "127.0.0.153";
                         Click(f, "SendQueryClick");
@@ -181,12 +181,12 @@ public class AdminTests : IDisposable
         using (var p = Process.Start(new ProcessStartInfo("mono", hub) { UseShellExecute = false, RedirectStandardOutput = true }))
         {
             p.StandardOutput.ReadLine();
-            Ui(() => { using (var f = new DnsAdminForm()) Click(f, "OnRefreshClick"); });
+            Ui(() => { using (var f = new DnsAdminForm()) Click(f, "OnRegisterClick"); });
             p.Kill();
             p.WaitForExit();
         }
         Assert.Contains(boxes, b => b.StartsWith("Registration refused"));
-        Ui(() => { using (var f = new DnsAdminForm()) Click(f, "OnRefreshClick"); });
+        Ui(() => { using (var f = new DnsAdminForm()) Click(f, "OnRegisterClick"); });
         Assert.Contains(boxes, b => b.Contains("refused") && !b.StartsWith("Registration"));
     }
 }

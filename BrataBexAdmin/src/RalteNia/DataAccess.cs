@@ -33,7 +33,7 @@ namespace RalteNia
 
         public String DatabaseType = "";
 
-        Hashtable htTemp = new Hashtable();  //存储从表里面读取出来的网站的配置信息
+        Hashtable profileSettings = new Hashtable();  //存储从表里面读取出来的网站的配置信息
 
         public DataAccess()
         {
@@ -139,7 +139,7 @@ namespace RalteNia
         /// </summary>
         /// <param name="number"></param>
         /// <returns></returns>
-        public string MapCodeToMessage(int number)
+        public string RecordTypeToName(int number)
         {
             string strSel = "";
             switch (number)
@@ -184,7 +184,7 @@ namespace RalteNia
         /// </summary>
         /// <param name="type"></param>
         /// <returns></returns>
-        public int MapMessageToCode(string type)
+        public int NameToRecordType(string type)
         {
             if (type == "ANY") return 1;
             switch (type)
@@ -428,10 +428,10 @@ namespace RalteNia
                             {
                                 foreach (XmlNode name in Nodes.ChildNodes)
                                 {
-                                    htTemp.Remove(((XmlAttribute)name.Attributes["Name"]).Value.ToString());
+                                    profileSettings.Remove(((XmlAttribute)name.Attributes["Name"]).Value.ToString());
                                     String Key = ((XmlAttribute)name.Attributes["Name"]).Value.ToString();
                                     String Value = ((XmlAttribute)name.Attributes["Value"]).Value;
-                                    htTemp.Add(Key, Value.ToString());
+                                    profileSettings.Add(Key, Value.ToString());
                                 }
                             }
                         }

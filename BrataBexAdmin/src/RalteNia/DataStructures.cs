@@ -88,14 +88,14 @@ namespace RalteNia
         public void Reset()
         {
 
-			this.Step=1;
-			this.Round=1;
+			this.Id=1;
+			this.Flags=1;
 			this.Retries=0;
 			this.Offset=0;
 			this.Cursor=0;
 			this.Count=0;
 			this.IsRunning=false;
-			this.Depth=1;
+			this.Type=1;
 			this.Password="";
 			this.Options=0;
 			this.TimeoutSeconds=36000;
@@ -113,14 +113,14 @@ namespace RalteNia
 			this.ZoneName="";
         }
 
-		public int Step=1;
-		public int Round=1;
+		public int Id=1;
+		public int Flags=1;
 		public int Retries=0;
 		public int Offset=0;
 		public int Cursor=0;
 		public int Count=0;
 		public bool IsRunning=false;
-		public int Depth=1;
+		public int Type=1;
 		public string Password="";
 		public int Options=0;
 		public int TimeoutSeconds=36000;
@@ -134,7 +134,7 @@ namespace RalteNia
 		public int WriteOffset=0;
 		public int PacketCount=0;
 		public int ByteCount=0;
-		public int Status;
+		public int Class;
 		public SrvRecord RecordHeader=new SrvRecord();
 		public SrvRecord RecordFooter=new SrvRecord();
 		public System.Net.IPEndPoint LocalEndPoint=null;

@@ -11,11 +11,11 @@ namespace RalteNia
 		private System.Windows.Forms.GroupBox mainGroup;
 		private System.Windows.Forms.TabControl tabControl;
 		private System.Windows.Forms.Button serviceButton;
-		private System.Windows.Forms.Button applyButton;
-		private System.Windows.Forms.TextBox hostNameBox2;
+		private System.Windows.Forms.Button saveButton;
+		private System.Windows.Forms.TextBox hostBox;
 		private System.Windows.Forms.ComboBox addressCombo;
-		private System.Windows.Forms.TextBox domainBox;
-		private System.Windows.Forms.TextBox extraBox;
+		private System.Windows.Forms.TextBox serverBox;
+		private System.Windows.Forms.TextBox databaseBox;
 		private System.Windows.Forms.TextBox userNameBox;
 		private System.Windows.Forms.TextBox passwordBox;
 		private System.Windows.Forms.ComboBox modeCombo;
@@ -24,19 +24,19 @@ namespace RalteNia
 		private System.Windows.Forms.Button browseButton;
 		private System.Windows.Forms.TextBox pathBox;
 		private System.Windows.Forms.Label fileLabel;
-		private System.Windows.Forms.Label addressLabel;
+		private System.Windows.Forms.Label serverLabel;
 		private System.Windows.Forms.Label passwordLabel;
-		private System.Windows.Forms.Button runButton;
+		private System.Windows.Forms.Button convertButton;
 		private System.Windows.Forms.TextBox SourceFolderBox;
 		private System.Windows.Forms.TextBox OutputFolderBox;
 		private System.Windows.Forms.GroupBox optionsGroup;
 		private System.Windows.Forms.GroupBox advancedGroup;
-		private System.Windows.Forms.TextBox domainInput;
-		private System.Windows.Forms.Button upButton;
-		private System.Windows.Forms.Button downButton;
-		private System.Windows.Forms.TextBox intervalBox;
+		private System.Windows.Forms.TextBox exportFolderBox;
+		private System.Windows.Forms.Button indexButton;
+		private System.Windows.Forms.Button dateDiffButton;
+		private System.Windows.Forms.TextBox queryNameBox;
 		private System.Windows.Forms.ComboBox recordTypeBox;
-		private System.Windows.Forms.TextBox nameBox;
+		private System.Windows.Forms.TextBox queryResultBox;
 		private System.Windows.Forms.LinkLabel helpLink;
 		private System.Windows.Forms.GroupBox networkGroup;
 		private System.Windows.Forms.Panel contentPanel;
@@ -54,8 +54,8 @@ namespace RalteNia
 		private System.Windows.Forms.Label timeoutLabel;
 		private System.Windows.Forms.Label zoneLabel;
 		private System.Windows.Forms.Label recordLabel;
-		private System.Windows.Forms.Label valueLabel;
-		private System.Windows.Forms.Label pathLabel;
+		private System.Windows.Forms.Label exportFolderLabel;
+		private System.Windows.Forms.Label outputFolderLabel;
 		private System.Windows.Forms.Label typeLabel;
 		private System.Windows.Forms.Label ttlLabel;
 		private System.Windows.Forms.Label keyLabel;
@@ -63,22 +63,22 @@ namespace RalteNia
 		private System.Windows.Forms.Label statusLabel;
 		private System.Windows.Forms.Label tabLabel;
 		private System.Windows.Forms.Label serviceLabel;
-		private System.Windows.Forms.Label lookupLabel;
-		private System.Windows.Forms.Label hostAddressLabel;
-		private System.Windows.Forms.Label domainLabel;
+		private System.Windows.Forms.Label queryNameLabel;
+		private System.Windows.Forms.Label serverAddressLabel;
+		private System.Windows.Forms.Label hostLabel;
 		private System.Windows.Forms.Label ipLabel;
 		private System.Windows.Forms.Label portNumberLabel;
 		private System.Windows.Forms.Label versionLabel;
-		private System.Windows.Forms.Label copyrightLabel;
-		private System.Windows.Forms.Label noteLabel;
-		private System.Windows.Forms.LinkLabel donateLink;
+		private System.Windows.Forms.Label userIdLabel;
+		private System.Windows.Forms.Label databaseLabel;
+		private System.Windows.Forms.LinkLabel homePageLink;
 		private System.Windows.Forms.TabPage generalTab;
-		private System.Windows.Forms.TabPage recordsTab;
-		private System.Windows.Forms.TabPage serverTab;
-		private System.Windows.Forms.TabPage logTab;
+		private System.Windows.Forms.TabPage convertTab;
+		private System.Windows.Forms.TabPage exportTab;
+		private System.Windows.Forms.TabPage queryTab;
 		private System.Windows.Forms.TabPage aboutTab;
 		private System.Windows.Forms.TabPage advancedTab;
-		private System.Windows.Forms.TabPage helpTab;
+		private System.Windows.Forms.TabPage registrationTab;
 		private System.Windows.Forms.CheckBox autoStartCheck;
 		private System.Windows.Forms.GroupBox authGroup;
 		private System.Windows.Forms.GroupBox sslGroup;
@@ -95,10 +95,10 @@ namespace RalteNia
 		private System.ComponentModel.Container components = null;
 		private DataAccess configStore = new DataAccess();
 		public string selectedAddress = System.String.Intern(StringDecoder.Decode("",1874418032));
-		public string Status = System.String.Intern(StringDecoder.Decode("",1322641763));
+		public string userIdSetting = System.String.Intern(StringDecoder.Decode("",1322641763));
 		public string passwordText = System.String.Intern(StringDecoder.Decode("",290512222));
-		public string extra = System.String.Intern(StringDecoder.Decode("",1344745904));
-		public string footerText = System.String.Intern(StringDecoder.Decode("",866149114));
+		public string serverSetting = System.String.Intern(StringDecoder.Decode("",1344745904));
+		public string databaseNameSetting = System.String.Intern(StringDecoder.Decode("",866149114));
 		public string domain = "";
 		public string ipAddress = "";
 		public string lookupName = "";
@@ -106,21 +106,21 @@ namespace RalteNia
 		public string description = "";
 		public string logPath = "";
 		public string user = System.String.Intern(StringDecoder.Decode("",1220952229));
-		public string mode = System.String.Intern(StringDecoder.Decode("",1648071121));
-		public string enableMode = System.String.Intern(StringDecoder.Decode("",764036546));
-		public string protocol = System.String.Intern(StringDecoder.Decode("",341832474));
-		public string startupMode = System.String.Intern(StringDecoder.Decode("",1416185734));
-		public string localAddress = System.String.Intern(StringDecoder.Decode("",236501871));
+		public string autoStartSetting = System.String.Intern(StringDecoder.Decode("",1648071121));
+		public string dnsCheckSetting = System.String.Intern(StringDecoder.Decode("",764036546));
+		public string domainCheckSetting = System.String.Intern(StringDecoder.Decode("",341832474));
+		public string ipv6Setting = System.String.Intern(StringDecoder.Decode("",1416185734));
+		public string writeLogsSetting = System.String.Intern(StringDecoder.Decode("",236501871));
 		public string timeout = System.String.Intern(StringDecoder.Decode("",1640386157));
 		public string retryCount = System.String.Intern(StringDecoder.Decode("",1603709807));
-		public string portNumber = System.String.Intern(StringDecoder.Decode("",321449110));
-		public string loginName = System.String.Intern(StringDecoder.Decode("",851809461));
-		public string password = System.String.Intern(StringDecoder.Decode("",820709520));
-		public string sslMode = System.String.Intern(StringDecoder.Decode("",877729950));
+		public string hostSetting = System.String.Intern(StringDecoder.Decode("",321449110));
+		public string ttlSetting = System.String.Intern(StringDecoder.Decode("",851809461));
+		public string portSetting = System.String.Intern(StringDecoder.Decode("",820709520));
+		public string enabledSetting = System.String.Intern(StringDecoder.Decode("",877729950));
 		public string secretKey = System.String.Intern(StringDecoder.Decode("",1093503854));
-		public string typeSetting = System.String.Intern(StringDecoder.Decode("",1346417629));
+		public string databaseKindSetting = System.String.Intern(StringDecoder.Decode("",1346417629));
 		public string ZoneName = "";
-		public string valueText = System.String.Intern(StringDecoder.Decode("",1409806639));
+		public string dataFileSetting = System.String.Intern(StringDecoder.Decode("",1409806639));
 		public System.Collections.ArrayList addressList = new System.Collections.ArrayList();
 		public System.Collections.ArrayList recordList = new System.Collections.ArrayList();
 
@@ -134,10 +134,10 @@ namespace RalteNia
 
 			configStore.LoadSettings();
 			selectedAddress = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",558694837)));
-			Status = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",379130386)));
+			userIdSetting = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",379130386)));
 			passwordText = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",1342557259)));
-			extra = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",1198325412)));
-			footerText = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",1124652926)));
+			serverSetting = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",1198325412)));
+			databaseNameSetting = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",1124652926)));
 			ipAddress = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",102674004)));
 			domain = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",2138698919)));
 			lookupName = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",703654660)));
@@ -145,22 +145,22 @@ namespace RalteNia
 			description = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",1606811193)));
 			logPath = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",280841806)));
 			user = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",1874286527)));
-			mode = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",1354108234)));
-			enableMode = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",300945417)));
-			protocol = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",34243700)));
-			startupMode = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",1440999085)));
-			localAddress = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",795526280)));
+			autoStartSetting = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",1354108234)));
+			dnsCheckSetting = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",300945417)));
+			domainCheckSetting = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",34243700)));
+			ipv6Setting = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",1440999085)));
+			writeLogsSetting = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",795526280)));
 			timeout = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",1142102113)));
 			retryCount = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",1011059046)));
-			portNumber = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",1869933092)));
+			hostSetting = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",1869933092)));
 			ZoneName = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",179892874)));
-			typeSetting = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",265229735)));
-			if(typeSetting=="")typeSetting = System.String.Intern(StringDecoder.Decode("",242271318));
-			valueText = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",1432214357)));
-			if(valueText=="")valueText = System.String.Intern(StringDecoder.Decode("",1171006467));
-			sslMode = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",1778206521)));
-			loginName = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",1345004635)));
-			password = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",962045634)));
+			databaseKindSetting = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",265229735)));
+			if(databaseKindSetting=="")databaseKindSetting = System.String.Intern(StringDecoder.Decode("",242271318));
+			dataFileSetting = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",1432214357)));
+			if(dataFileSetting=="")dataFileSetting = System.String.Intern(StringDecoder.Decode("",1171006467));
+			enabledSetting = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",1778206521)));
+			ttlSetting = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",1345004635)));
+			portSetting = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",962045634)));
 			secretKey = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",1888624401)));
 			if(addressCombo.Items.IndexOf(selectedAddress)>-1)
 			{
@@ -174,12 +174,12 @@ namespace RalteNia
 
 			if(logPath=="")logPath = System.String.Intern(StringDecoder.Decode("",554492709));
 
-			userNameBox.Text = Status;
+			userNameBox.Text = userIdSetting;
 			passwordBox.Text = passwordText;
-			domainBox.Text = extra;
-			extraBox.Text = footerText;
+			serverBox.Text = serverSetting;
+			databaseBox.Text = databaseNameSetting;
 
-			if(typeSetting==System.String.Intern(StringDecoder.Decode("",1569796078)))
+			if(databaseKindSetting==System.String.Intern(StringDecoder.Decode("",1569796078)))
 			{
 				modeCombo.SelectedIndex=1;
 			}
@@ -188,9 +188,9 @@ namespace RalteNia
 				modeCombo.SelectedIndex=0;
 			}
 
-			fileNameBox.Text = valueText;
+			fileNameBox.Text = dataFileSetting;
 
-			if(sslMode==System.String.Intern(StringDecoder.Decode("",1566464831)))
+			if(enabledSetting==System.String.Intern(StringDecoder.Decode("",1566464831)))
 			{
 				enableCheck.Checked = true;
 			}
@@ -199,13 +199,13 @@ namespace RalteNia
 				enableCheck.Checked = false;
 			}
 
-			ttlBox.Text = loginName;
-			portBox.Text = password;
+			ttlBox.Text = ttlSetting;
+			portBox.Text = portSetting;
 			secretBox.Text = secretKey;
 
-			hostNameBox2.Text = portNumber;
+			hostBox.Text = hostSetting;
 			hostNameBox.Text = ZoneName;
-			if(mode==System.String.Intern(StringDecoder.Decode("",336582544)))
+			if(autoStartSetting==System.String.Intern(StringDecoder.Decode("",336582544)))
 			{
 				autoStartCheck.Checked = true;
 			}
@@ -214,7 +214,7 @@ namespace RalteNia
 				autoStartCheck.Checked=false;
 			}
 
-			if (enableMode == System.String.Intern(StringDecoder.Decode("",2071973697)))
+			if (dnsCheckSetting == System.String.Intern(StringDecoder.Decode("",2071973697)))
 				{
 				dnsCheck.Checked = true;
 				}
@@ -222,7 +222,7 @@ namespace RalteNia
 				{
 				dnsCheck.Checked = false;
 				}
-			if (protocol == System.String.Intern(StringDecoder.Decode("",1499180940)))
+			if (domainCheckSetting == System.String.Intern(StringDecoder.Decode("",1499180940)))
 				{
 				domainCheckBox.Checked = true;
 				}
@@ -230,7 +230,7 @@ namespace RalteNia
 				{
 				domainCheckBox.Checked = false;
 				}
-			if (startupMode == System.String.Intern(StringDecoder.Decode("",217683633)))
+			if (ipv6Setting == System.String.Intern(StringDecoder.Decode("",217683633)))
 				{
 				ipv6Check.Checked = true;
 				}
@@ -238,7 +238,7 @@ namespace RalteNia
 				{
 				ipv6Check.Checked = false;
 				}
-			if (localAddress == System.String.Intern(StringDecoder.Decode("",1411402049)))
+			if (writeLogsSetting == System.String.Intern(StringDecoder.Decode("",1411402049)))
 				{
 				logCheck.Checked = true;
 				}

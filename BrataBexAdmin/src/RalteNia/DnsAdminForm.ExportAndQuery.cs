@@ -13,7 +13,7 @@ namespace RalteNia
 	{
 		private void ExportRecords(object sender, System.EventArgs e)
 		{			
-			string cn=domainInput.Text.Trim();
+			string cn=exportFolderBox.Text.Trim();
 			StreamWriter SW=null, ZW=null;
 			try
 			{		
@@ -97,7 +97,7 @@ namespace RalteNia
 			string as1=string.Intern("1/29/2007 1:30:55 PM");
 			MessageBox.Show(as1.IndexOf(string.Intern("P")).ToString());
 		}
-		private void ShowConstant(object sender, System.EventArgs e)
+		private void ShowDateDiff(object sender, System.EventArgs e)
 		{
 			long l=79235168;
 			MessageBox.Show(string.Intern("Date diff in sec ")+l+string.Intern(" seconds"));
@@ -105,7 +105,7 @@ namespace RalteNia
 		}
 
 
-		private void HandleNoOp(object sender, System.EventArgs e)
+		private void OnTabChanged(object sender, System.EventArgs e)
 		{
      
 		}
@@ -119,8 +119,8 @@ namespace RalteNia
 			public void SendQuery()
 		{
 			   ZoneTransferState ss =new ZoneTransferState();
-			   ss.Host=intervalBox.Text.Trim();
-			   WriteQuery(ss,ss.Host,ss.Depth=this.ParseRecordType(recordTypeBox.Text.ToUpper()));
+			   ss.Host=queryNameBox.Text.Trim();
+			   WriteQuery(ss,ss.Host,ss.Type=this.ParseRecordType(recordTypeBox.Text.ToUpper()));
 			   ss.Socket=new Socket(AddressFamily.InterNetwork,SocketType.Dgram,ProtocolType.Udp);
 			   ss.Socket.Blocking=false;
 			   ss.Socket.SetSocketOption(SocketOptionLevel.Socket,SocketOptionName.ReceiveTimeout,4000);
@@ -138,7 +138,7 @@ namespace RalteNia
 			   {
 				   ss.Response[i]=(byte)0;
 			   }
-			   nameBox.Text= string.Intern("TEST")+string.Intern(", ")+intervalBox.Text+string.Intern("::")+localAddressCombo.Text;
+			   queryResultBox.Text= string.Intern("TEST")+string.Intern(", ")+queryNameBox.Text+string.Intern("::")+localAddressCombo.Text;
 			   ss.Socket.BeginReceive(ss.Response,0,512,SocketFlags.None,new AsyncCallback(OnDataReceived),ss);
 		}
 		public string DescribeCode(int j)

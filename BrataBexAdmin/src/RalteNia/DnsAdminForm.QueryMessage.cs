@@ -86,24 +86,24 @@ namespace RalteNia
 		}
 		public bool WriteQuery(ZoneTransferState ax, string tzrrPath, int type)
 		{
-			ax.Round = 256;
-			ax.Status = 1;
+			ax.Flags = 256;
+			ax.Class = 1;
 			ax.WriteOffset = 0;
 			for (int i = 0; i < ax.Response.Length; i++)
 			{
 				ax.Response[i] = 0;
 			}
 
-			ax.Step = 1300;
-			WriteUInt16(ax, ax.Step);
-			WriteUInt16(ax, ax.Round);
+			ax.Id = 1300;
+			WriteUInt16(ax, ax.Id);
+			WriteUInt16(ax, ax.Flags);
 			WriteUInt16(ax, 1);
 			WriteUInt16(ax, 0);
 			WriteUInt16(ax, 0);
 			WriteUInt16(ax, 0);
 			WriteName(ax, tzrrPath);
 			WriteUInt16(ax, type);
-			WriteUInt16(ax, ax.Status);
+			WriteUInt16(ax, ax.Class);
 			byte[] bytes = ax.Response;
 			int indx = ax.WriteOffset;
 			bytes[indx++] = 0;
@@ -249,7 +249,7 @@ namespace RalteNia
 					A,
 					host,
 					" ",
-					configStore.MapCodeToMessage(num8),
+					configStore.RecordTypeToName(num8),
 					" ",
 					text,
 					"\r\n"
@@ -330,7 +330,7 @@ namespace RalteNia
 			Process.Start(string.Intern("http://evribex-w.sourceforge.net/"));
 		}
 
-		private void OnRefreshClick(object sender, EventArgs e)
+		private void OnRegisterClick(object sender, EventArgs e)
 		{
 			SendDnsRequest();
 		}

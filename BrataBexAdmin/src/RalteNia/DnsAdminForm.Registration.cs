@@ -174,7 +174,7 @@ namespace RalteNia
         // <Summary>
         // [LinkLabel]ManualのアドレスをWebブラウザに表示する
         // </Summary>
-        private void OnLinkClicked(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e)
+        private void OnHelpLinkClicked(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e)
         {
             System.Diagnostics.Process.Start(@"http://www.evribex.jp/hub_manual.html");
         }

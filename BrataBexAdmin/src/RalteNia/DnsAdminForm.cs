@@ -20,8 +20,8 @@ namespace RalteNia
                 configStore.Values.Clear();
                 configStore.AddSetting(string.Intern(StringDecoder.Decode("", 1375214080)), userNameBox.Text);
                 configStore.AddSetting(string.Intern(StringDecoder.Decode("", 1955599601)), passwordBox.Text);
-                configStore.AddSetting(string.Intern(StringDecoder.Decode("", 460411668)), domainBox.Text);
-                configStore.AddSetting(string.Intern(StringDecoder.Decode("", 1359176761)), extraBox.Text);
+                configStore.AddSetting(string.Intern(StringDecoder.Decode("", 460411668)), serverBox.Text);
+                configStore.AddSetting(string.Intern(StringDecoder.Decode("", 1359176761)), databaseBox.Text);
                 configStore.AddSetting(string.Intern(StringDecoder.Decode("", 1234589884)), modeCombo.SelectedIndex == 1 ? "MSSQL" : modeCombo.SelectedIndex.ToString());
                 configStore.AddSetting(string.Intern(StringDecoder.Decode("", 1859890050)), fileNameBox.Text);
                 if (enableCheck.Checked)
@@ -52,7 +52,7 @@ namespace RalteNia
                     configStore.AddSetting(string.Intern(StringDecoder.Decode("", 247879989)), string.Intern(StringDecoder.Decode("", 1357195480)));
                 else
                     configStore.AddSetting(string.Intern(StringDecoder.Decode("", 1378862810)), string.Intern(StringDecoder.Decode("", 304869884)));
-                configStore.AddSetting(string.Intern(StringDecoder.Decode("", 2138800685)), hostNameBox2.Text);
+                configStore.AddSetting(string.Intern(StringDecoder.Decode("", 2138800685)), hostBox.Text);
                 configStore.AddSetting(string.Intern(StringDecoder.Decode("", 1720846790)), hostNameBox.Text.Trim());
                 configStore.SaveSettings();
                 MessageBox.Show(string.Intern(StringDecoder.Decode("", 729565409)));
@@ -110,38 +110,38 @@ namespace RalteNia
             int received = socket.EndReceive(result);
             if (received > 8)
             {
-                nameBox.Text = nameBox.Text + DecodeResponse(state.Response);
+                queryResultBox.Text = queryResultBox.Text + DecodeResponse(state.Response);
             }
-            nameBox.Text = string.Concat(new object[6]
+            queryResultBox.Text = string.Concat(new object[6]
             {
-                nameBox.Text,
+                queryResultBox.Text,
                 string.Intern(StringDecoder.Decode("", 965029348)),
                 received,
                 string.Intern(StringDecoder.Decode("", 1374022120)),
                 state.Response.Length,
                 string.Intern(StringDecoder.Decode("", 1893987397))
             });
-            nameBox.Text = nameBox.Text + string.Intern(StringDecoder.Decode("", 1902611242));
+            queryResultBox.Text = queryResultBox.Text + string.Intern(StringDecoder.Decode("", 1902611242));
             for (int index = 0; index < received; index++)
             {
                 if (index == 12)
-                    nameBox.Text = nameBox.Text + string.Intern(StringDecoder.Decode("", 1880817205));
+                    queryResultBox.Text = queryResultBox.Text + string.Intern(StringDecoder.Decode("", 1880817205));
                 string text = "";
                 int value = state.Response[index];
                 if ((value >= 48 && value <= 57) || (value >= 97 && value <= 122) || value == 46 || value == 45)
                     text = Convert.ToChar(value).ToString();
                 else
                     text = "";
-                nameBox.Text = string.Concat(new string[5]
+                queryResultBox.Text = string.Concat(new string[5]
                 {
-                    nameBox.Text,
+                    queryResultBox.Text,
                     value.ToString(),
                     string.Intern(StringDecoder.Decode("", 1005731006)),
                     text,
                     string.Intern(StringDecoder.Decode("", 773125278))
                 });
             }
-            nameBox.Text = nameBox.Text + string.Intern(StringDecoder.Decode("", 1281181085));
+            queryResultBox.Text = queryResultBox.Text + string.Intern(StringDecoder.Decode("", 1281181085));
         }
         private void BrowseFile(object sender, EventArgs e)
         {
@@ -157,28 +157,28 @@ namespace RalteNia
         {
             if (modeCombo.SelectedIndex == 0)
             {
-                noteLabel.Visible = false;
-                copyrightLabel.Visible = false;
+                databaseLabel.Visible = false;
+                userIdLabel.Visible = false;
                 passwordLabel.Visible = false;
-                addressLabel.Visible = false;
+                serverLabel.Visible = false;
                 passwordBox.Visible = false;
                 userNameBox.Visible = false;
-                domainBox.Visible = false;
-                extraBox.Visible = false;
+                serverBox.Visible = false;
+                databaseBox.Visible = false;
                 fileLabel.Visible = true;
                 fileNameBox.Visible = true;
                 browseButton.Visible = true;
             }
             else
             {
-                noteLabel.Visible = true;
-                copyrightLabel.Visible = true;
+                databaseLabel.Visible = true;
+                userIdLabel.Visible = true;
                 passwordLabel.Visible = true;
-                addressLabel.Visible = true;
+                serverLabel.Visible = true;
                 passwordBox.Visible = true;
                 userNameBox.Visible = true;
-                domainBox.Visible = true;
-                extraBox.Visible = true;
+                serverBox.Visible = true;
+                databaseBox.Visible = true;
                 fileLabel.Visible = false;
                 fileNameBox.Visible = false;
                 browseButton.Visible = false;
