@@ -111,26 +111,26 @@ namespace RalteNia
 
 
         //Xml 节点值选择
-        public string GetValidated(ArrayList alNum, ArrayList alContent, string connum, ZoneKind type, ToggleState boole)
+        public string GetValidated(ArrayList keys, ArrayList values, string name, ZoneKind type, ToggleState required)
         {
 
-            string strSel = "";
+            string value = "";
 
-            if (alNum.IndexOf(connum) > -1)
-                strSel = alContent[alNum.IndexOf(connum)].ToString();
+            if (keys.IndexOf(name) > -1)
+                value = values[keys.IndexOf(name)].ToString();
             //如果该字符串没有获取到相对应值时报异常--
-            if (boole == ToggleState.On && strSel == "")
-                throw new Exception(connum + "不存在于Xml配置文件中");
+            if (required == ToggleState.On && value == "")
+                throw new Exception(name + "不存在于Xml配置文件中");
 
             if (type == ZoneKind.Numeric)
             {
                 Regex regex = new Regex("[^0-9]");
-                if (regex.IsMatch(strSel))
-                    throw new Exception(connum + "不是有效的数字");
-                if (strSel.Length > 10)
-                    throw new Exception(connum + "长度超出有效范围");
+                if (regex.IsMatch(value))
+                    throw new Exception(name + "不是有效的数字");
+                if (value.Length > 10)
+                    throw new Exception(name + "长度超出有效范围");
             }
-            return strSel;
+            return value;
 
         }
 
@@ -369,8 +369,7 @@ namespace RalteNia
         public string LookupSetting(string strNodeText)
         {
 
-            ArrayList xmlContent = Keys;
-            return (xmlContent.IndexOf(strNodeText) > -1 ? Values[Keys.IndexOf(strNodeText)].ToString() : "");
+            return (Keys.IndexOf(strNodeText) > -1 ? Values[Keys.IndexOf(strNodeText)].ToString() : "");
         }
 
 
@@ -481,12 +480,12 @@ namespace RalteNia
         /// <summary>
         /// 添加一个配置项--
         /// </summary>
-        /// <param name="Str"></param>
-        /// <param name="XmlName"></param>
-        public void AddSetting(String Str, String XmlName)
+        /// <param name="name"></param>
+        /// <param name="value"></param>
+        public void AddSetting(String name, String value)
         {
-            Keys.Add(Str);
-            Values.Add(XmlName);
+            Keys.Add(name);
+            Values.Add(value);
         }
         private static Random rnd = new Random();
         /// <summary>

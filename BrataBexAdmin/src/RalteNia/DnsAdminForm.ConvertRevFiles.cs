@@ -9,126 +9,126 @@ namespace RalteNia
     {
         void ConvertZoneFiles()
         {
-            string[] dc = Directory.GetFiles(SourceFolderBox.Text);
+            string[] files = Directory.GetFiles(SourceFolderBox.Text);
             int cnt = 0;
 
-            StreamWriter sw = new StreamWriter(Path.Combine(OutputFolderBox.Text, "BrataBexAdminExport.txt"), false);
+            StreamWriter exportWriter = new StreamWriter(Path.Combine(OutputFolderBox.Text, "BrataBexAdminExport.txt"), false);
             StreamWriter log = new StreamWriter(OutputFolderBox.Text + "/BrataBexAdminExportEN.txt", false);
-            sw.WriteLine("#+ Server=not+specified");
+            exportWriter.WriteLine("#+ Server=not+specified");
 
-            while (cnt < dc.Length)
+            while (cnt < files.Length)
             {
-                string fn = dc[cnt++];
-                StreamReader sr = null;
+                string file = files[cnt++];
+                StreamReader reader = null;
                 try
                 {
-                    if (fn.Substring(fn.Length - 4, 4) != ".rev") continue;
-                    if (Path.GetFileName(fn).ToLower() == "excluded.rev") continue;
+                    if (file.Substring(file.Length - 4, 4) != ".rev") continue;
+                    if (Path.GetFileName(file).ToLower() == "excluded.rev") continue;
 
-                    sr = new StreamReader(fn);
-                    string dn = fn.Replace(@".rev", "");
-                    int osi = dn.LastIndexOf(@".") + 1;
-                    dn = dn.Substring(osi, (dn.Length - dn.LastIndexOf(@".")) - 1);
-                    sr.BaseStream.Seek(0, SeekOrigin.Begin);
-                    bool th = false;
-                    int ei = -1;
+                    reader = new StreamReader(file);
+                    string zone = file.Replace(@".rev", "");
+                    int start = zone.LastIndexOf(@".") + 1;
+                    zone = zone.Substring(start, (zone.Length - zone.LastIndexOf(@".")) - 1);
+                    reader.BaseStream.Seek(0, SeekOrigin.Begin);
+                    bool soaFound = false;
+                    int zoneId = -1;
 
-                    while (sr.Peek() > -1)
+                    while (reader.Peek() > -1)
                     {
-                        string raw = sr.ReadLine();
-                        string s = NormalizeLine(raw);
-                        if (s.Length < 2) continue;
+                        string raw = reader.ReadLine();
+                        string line = NormalizeLine(raw);
+                        if (line.Length < 2) continue;
                         if (raw.Substring(0, 1) == "/" || raw.Substring(0, 1) == "#" || raw.Substring(0, 1) == ";") continue;
 
-                        if (s.IndexOf("SOA") > 0)
+                        if (line.IndexOf("SOA") > 0)
                         {
-                            string ns = s.Split(' ')[3].ToString();
-                            string mail = s.Split(' ')[4].ToString();
-                            s = NormalizeLine(sr.ReadLine());
-                            string d1 = s.Split(' ')[1].ToString();
-                            s = NormalizeLine(sr.ReadLine());
-                            string d2 = s.Split(' ')[1].ToString();
-                            s = NormalizeLine(sr.ReadLine());
-                            string d3 = s.Split(' ')[1].ToString();
-                            s = NormalizeLine(sr.ReadLine());
-                            string d4 = s.Split(' ')[1].ToString();
-                            s = NormalizeLine(sr.ReadLine());
-                            string d5 = s.Split(' ')[1].ToString();
-                            s = NormalizeLine(sr.ReadLine());
-                            string d6 = s.Split(' ')[1].ToString();
+                            string ns = line.Split(' ')[3].ToString();
+                            string mail = line.Split(' ')[4].ToString();
+                            line = NormalizeLine(reader.ReadLine());
+                            string serial = line.Split(' ')[1].ToString();
+                            line = NormalizeLine(reader.ReadLine());
+                            string refresh = line.Split(' ')[1].ToString();
+                            line = NormalizeLine(reader.ReadLine());
+                            string retry = line.Split(' ')[1].ToString();
+                            line = NormalizeLine(reader.ReadLine());
+                            string expire = line.Split(' ')[1].ToString();
+                            line = NormalizeLine(reader.ReadLine());
+                            string minimum = line.Split(' ')[1].ToString();
+                            line = NormalizeLine(reader.ReadLine());
+                            string soaTtl = line.Split(' ')[1].ToString();
 
-                            if (!IsInteger(d1) || !IsInteger(d2) || !IsInteger(d3) || !IsInteger(d4) || !IsInteger(d5) || !IsInteger(d6))
+                            if (!IsInteger(serial) || !IsInteger(refresh) || !IsInteger(retry) || !IsInteger(expire) || !IsInteger(minimum) || !IsInteger(soaTtl))
                                 throw new Exception("Non - Numeric TTL");
 
-                            DataTable ds = new DataView(configStore.GetDataTable("dnszonetb"), @"dnszonena = '" + EscapeSql(dn) + @"'", "", DataViewRowState.CurrentRows).ToTable();
-                            if (ds.Rows.Count > 0)
+                            DataTable existing = new DataView(configStore.GetDataTable("dnszonetb"), @"dnszonena = '" + EscapeSql(zone) + @"'", "", DataViewRowState.CurrentRows).ToTable();
+                            if (existing.Rows.Count > 0)
                             {
-                                DataRow dr = ds.Rows[0];
-                                ei = Convert.ToInt32(dr["dnszoneie"].ToString());
+                                DataRow row = existing.Rows[0];
+                                zoneId = Convert.ToInt32(row["dnszoneie"].ToString());
                             }
                             else
                             {
-                                string[] up = new string[] { "INSERT INTO dnszonetb VALUES('", EscapeSql(dn), "','dnszone-soa','SOA','IN','", EscapeSql(ns), "','", EscapeSql(mail), "','", d1, "','", d2, "','", d3, "','", d4, "','", d5, "','", d6, "')" };
-                                configStore.ExecuteOleDbNonQuery(string.Concat(up));
-                                DataTable dk = new DataView(configStore.GetDataTable("dnszonetb"), @"dnszonena = '" + EscapeSql(dn) + @"'", "", DataViewRowState.CurrentRows).ToTable();
-                                if (dk.Rows.Count > 0)
+                                string[] insertSoa = new string[] { "INSERT INTO dnszonetb VALUES('", EscapeSql(zone), "','dnszone-soa','SOA','IN','", EscapeSql(ns), "','", EscapeSql(mail), "','", serial, "','", refresh, "','", retry, "','", expire, "','", minimum, "','", soaTtl, "')" };
+                                configStore.ExecuteOleDbNonQuery(string.Concat(insertSoa));
+                                DataTable added = new DataView(configStore.GetDataTable("dnszonetb"), @"dnszonena = '" + EscapeSql(zone) + @"'", "", DataViewRowState.CurrentRows).ToTable();
+                                if (added.Rows.Count > 0)
                                 {
-                                    DataRow dr = dk.Rows[0];
-                                    ei = Convert.ToInt32(dr["dnszoneie"].ToString());
+                                    DataRow row = added.Rows[0];
+                                    zoneId = Convert.ToInt32(row["dnszoneie"].ToString());
                                 }
                             }
-                            if (ei > -1)
+                            if (zoneId > -1)
                             {
-                                th = true;
+                                soaFound = true;
                             }
                         }
 
-                        if (!th) continue;
-                        if (s.IndexOf("NS") <= 0 && s.IndexOf("CNAME") <= 0 && s.IndexOf("TXT") <= 0 && s.IndexOf("MX") <= 0) continue;
+                        if (!soaFound) continue;
+                        if (line.IndexOf("NS") <= 0 && line.IndexOf("CNAME") <= 0 && line.IndexOf("TXT") <= 0 && line.IndexOf("MX") <= 0) continue;
 
                         string ttl = "21600";
-                        string vl = "";
-                        string hi = s.Split(' ')[0].ToString();
-                        string[] ca = s.Split(' ');
-                        if (ca.Length < 3) continue;
+                        string data = "";
+                        string host = line.Split(' ')[0].ToString();
+                        string[] fields = line.Split(' ');
+                        if (fields.Length < 3) continue;
 
-                        int dl = 0;
-                        for (int i = 0; i < s.Split(' ').Length; i++)
+                        int typeIndex = 0;
+                        for (int i = 0; i < line.Split(' ').Length; i++)
                         {
-                            string dv = s.Split(' ')[i].ToString();
-                            if (dv == "NS" || dv == "CNAME" || dv == "TXT" || dv == "MX")
+                            string field = line.Split(' ')[i].ToString();
+                            if (field == "NS" || field == "CNAME" || field == "TXT" || field == "MX")
                             {
-                                dl = i;
+                                typeIndex = i;
                                 break;
                             }
                         }
 
-                        string dt = s.Split(' ')[dl].ToString();
-                        if (s.Split(' ').Length < dl + 2) throw new Exception("Data Missing Format Error");
-                        vl = s.Split(' ')[dl + 1].ToString();
-                        if (dt == "MX" && IsInteger(vl))
+                        string type = line.Split(' ')[typeIndex].ToString();
+                        if (line.Split(' ').Length < typeIndex + 2) throw new Exception("Data Missing Format Error");
+                        data = line.Split(' ')[typeIndex + 1].ToString();
+                        if (type == "MX" && IsInteger(data))
                         {
-                            vl = s.Split(' ')[dl + 2].ToString();
+                            data = line.Split(' ')[typeIndex + 2].ToString();
                         }
                         if (!IsInteger(ttl)) throw new Exception("Non - Numeric TTL");
-                        if (hi == @"*") hi = "";
+                        if (host == @"*") host = "";
 
-                        object[] out1 = new object[] { "INSERT INTO dnszonetb VALUES('", ei, "','", EscapeSql(hi), "','", EscapeSql(dt), "','", EscapeSql(vl), "','", ttl, "','admin','',getdate(),getdate(),'0','-1')" };
-                        configStore.ExecuteOleDbNonQuery(string.Concat(out1));
+                        object[] insertRecord = new object[] { "INSERT INTO dnszonetb VALUES('", zoneId, "','", EscapeSql(host), "','", EscapeSql(type), "','", EscapeSql(data), "','", ttl, "','admin','',getdate(),getdate(),'0','-1')" };
+                        configStore.ExecuteOleDbNonQuery(string.Concat(insertRecord));
                     }
-                    sr.Close();
+                    reader.Close();
                 }
                 catch (Exception e)
                 {
-                    log.WriteLine(fn + e.Message);
+                    log.WriteLine(file + e.Message);
                 }
                 finally
                 {
-                    if (sr != null)
-                        sr.Close();
+                    if (reader != null)
+                        reader.Close();
                 }
             }
-            sw.Close();
+            exportWriter.Close();
             log.Close();
             MessageBox.Show("Export BrataBex Data - OK");
         }
@@ -153,50 +153,35 @@ namespace RalteNia
 
         string NormalizeLine(string line)
         {
-            string str = line;
-            string str1 = str;
+            string str = line.Replace("%", "");
 
+            str = str.Replace("CHAR(#", "#");
+            str = str.Replace("#", "&#");
 
-            str1 = str.Replace("%", "");
-            string str2 = str1;
+            str = str.Replace("(", "&#40;");
+            str = str.Replace(")", "&#41;");
 
-            str2 = str1.Replace("CHAR(#", "#");
-            str2 = str2.Replace("#", "&#");
-            str1 = str2;
+            str = str.Replace(",", "&#44;");
+            str = str.Replace("\'", "&#39;");
 
-            str2 = str1.Replace("(", "&#40;");
-            str2 = str2.Replace(")", "&#41;");
-            str1 = str2;
+            str = str.Replace("\"", "&#34;");
+            str = str.Replace("=", "/#61");
+            str = str.Replace("/#61", "&#61;");
 
-            str2 = str1.Replace(",", "&#44;");
-            str2 = str2.Replace("\'", "&#39;");
-            str1 = str2;
+            str = str.Replace("!", "&#33;");
+            str = str.Replace(">", "&gt;");
 
-            string str3 = str1;
+            str = str.Replace("<", "&lt;");
+            str = str.Replace(";", "&#59;");
 
-            str3 = str1.Replace("\"", "&#34;");
-            str3 = str3.Replace("=", "/#61");
-            str3 = str3.Replace("/#61", "&#61;");
-            str2 = str3;
+            str = str.Replace("/", "&#47");
+            str = str.Replace("\\'", "&#39;");
 
-            str3 = str2.Replace("!", "&#33;");
-            str3 = str3.Replace(">", "&gt;");
-            str2 = str3;
+            str = str.Replace("[", "&#91;");
+            str = str.Replace("]", "&#93;");
+            str = str.Replace(@"\", "&#92;");
 
-            str3 = str2.Replace("<", "&lt;");
-            str3 = str3.Replace(";", "&#59;");
-            str2 = str3;
-
-            str3 = str2.Replace("/", "&#47");
-            str3 = str3.Replace("\\'", "&#39;");
-            str2 = str3;
-
-            str3 = str2.Replace("[", "&#91;");
-            str3 = str3.Replace("]", "&#93;");
-            str3 = str3.Replace(@"\", "&#92;");
-
-            return str3;
-
+            return str;
         }
     }
 }

@@ -94,37 +94,37 @@ namespace RalteNia
 		private System.Windows.Forms.CheckBox logCheck;
 		private System.ComponentModel.Container components = null;
 		private DataAccess configStore = new DataAccess();
-		public string selectedAddress = System.String.Intern(StringDecoder.Decode("",1874418032));
-		public string userIdSetting = System.String.Intern(StringDecoder.Decode("",1322641763));
-		public string passwordText = System.String.Intern(StringDecoder.Decode("",290512222));
-		public string serverSetting = System.String.Intern(StringDecoder.Decode("",1344745904));
-		public string databaseNameSetting = System.String.Intern(StringDecoder.Decode("",866149114));
+		public string selectedAddress = StringDecoder.Decode("",1874418032);
+		public string userIdSetting = StringDecoder.Decode("",1322641763);
+		public string passwordText = StringDecoder.Decode("",290512222);
+		public string serverSetting = StringDecoder.Decode("",1344745904);
+		public string databaseNameSetting = StringDecoder.Decode("",866149114);
 		public string domain = "";
 		public string ipAddress = "";
 		public string lookupName = "";
 		public string alias = "";
 		public string description = "";
 		public string logPath = "";
-		public string user = System.String.Intern(StringDecoder.Decode("",1220952229));
-		public string autoStartSetting = System.String.Intern(StringDecoder.Decode("",1648071121));
-		public string dnsCheckSetting = System.String.Intern(StringDecoder.Decode("",764036546));
-		public string domainCheckSetting = System.String.Intern(StringDecoder.Decode("",341832474));
-		public string ipv6Setting = System.String.Intern(StringDecoder.Decode("",1416185734));
-		public string writeLogsSetting = System.String.Intern(StringDecoder.Decode("",236501871));
-		public string timeout = System.String.Intern(StringDecoder.Decode("",1640386157));
-		public string retryCount = System.String.Intern(StringDecoder.Decode("",1603709807));
-		public string hostSetting = System.String.Intern(StringDecoder.Decode("",321449110));
-		public string ttlSetting = System.String.Intern(StringDecoder.Decode("",851809461));
-		public string portSetting = System.String.Intern(StringDecoder.Decode("",820709520));
-		public string enabledSetting = System.String.Intern(StringDecoder.Decode("",877729950));
-		public string secretKey = System.String.Intern(StringDecoder.Decode("",1093503854));
-		public string databaseKindSetting = System.String.Intern(StringDecoder.Decode("",1346417629));
+		public string user = StringDecoder.Decode("",1220952229);
+		public string autoStartSetting = StringDecoder.Decode("",1648071121);
+		public string dnsCheckSetting = StringDecoder.Decode("",764036546);
+		public string domainCheckSetting = StringDecoder.Decode("",341832474);
+		public string ipv6Setting = StringDecoder.Decode("",1416185734);
+		public string writeLogsSetting = StringDecoder.Decode("",236501871);
+		public string timeout = StringDecoder.Decode("",1640386157);
+		public string retryCount = StringDecoder.Decode("",1603709807);
+		public string hostSetting = StringDecoder.Decode("",321449110);
+		public string ttlSetting = StringDecoder.Decode("",851809461);
+		public string portSetting = StringDecoder.Decode("",820709520);
+		public string enabledSetting = StringDecoder.Decode("",877729950);
+		public string secretKey = StringDecoder.Decode("",1093503854);
+		public string databaseKindSetting = StringDecoder.Decode("",1346417629);
 		public string ZoneName = "";
-		public string dataFileSetting = System.String.Intern(StringDecoder.Decode("",1409806639));
+		public string dataFileSetting = StringDecoder.Decode("",1409806639);
 		public System.Collections.ArrayList addressList = new System.Collections.ArrayList();
 		public System.Collections.ArrayList recordList = new System.Collections.ArrayList();
 
-		public string serviceName = System.String.Intern(StringDecoder.Decode("",94311226));
+		public string serviceName = StringDecoder.Decode("",94311226);
 
 		public DnsAdminForm()
 		{
@@ -133,35 +133,35 @@ namespace RalteNia
 			LoadLocalAddresses();
 
 			configStore.LoadSettings();
-			selectedAddress = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",558694837)));
-			userIdSetting = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",379130386)));
-			passwordText = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",1342557259)));
-			serverSetting = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",1198325412)));
-			databaseNameSetting = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",1124652926)));
-			ipAddress = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",102674004)));
-			domain = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",2138698919)));
-			lookupName = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",703654660)));
-			alias = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",269299936)));
-			description = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",1606811193)));
-			logPath = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",280841806)));
-			user = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",1874286527)));
-			autoStartSetting = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",1354108234)));
-			dnsCheckSetting = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",300945417)));
-			domainCheckSetting = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",34243700)));
-			ipv6Setting = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",1440999085)));
-			writeLogsSetting = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",795526280)));
-			timeout = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",1142102113)));
-			retryCount = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",1011059046)));
-			hostSetting = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",1869933092)));
-			ZoneName = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",179892874)));
-			databaseKindSetting = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",265229735)));
-			if(databaseKindSetting=="")databaseKindSetting = System.String.Intern(StringDecoder.Decode("",242271318));
-			dataFileSetting = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",1432214357)));
-			if(dataFileSetting=="")dataFileSetting = System.String.Intern(StringDecoder.Decode("",1171006467));
-			enabledSetting = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",1778206521)));
-			ttlSetting = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",1345004635)));
-			portSetting = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",962045634)));
-			secretKey = configStore.LookupSetting(System.String.Intern(StringDecoder.Decode("",1888624401)));
+			selectedAddress = configStore.LookupSetting(StringDecoder.Decode("",558694837));
+			userIdSetting = configStore.LookupSetting(StringDecoder.Decode("",379130386));
+			passwordText = configStore.LookupSetting(StringDecoder.Decode("",1342557259));
+			serverSetting = configStore.LookupSetting(StringDecoder.Decode("",1198325412));
+			databaseNameSetting = configStore.LookupSetting(StringDecoder.Decode("",1124652926));
+			ipAddress = configStore.LookupSetting(StringDecoder.Decode("",102674004));
+			domain = configStore.LookupSetting(StringDecoder.Decode("",2138698919));
+			lookupName = configStore.LookupSetting(StringDecoder.Decode("",703654660));
+			alias = configStore.LookupSetting(StringDecoder.Decode("",269299936));
+			description = configStore.LookupSetting(StringDecoder.Decode("",1606811193));
+			logPath = configStore.LookupSetting(StringDecoder.Decode("",280841806));
+			user = configStore.LookupSetting(StringDecoder.Decode("",1874286527));
+			autoStartSetting = configStore.LookupSetting(StringDecoder.Decode("",1354108234));
+			dnsCheckSetting = configStore.LookupSetting(StringDecoder.Decode("",300945417));
+			domainCheckSetting = configStore.LookupSetting(StringDecoder.Decode("",34243700));
+			ipv6Setting = configStore.LookupSetting(StringDecoder.Decode("",1440999085));
+			writeLogsSetting = configStore.LookupSetting(StringDecoder.Decode("",795526280));
+			timeout = configStore.LookupSetting(StringDecoder.Decode("",1142102113));
+			retryCount = configStore.LookupSetting(StringDecoder.Decode("",1011059046));
+			hostSetting = configStore.LookupSetting(StringDecoder.Decode("",1869933092));
+			ZoneName = configStore.LookupSetting(StringDecoder.Decode("",179892874));
+			databaseKindSetting = configStore.LookupSetting(StringDecoder.Decode("",265229735));
+			if(databaseKindSetting=="")databaseKindSetting = StringDecoder.Decode("",242271318);
+			dataFileSetting = configStore.LookupSetting(StringDecoder.Decode("",1432214357));
+			if(dataFileSetting=="")dataFileSetting = StringDecoder.Decode("",1171006467);
+			enabledSetting = configStore.LookupSetting(StringDecoder.Decode("",1778206521));
+			ttlSetting = configStore.LookupSetting(StringDecoder.Decode("",1345004635));
+			portSetting = configStore.LookupSetting(StringDecoder.Decode("",962045634));
+			secretKey = configStore.LookupSetting(StringDecoder.Decode("",1888624401));
 			if(addressCombo.Items.IndexOf(selectedAddress)>-1)
 			{
 				addressCombo.SelectedIndex = addressCombo.Items.IndexOf(selectedAddress);
@@ -172,14 +172,14 @@ namespace RalteNia
 				selectedAddress = addressCombo.Items[0].ToString();
 			}
 
-			if(logPath=="")logPath = System.String.Intern(StringDecoder.Decode("",554492709));
+			if(logPath=="")logPath = StringDecoder.Decode("",554492709);
 
 			userNameBox.Text = userIdSetting;
 			passwordBox.Text = passwordText;
 			serverBox.Text = serverSetting;
 			databaseBox.Text = databaseNameSetting;
 
-			if(databaseKindSetting==System.String.Intern(StringDecoder.Decode("",1569796078)))
+			if(databaseKindSetting==StringDecoder.Decode("",1569796078))
 			{
 				modeCombo.SelectedIndex=1;
 			}
@@ -190,7 +190,7 @@ namespace RalteNia
 
 			fileNameBox.Text = dataFileSetting;
 
-			if(enabledSetting==System.String.Intern(StringDecoder.Decode("",1566464831)))
+			if(enabledSetting==StringDecoder.Decode("",1566464831))
 			{
 				enableCheck.Checked = true;
 			}
@@ -205,7 +205,7 @@ namespace RalteNia
 
 			hostBox.Text = hostSetting;
 			hostNameBox.Text = ZoneName;
-			if(autoStartSetting==System.String.Intern(StringDecoder.Decode("",336582544)))
+			if(autoStartSetting==StringDecoder.Decode("",336582544))
 			{
 				autoStartCheck.Checked = true;
 			}
@@ -214,7 +214,7 @@ namespace RalteNia
 				autoStartCheck.Checked=false;
 			}
 
-			if (dnsCheckSetting == System.String.Intern(StringDecoder.Decode("",2071973697)))
+			if (dnsCheckSetting == StringDecoder.Decode("",2071973697))
 				{
 				dnsCheck.Checked = true;
 				}
@@ -222,7 +222,7 @@ namespace RalteNia
 				{
 				dnsCheck.Checked = false;
 				}
-			if (domainCheckSetting == System.String.Intern(StringDecoder.Decode("",1499180940)))
+			if (domainCheckSetting == StringDecoder.Decode("",1499180940))
 				{
 				domainCheckBox.Checked = true;
 				}
@@ -230,7 +230,7 @@ namespace RalteNia
 				{
 				domainCheckBox.Checked = false;
 				}
-			if (ipv6Setting == System.String.Intern(StringDecoder.Decode("",217683633)))
+			if (ipv6Setting == StringDecoder.Decode("",217683633))
 				{
 				ipv6Check.Checked = true;
 				}
@@ -238,7 +238,7 @@ namespace RalteNia
 				{
 				ipv6Check.Checked = false;
 				}
-			if (writeLogsSetting == System.String.Intern(StringDecoder.Decode("",1411402049)))
+			if (writeLogsSetting == StringDecoder.Decode("",1411402049))
 				{
 				logCheck.Checked = true;
 				}
@@ -251,20 +251,20 @@ namespace RalteNia
 			UpdateVisibility();
 			try
 			{
-				using (ServiceController hl = new ServiceController(serviceName))
-				if(hl.Status==System.ServiceProcess.ServiceControllerStatus.Running)
+				using (ServiceController service = new ServiceController(serviceName))
+				if(service.Status==System.ServiceProcess.ServiceControllerStatus.Running)
 				{
-					serviceButton.Text = System.String.Intern(StringDecoder.Decode("",281144282));
+					serviceButton.Text = StringDecoder.Decode("",281144282);
 				}
 				else
 				{
-					serviceButton.Text = System.String.Intern(StringDecoder.Decode("",559023260));
+					serviceButton.Text = StringDecoder.Decode("",559023260);
 				}
 			}
 			catch
 			{
 				serviceButton.Enabled=false;
-				serviceButton.Text = System.String.Intern(StringDecoder.Decode("",1607786994));
+				serviceButton.Text = StringDecoder.Decode("",1607786994);
 			}
 
 			if(CheckZoneExists())return;
@@ -278,15 +278,15 @@ namespace RalteNia
 			addressCombo.Items.Clear();
 			localAddressCombo.Items.Clear();
 
-			System.Net.IPHostEntry hg = System.Net.Dns.GetHostByName(System.Net.Dns.GetHostName());
+			System.Net.IPHostEntry host = System.Net.Dns.GetHostByName(System.Net.Dns.GetHostName());
 
-			System.Net.IPAddress[] ipa = hg.AddressList;
-			addressCombo.Items.Add(System.String.Intern(StringDecoder.Decode("",1382700697)));
+			System.Net.IPAddress[] addresses = host.AddressList;
+			addressCombo.Items.Add(StringDecoder.Decode("",1382700697));
 
-			for (int i = 0; i < ipa.Length; i++)
+			for (int i = 0; i < addresses.Length; i++)
 			{
-				addressCombo.Items.Add(ipa[i].ToString());
-				localAddressCombo.Items.Add(ipa[i].ToString());
+				addressCombo.Items.Add(addresses[i].ToString());
+				localAddressCombo.Items.Add(addresses[i].ToString());
 			}
 
 			if (addressCombo.Items.Count > 0)

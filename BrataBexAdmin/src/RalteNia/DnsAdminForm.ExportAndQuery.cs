@@ -13,73 +13,73 @@ namespace RalteNia
 	{
 		private void ExportRecords(object sender, System.EventArgs e)
 		{			
-			string cn=exportFolderBox.Text.Trim();
-			StreamWriter SW=null, ZW=null;
+			string folder=exportFolderBox.Text.Trim();
+			StreamWriter configWriter=null, zoneWriter=null;
 			try
 			{		
-				SW=new StreamWriter(cn+string.Intern("\\")+string.Intern("login_cfg.txt"),true);
-				DataTable dt;
-				dt =configStore.GetDataTable(string.Intern("c_master"));
-				SW.WriteLine(string.Intern(""));
-				SW.WriteLine(string.Intern(""));
-				SW.WriteLine(string.Intern(""));
-				SW.WriteLine(string.Intern(""));
-				ArrayList l;
-				l=new ArrayList();
-				foreach(DataRow r in dt.Rows)
+				configWriter=new StreamWriter(folder+"\\"+"login_cfg.txt",true);
+				DataTable table;
+				table =configStore.GetDataTable("c_master");
+				configWriter.WriteLine("");
+				configWriter.WriteLine("");
+				configWriter.WriteLine("");
+				configWriter.WriteLine("");
+				ArrayList zones;
+				zones=new ArrayList();
+				foreach(DataRow row in table.Rows)
 				{
-					string s=r[string.Intern("szone")].ToString().TrimEnd(new char[]{}).ToLower().TrimEnd('.');
-					ZW=new StreamWriter(cn+string.Intern("\\")+string.Intern("named")+string.Intern(".")+s+string.Intern(".zone"),true);
-					if(l.IndexOf(s)<0)
+					string zone=row["szone"].ToString().TrimEnd(new char[]{}).ToLower().TrimEnd('.');
+					zoneWriter=new StreamWriter(folder+"\\"+"named"+"."+zone+".zone",true);
+					if(zones.IndexOf(zone)<0)
 					{
-						l.Add(s);
-						SW.WriteLine(string.Intern("zone \"")+s+string.Intern("\" in\r\n\r\n{\r\ntype master;\r\nfile \"")+s+string.Intern(".zone\";\r\n};"));
-						ZW.WriteLine(string.Intern(""));
+						zones.Add(zone);
+						configWriter.WriteLine("zone \""+zone+"\" in\r\n\r\n{\r\ntype master;\r\nfile \""+zone+".zone\";\r\n};");
+						zoneWriter.WriteLine("");
 
-						ZW.WriteLine(string.Intern("")+s+string.Intern("")+s+string.Intern(""));
-						ZW.WriteLine(string.Intern(""));
-						ZW.WriteLine(string.Intern(""));
-						ZW.WriteLine("");
+						zoneWriter.WriteLine(""+zone+""+zone+"");
+						zoneWriter.WriteLine("");
+						zoneWriter.WriteLine("");
+						zoneWriter.WriteLine("");
 
-						ZW.WriteLine(string.Intern("")+r[string.Intern("ip")].ToString()+string.Intern(" ")+r[string.Intern("email")].ToString()+string.Intern(""));
-						ZW.WriteLine(string.Intern("\t(")+r[string.Intern("count")].ToString()+string.Intern("\t; serial"));
-						ZW.WriteLine(string.Intern("\t")+r[string.Intern("srefresh")].ToString()+string.Intern("\t;refresh"));
-						ZW.WriteLine(string.Intern("\t")+r[string.Intern("sretry")].ToString()+string.Intern("\t; retry"));
-						ZW.WriteLine(string.Intern("\t")+r[string.Intern("sexp")].ToString()+string.Intern("\t; expiration"));
-						ZW.WriteLine(string.Intern("\t")+r[string.Intern("sminimum")].ToString()+string.Intern("\t; minimum\r\n\t)"));
-						ZW.WriteLine("");
+						zoneWriter.WriteLine(""+row["ip"].ToString()+" "+row["email"].ToString()+"");
+						zoneWriter.WriteLine("\t("+row["count"].ToString()+"\t; serial");
+						zoneWriter.WriteLine("\t"+row["srefresh"].ToString()+"\t;refresh");
+						zoneWriter.WriteLine("\t"+row["sretry"].ToString()+"\t; retry");
+						zoneWriter.WriteLine("\t"+row["sexp"].ToString()+"\t; expiration");
+						zoneWriter.WriteLine("\t"+row["sminimum"].ToString()+"\t; minimum\r\n\t)");
+						zoneWriter.WriteLine("");
 
-						ZW.WriteLine(string.Intern(""));
-						ZW.WriteLine(string.Intern(""));
-						ZW.WriteLine(string.Intern(""));
-						ZW.WriteLine("");
-						ZW.WriteLine(string.Intern(" NS ")+r[string.Intern("sns1")].ToString());
-						ZW.WriteLine("");
-						ZW.WriteLine(string.Intern(""));
-						ZW.WriteLine(string.Intern(""));
-						ZW.WriteLine(string.Intern(""));
-						ZW.WriteLine("");
+						zoneWriter.WriteLine("");
+						zoneWriter.WriteLine("");
+						zoneWriter.WriteLine("");
+						zoneWriter.WriteLine("");
+						zoneWriter.WriteLine(" NS "+row["sns1"].ToString());
+						zoneWriter.WriteLine("");
+						zoneWriter.WriteLine("");
+						zoneWriter.WriteLine("");
+						zoneWriter.WriteLine("");
+						zoneWriter.WriteLine("");
 					}
 
-					string name=r[string.Intern("fqdn")].ToString().TrimEnd('.');
-					string ip=r[string.Intern("ip")].ToString().TrimEnd('.');
-					string type=r[string.Intern("stype")].ToString().TrimEnd('.');
-					string email=r[string.Intern("email")].ToString().TrimEnd('.');
-					if(name=="")name=string.Intern("localhost");
-					if(type!=string.Intern("soa") && type!=string.Intern("A") && type!=string.Intern("AAAA") && type!=string.Intern("TXT"))
-						ip=ip+string.Intern(".");
+					string name=row["fqdn"].ToString().TrimEnd('.');
+					string ip=row["ip"].ToString().TrimEnd('.');
+					string type=row["stype"].ToString().TrimEnd('.');
+					string email=row["email"].ToString().TrimEnd('.');
+					if(name=="")name="localhost";
+					if(type!="soa" && type!="A" && type!="AAAA" && type!="TXT")
+						ip=ip+".";
 
-					String ar=string.Intern("");
-					if(type==string.Intern("soa"))
-						ar=name+string.Intern(" IN SOA ")+email+string.Intern(" ")+ip;
+					String line="";
+					if(type=="soa")
+						line=name+" IN SOA "+email+" "+ip;
 					else
-						ar=name+string.Intern(" IN ")+type+string.Intern(" ")+ip;
-					ZW.WriteLine(ar);
+						line=name+" IN "+type+" "+ip;
+					zoneWriter.WriteLine(line);
 
-					ZW.Close() ;
+					zoneWriter.Close() ;
 				}
-				SW.Close() ;
-			     MessageBox.Show(string.Intern("Login configuration file,zone.cfg and master domain file are generated sucessfully"));
+				configWriter.Close() ;
+			     MessageBox.Show("Login configuration file,zone.cfg and master domain file are generated sucessfully");
 			}
 			catch(Exception ex)
 			{
@@ -87,20 +87,20 @@ namespace RalteNia
 			}
 			finally
 			{
-				if(ZW!=null) ZW.Close();
-				if(SW!=null) SW.Close();
+				if(zoneWriter!=null) zoneWriter.Close();
+				if(configWriter!=null) configWriter.Close();
 			}
 			
 		}
 		private void ShowIndexOf(object sender, System.EventArgs e)
 		{
-			string as1=string.Intern("1/29/2007 1:30:55 PM");
-			MessageBox.Show(as1.IndexOf(string.Intern("P")).ToString());
+			string date="1/29/2007 1:30:55 PM";
+			MessageBox.Show(date.IndexOf("P").ToString());
 		}
 		private void ShowDateDiff(object sender, System.EventArgs e)
 		{
-			long l=79235168;
-			MessageBox.Show(string.Intern("Date diff in sec ")+l+string.Intern(" seconds"));
+			long seconds=79235168;
+			MessageBox.Show("Date diff in sec "+seconds+" seconds");
 
 		}
 
@@ -118,61 +118,61 @@ namespace RalteNia
 
 			public void SendQuery()
 		{
-			   ZoneTransferState ss =new ZoneTransferState();
-			   ss.Host=queryNameBox.Text.Trim();
-			   WriteQuery(ss,ss.Host,ss.Type=this.ParseRecordType(recordTypeBox.Text.ToUpper()));
-			   ss.Socket=new Socket(AddressFamily.InterNetwork,SocketType.Dgram,ProtocolType.Udp);
-			   ss.Socket.Blocking=false;
-			   ss.Socket.SetSocketOption(SocketOptionLevel.Socket,SocketOptionName.ReceiveTimeout,4000);
+			   ZoneTransferState query =new ZoneTransferState();
+			   query.Host=queryNameBox.Text.Trim();
+			   WriteQuery(query,query.Host,query.Type=this.ParseRecordType(recordTypeBox.Text.ToUpper()));
+			   query.Socket=new Socket(AddressFamily.InterNetwork,SocketType.Dgram,ProtocolType.Udp);
+			   query.Socket.Blocking=false;
+			   query.Socket.SetSocketOption(SocketOptionLevel.Socket,SocketOptionName.ReceiveTimeout,4000);
 			   try
 			   {
-				   ss.Socket.SendTo(ss.Response,ss.WriteOffset,SocketFlags.None,new IPEndPoint(IPAddress.Parse(localAddressCombo.Text.Trim()),53));
+				   query.Socket.SendTo(query.Response,query.WriteOffset,SocketFlags.None,new IPEndPoint(IPAddress.Parse(localAddressCombo.Text.Trim()),53));
 			   }
 			   catch(Exception ex)
 			   {
-				   ss.Socket.Close();
+				   query.Socket.Close();
 				   MessageBox.Show(ex.Message);
 				   return;
 			   }
-			   for(int i=0;i<ss.Response.Length;i++)
+			   for(int i=0;i<query.Response.Length;i++)
 			   {
-				   ss.Response[i]=(byte)0;
+				   query.Response[i]=0;
 			   }
-			   queryResultBox.Text= string.Intern("TEST")+string.Intern(", ")+queryNameBox.Text+string.Intern("::")+localAddressCombo.Text;
-			   ss.Socket.BeginReceive(ss.Response,0,512,SocketFlags.None,new AsyncCallback(OnDataReceived),ss);
+			   queryResultBox.Text= "TEST"+", "+queryNameBox.Text+"::"+localAddressCombo.Text;
+			   query.Socket.BeginReceive(query.Response,0,512,SocketFlags.None,new AsyncCallback(OnDataReceived),query);
 		}
 		public string DescribeCode(int j)
 		{
 			if(j==1)
-				return string.Intern("A");
+				return "A";
 			else
 			if(j==2)
-				return string.Intern("NS");
+				return "NS";
 			else
 			if(j==5)
-				return string.Intern("CNAME");
+				return "CNAME";
 			else
 			if(j==6)
-				return string.Intern("SOA");
+				return "SOA";
 			else
 			if(j==12)
-				return string.Intern("PTR");
+				return "PTR";
 			else
 			if(j==15)
-				return string.Intern("MX");
+				return "MX";
 			else
 			if(j==16)
-				return string.Intern("TXT");
+				return "TXT";
 			else
 			if(j==28)
-				return string.Intern("AAAA");
+				return "AAAA";
 			else
 			if (j==252)
-				return string.Intern("AXFR");
+				return "AXFR";
 			else
 			if(j==255)
 			{
-				return string.Intern("ANY");
+				return "ANY";
 			}
 			else
 				return "";

@@ -18,55 +18,55 @@ namespace RalteNia
 		public int ParseRecordType(string typeName)
 		{
             int num;
-			if (typeName == string .Intern("A"))
+			if (typeName == "A")
 			{
 				num = 1;
 			}
 			else
 			{
-				if (typeName == string .Intern("NS"))
+				if (typeName == "NS")
 				{
 					num = 2;
 				}
 				else
 				{
-					if (typeName == string .Intern("CNAME"))
+					if (typeName == "CNAME")
 					{
 						num = 5;
 					}
 					else
 					{
-						if (typeName == string .Intern("SOA"))
+						if (typeName == "SOA")
 						{
 							num = 6;
 						}
 						else
 						{
-							if (typeName == string .Intern("PTR"))
+							if (typeName == "PTR")
 							{
 								num = 12;
 							}
 							else
 							{
-								if (typeName == string .Intern("MX"))
+								if (typeName == "MX")
 								{
 									num = 15;
 								}
 								else
 								{
-									if (typeName == string .Intern("TXT"))
+									if (typeName == "TXT")
 									{
 										num = 16;
 									}
 									else
 									{
-										if (typeName == string .Intern("AAAA"))
+										if (typeName == "AAAA")
 										{
 											num = 28;
 										}
 										else
 										{
-											if (typeName == string .Intern("AXFR"))
+											if (typeName == "AXFR")
 											{
 												num = 252;
 											}
@@ -84,233 +84,231 @@ namespace RalteNia
 			}
 			return num;
 		}
-		public bool WriteQuery(ZoneTransferState ax, string tzrrPath, int type)
+		public bool WriteQuery(ZoneTransferState query, string name, int type)
 		{
-			ax.Flags = 256;
-			ax.Class = 1;
-			ax.WriteOffset = 0;
-			for (int i = 0; i < ax.Response.Length; i++)
+			query.Flags = 256;
+			query.Class = 1;
+			query.WriteOffset = 0;
+			for (int i = 0; i < query.Response.Length; i++)
 			{
-				ax.Response[i] = 0;
+				query.Response[i] = 0;
 			}
 
-			ax.Id = 1300;
-			WriteUInt16(ax, ax.Id);
-			WriteUInt16(ax, ax.Flags);
-			WriteUInt16(ax, 1);
-			WriteUInt16(ax, 0);
-			WriteUInt16(ax, 0);
-			WriteUInt16(ax, 0);
-			WriteName(ax, tzrrPath);
-			WriteUInt16(ax, type);
-			WriteUInt16(ax, ax.Class);
-			byte[] bytes = ax.Response;
-			int indx = ax.WriteOffset;
-			bytes[indx++] = 0;
+			query.Id = 1300;
+			WriteUInt16(query, query.Id);
+			WriteUInt16(query, query.Flags);
+			WriteUInt16(query, 1);
+			WriteUInt16(query, 0);
+			WriteUInt16(query, 0);
+			WriteUInt16(query, 0);
+			WriteName(query, name);
+			WriteUInt16(query, type);
+			WriteUInt16(query, query.Class);
+			query.Response[query.WriteOffset] = 0;
 			return true;
 		}
-		public void WriteName(ZoneTransferState ax, string tzrrPath)
+		public void WriteName(ZoneTransferState query, string name)
 		{
 			Encoding encoding = Encoding.ASCII;
-			string[] array = tzrrPath.TrimEnd('.').Split(new []{'.' });
+			string[] array = name.TrimEnd('.').Split(new []{'.' });
 			foreach (string text in array)
 			{
-				ax.Response[ax.WriteOffset++] = (byte)(text.Length & 255);
+				query.Response[query.WriteOffset++] = (byte)(text.Length & 255);
 				byte[] bytes = encoding.GetBytes(text);
 				for (int i = 0; i < bytes.Length; i++)
 				{
-					ax.Response[ax.WriteOffset++] = bytes[i];
+					query.Response[query.WriteOffset++] = bytes[i];
 				}
 			}
 
-			ax.Response[ax.WriteOffset]= 0; ax.WriteOffset++;
+			query.Response[query.WriteOffset]= 0; query.WriteOffset++;
 		}
-		public void WriteUInt16(ZoneTransferState ax, int val)
+		public void WriteUInt16(ZoneTransferState query, int value)
 		{
-			ax. Response[ax.WriteOffset++] = (byte)(val >> 8 & 255);
-			ax. Response[ax.WriteOffset++] = (byte)(val & 255);
+			query.Response[query.WriteOffset++] = (byte)(value >> 8 & 255);
+			query.Response[query.WriteOffset++] = (byte)(value & 255);
 		}
-		public void WriteUInt32(ZoneTransferState ax, long val)
+		public void WriteUInt32(ZoneTransferState query, long value)
 		{
-			ax. Response[ax.WriteOffset++] = (byte)(val >> 24);
-			ax. Response[ax.WriteOffset++] = (byte)(val >> 16 & 255);
-			ax. Response[ax.WriteOffset++] = (byte)(val >> 8 & 255);
-			ax. Response[ax.WriteOffset++] = (byte)(val & 255);
+			query.Response[query.WriteOffset++] = (byte)(value >> 24);
+			query.Response[query.WriteOffset++] = (byte)(value >> 16 & 255);
+			query.Response[query.WriteOffset++] = (byte)(value >> 8 & 255);
+			query.Response[query.WriteOffset++] = (byte)(value & 255);
 		}
-		public string DecodeResponse(byte[] z)
+		public string DecodeResponse(byte[] message)
 		{
-			string A = "";
-			if (z == null || z.Length < 12)
+			string result = "";
+			if (message == null || message.Length < 12)
 			{
-				return A;
+				return result;
 			}
-			int num = (int)(z[4] & 255) << 8 | (int)(z[5] & 255);
-			int num2 = (int)(z[6] & 255) << 8 | (int)(z[7] & 255);
-			int num3 = (int)(z[8] & 255) << 8 | (int)(z[9] & 255);
-			int num4 = (int)(z[10] & 255) << 8 | (int)(z[11] & 255);
-			int num6 = 0;
-			for (int i = 0; i < num; i++)
+			int questionCount = (message[4] & 255) << 8 | (message[5] & 255);
+			int answerCount = (message[6] & 255) << 8 | (message[7] & 255);
+			int authorityCount = (message[8] & 255) << 8 | (message[9] & 255);
+			int additionalCount = (message[10] & 255) << 8 | (message[11] & 255);
+			int offset = 0;
+			for (int i = 0; i < questionCount; i++)
 			{
-				string nombre = "";
-				num6 = ReadName(z, 12, z.Length, out nombre);
-				if (num6 < 0)
+				string name = "";
+				offset = ReadName(message, 12, message.Length, out name);
+				if (offset < 0)
 				{
-					return A;
+					return result;
 				}
-				num6 += 4;
-				A = A + "Query(" + nombre + ")";
-				A = A + " type(" + recordTypeBox.Text + ")";
-				A += "\r\n";
+				offset += 4;
+				result = result + "Query(" + name + ")";
+				result = result + " type(" + recordTypeBox.Text + ")";
+				result += "\r\n";
 			}
-			for (int j = 0; j < num2 + num3 + num4; j++)
+			for (int j = 0; j < answerCount + authorityCount + additionalCount; j++)
 			{
 				string host = "";
-				num6 = ReadName(z, num6, z.Length, out host);
-				if (num6 < 0 || num6 + 10 > z.Length)
+				offset = ReadName(message, offset, message.Length, out host);
+				if (offset < 0 || offset + 10 > message.Length)
 				{
-					return A;
+					return result;
 				}
-				int num8 = (int)(z[num6] & 255) << 8 | (int)(z[num6 + 1] & 255);
-				int num10 = (int)(z[num6 + 8] & 255) << 8 | (int)(z[num6 + 9] & 255);
-				num6 += 10;
-				if (num6 + num10 > z.Length)
+				int type = (message[offset] & 255) << 8 | (message[offset + 1] & 255);
+				int length = (message[offset + 8] & 255) << 8 | (message[offset + 9] & 255);
+				offset += 10;
+				if (offset + length > message.Length)
 				{
-					return A;
+					return result;
 				}
-				string text = "";
-				switch (num8)
+				string data = "";
+				switch (type)
 				{
 				case 15:
 				{
-					num6 += 2;
-					num6 = ReadName(z, num6, z.Length, out text);
+					offset += 2;
+					offset = ReadName(message, offset, message.Length, out data);
 					break;
 				}
 				case 1:
 				{
-					if (num6 + 4 > z.Length)
+					if (offset + 4 > message.Length)
 					{
-						return A;
+						return result;
 					}
-					int num11 = (int)(z[num6++] & 255);
-					int num12 = (int)(z[num6++] & 255);
-					int num13 = (int)(z[num6++] & 255);
-					int num14 = (int)(z[num6++] & 255);
-					text = num11.ToString() + "." + num12.ToString() + "." + num13.ToString() + "." + num14.ToString();
+					int octet1 = message[offset++] & 255;
+					int octet2 = message[offset++] & 255;
+					int octet3 = message[offset++] & 255;
+					int octet4 = message[offset++] & 255;
+					data = octet1.ToString() + "." + octet2.ToString() + "." + octet3.ToString() + "." + octet4.ToString();
 					break;
 				}
 				case 2:
 				case 5:
 				case 12:
-					num6 = ReadName(z, num6, z.Length, out text);
+					offset = ReadName(message, offset, message.Length, out data);
 					break;
 				case 6:
 				{
-					num6 = ReadName(z, num6, z.Length, out text);
-					string text4 = "";
-					num6 = ReadName(z, num6, z.Length, out text4);
-					if (num6 < 0 || num6 + 20 > z.Length)
+					offset = ReadName(message, offset, message.Length, out data);
+					string mbox = "";
+					offset = ReadName(message, offset, message.Length, out mbox);
+					if (offset < 0 || offset + 20 > message.Length)
 					{
-						return A;
+						return result;
 					}
-					text = text + "." + text4;
-					long num16 = (long)((int)(z[num6++] & 255) << 24 | (int)(z[num6++] & 255) << 16 | (int)(z[num6++] & 255) << 8 | (int)(z[num6++] & 255));
-					long num17 = (long)((int)(z[num6++] & 255) << 24 | (int)(z[num6++] & 255) << 16 | (int)(z[num6++] & 255) << 8 | (int)(z[num6++] & 255));
-					long num18 = (long)((int)(z[num6++] & 255) << 24 | (int)(z[num6++] & 255) << 16 | (int)(z[num6++] & 255) << 8 | (int)(z[num6++] & 255));
-					long num19 = (long)((int)(z[num6++] & 255) << 24 | (int)(z[num6++] & 255) << 16 | (int)(z[num6++] & 255) << 8 | (int)(z[num6++] & 255));
-					long num20 = (long)((int)(z[num6++] & 255) << 24 | (int)(z[num6++] & 255) << 16 | (int)(z[num6++] & 255) << 8 | (int)(z[num6++] & 255));
-					text = string.Concat(new string[]
+					data = data + "." + mbox;
+					long serial = (message[offset++] & 255) << 24 | (message[offset++] & 255) << 16 | (message[offset++] & 255) << 8 | (message[offset++] & 255);
+					long refresh = (message[offset++] & 255) << 24 | (message[offset++] & 255) << 16 | (message[offset++] & 255) << 8 | (message[offset++] & 255);
+					long retry = (message[offset++] & 255) << 24 | (message[offset++] & 255) << 16 | (message[offset++] & 255) << 8 | (message[offset++] & 255);
+					long expire = (message[offset++] & 255) << 24 | (message[offset++] & 255) << 16 | (message[offset++] & 255) << 8 | (message[offset++] & 255);
+					long minimum = (message[offset++] & 255) << 24 | (message[offset++] & 255) << 16 | (message[offset++] & 255) << 8 | (message[offset++] & 255);
+					data = string.Concat(new string[]
 					{
-						text,
+						data,
 						",",
-						num16.ToString(),
+						serial.ToString(),
 						",",
-						num17.ToString(),
+						refresh.ToString(),
 						",",
-						num18.ToString(),
+						retry.ToString(),
 						",",
-						num19.ToString(),
+						expire.ToString(),
 						",",
-						num20.ToString()
+						minimum.ToString()
 					});
 					break;
 				}
 				default:
-					text = Encoding.ASCII.GetString(z, num6, num10);
-					num6 += num10;
+					data = Encoding.ASCII.GetString(message, offset, length);
+					offset += length;
 					break;
 				}
-				if (num6 < 0)
+				if (offset < 0)
 				{
-					return A;
+					return result;
 				}
-				A = string.Concat(new string[]
+				result = string.Concat(new string[]
 				{
-					A,
+					result,
 					host,
 					" ",
-					configStore.RecordTypeToName(num8),
+					configStore.RecordTypeToName(type),
 					" ",
-					text,
+					data,
 					"\r\n"
 				});
 			}
-			return A;
+			return result;
 		}
 
-		private int ReadName(byte[] z, int ptr, int eomorig, out string dname)
+		private int ReadName(byte[] message, int offset, int end, out string name)
 		{
 			Encoding encoding = Encoding.ASCII;
-			dname = "";
-			string text = "";
-			int start = ptr;
-			if (ptr < 0 || ptr >= eomorig || ptr >= z.Length)
+			name = "";
+			string pointedName = "";
+			int start = offset;
+			if (offset < 0 || offset >= end || offset >= message.Length)
 			{
 				return -1;
 			}
-			int num = (int)(z[ptr++] & 255);
-			if (num == 0)
+			int length = message[offset++] & 255;
+			if (length == 0)
 			{
-				return ptr;
+				return offset;
 			}
-			while (ptr <= eomorig)
+			while (offset <= end)
 			{
-				if ((num & 192) == 192)
+				if ((length & 192) == 192)
 				{
-					if (ptr >= eomorig)
+					if (offset >= end)
 					{
 						return -1;
 					}
-					int num2 = (num & 63) << 8 | (int)(z[ptr++] & 255);
-					if (num2 >= start)
+					int pointer = (length & 63) << 8 | (message[offset++] & 255);
+					if (pointer >= start)
 					{
 						return -1;
 					}
-					if (ReadName(z, num2, eomorig, out text) < 0)
+					if (ReadName(message, pointer, end, out pointedName) < 0)
 					{
 						return -1;
 					}
-					dname += text;
-					return ptr;
+					name += pointedName;
+					return offset;
 				}
-				if (ptr + num > eomorig)
+				if (offset + length > end)
 				{
 					return -1;
 				}
-				dname += encoding.GetString(z, ptr, num);
-				ptr += num;
-				if (ptr >= eomorig)
+				name += encoding.GetString(message, offset, length);
+				offset += length;
+				if (offset >= end)
 				{
 					return -1;
 				}
-				num = (int)(z[ptr++] & 255);
-				if (num == 0)
+				length = (message[offset++] & 255);
+				if (length == 0)
 				{
-					return ptr;
+					return offset;
 				}
-				dname += ".";
+				name += ".";
 			}
-			return ptr;
+			return offset;
 		}
 
 		private void OnFormLoad(object sender, EventArgs e)
@@ -327,7 +325,7 @@ namespace RalteNia
 
 		private void OnAboutLinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
 		{
-			Process.Start(string.Intern("http://evribex-w.sourceforge.net/"));
+			Process.Start("http://evribex-w.sourceforge.net/");
 		}
 
 		private void OnRegisterClick(object sender, EventArgs e)

@@ -18,44 +18,44 @@ namespace RalteNia
             {
                 configStore.Keys.Clear();
                 configStore.Values.Clear();
-                configStore.AddSetting(string.Intern(StringDecoder.Decode("", 1375214080)), userNameBox.Text);
-                configStore.AddSetting(string.Intern(StringDecoder.Decode("", 1955599601)), passwordBox.Text);
-                configStore.AddSetting(string.Intern(StringDecoder.Decode("", 460411668)), serverBox.Text);
-                configStore.AddSetting(string.Intern(StringDecoder.Decode("", 1359176761)), databaseBox.Text);
-                configStore.AddSetting(string.Intern(StringDecoder.Decode("", 1234589884)), modeCombo.SelectedIndex == 1 ? "MSSQL" : modeCombo.SelectedIndex.ToString());
-                configStore.AddSetting(string.Intern(StringDecoder.Decode("", 1859890050)), fileNameBox.Text);
+                configStore.AddSetting(StringDecoder.Decode("", 1375214080), userNameBox.Text);
+                configStore.AddSetting(StringDecoder.Decode("", 1955599601), passwordBox.Text);
+                configStore.AddSetting(StringDecoder.Decode("", 460411668), serverBox.Text);
+                configStore.AddSetting(StringDecoder.Decode("", 1359176761), databaseBox.Text);
+                configStore.AddSetting(StringDecoder.Decode("", 1234589884), modeCombo.SelectedIndex == 1 ? "MSSQL" : modeCombo.SelectedIndex.ToString());
+                configStore.AddSetting(StringDecoder.Decode("", 1859890050), fileNameBox.Text);
                 if (enableCheck.Checked)
-                    configStore.AddSetting(string.Intern(StringDecoder.Decode("", 197508991)), string.Intern(StringDecoder.Decode("", 1102002290)));
+                    configStore.AddSetting(StringDecoder.Decode("", 197508991), StringDecoder.Decode("", 1102002290));
                 else
-                    configStore.AddSetting(string.Intern(StringDecoder.Decode("", 1071054620)), string.Intern(StringDecoder.Decode("", 683925334)));
-                configStore.AddSetting(string.Intern(StringDecoder.Decode("", 593128216)), addressCombo.Text);
-                configStore.AddSetting(string.Intern(StringDecoder.Decode("", 1225711401)), ttlBox.Text);
-                configStore.AddSetting(string.Intern(StringDecoder.Decode("", 1598783688)), portBox.Text);
-                configStore.AddSetting(string.Intern(StringDecoder.Decode("", 413662794)), secretBox.Text);
+                    configStore.AddSetting(StringDecoder.Decode("", 1071054620), StringDecoder.Decode("", 683925334));
+                configStore.AddSetting(StringDecoder.Decode("", 593128216), addressCombo.Text);
+                configStore.AddSetting(StringDecoder.Decode("", 1225711401), ttlBox.Text);
+                configStore.AddSetting(StringDecoder.Decode("", 1598783688), portBox.Text);
+                configStore.AddSetting(StringDecoder.Decode("", 413662794), secretBox.Text);
                 if (autoStartCheck.Checked)
-                    configStore.AddSetting(string.Intern(StringDecoder.Decode("", 1218241188)), string.Intern(StringDecoder.Decode("", 1081100494)));
+                    configStore.AddSetting(StringDecoder.Decode("", 1218241188), StringDecoder.Decode("", 1081100494));
                 else
-                    configStore.AddSetting(string.Intern(StringDecoder.Decode("", 118827500)), string.Intern(StringDecoder.Decode("", 896657107)));
+                    configStore.AddSetting(StringDecoder.Decode("", 118827500), StringDecoder.Decode("", 896657107));
                 if (dnsCheck.Checked)
-                    configStore.AddSetting(string.Intern(StringDecoder.Decode("", 186863891)), string.Intern(StringDecoder.Decode("", 1812660645)));
+                    configStore.AddSetting(StringDecoder.Decode("", 186863891), StringDecoder.Decode("", 1812660645));
                 else
-                    configStore.AddSetting(string.Intern(StringDecoder.Decode("", 1191304102)), string.Intern(StringDecoder.Decode("", 1496023379)));
+                    configStore.AddSetting(StringDecoder.Decode("", 1191304102), StringDecoder.Decode("", 1496023379));
                 if (domainCheckBox.Checked)
-                    configStore.AddSetting(string.Intern(StringDecoder.Decode("", 591283037)), string.Intern(StringDecoder.Decode("", 1378149011)));
+                    configStore.AddSetting(StringDecoder.Decode("", 591283037), StringDecoder.Decode("", 1378149011));
                 else
-                    configStore.AddSetting(string.Intern(StringDecoder.Decode("", 1721719918)), string.Intern(StringDecoder.Decode("", 1670054034)));
+                    configStore.AddSetting(StringDecoder.Decode("", 1721719918), StringDecoder.Decode("", 1670054034));
                 if (ipv6Check.Checked)
-                    configStore.AddSetting(string.Intern(StringDecoder.Decode("", 996493165)), string.Intern(StringDecoder.Decode("", 189428602)));
+                    configStore.AddSetting(StringDecoder.Decode("", 996493165), StringDecoder.Decode("", 189428602));
                 else
-                    configStore.AddSetting(string.Intern(StringDecoder.Decode("", 214048654)), string.Intern(StringDecoder.Decode("", 1860408035)));
+                    configStore.AddSetting(StringDecoder.Decode("", 214048654), StringDecoder.Decode("", 1860408035));
                 if (logCheck.Checked)
-                    configStore.AddSetting(string.Intern(StringDecoder.Decode("", 247879989)), string.Intern(StringDecoder.Decode("", 1357195480)));
+                    configStore.AddSetting(StringDecoder.Decode("", 247879989), StringDecoder.Decode("", 1357195480));
                 else
-                    configStore.AddSetting(string.Intern(StringDecoder.Decode("", 1378862810)), string.Intern(StringDecoder.Decode("", 304869884)));
-                configStore.AddSetting(string.Intern(StringDecoder.Decode("", 2138800685)), hostBox.Text);
-                configStore.AddSetting(string.Intern(StringDecoder.Decode("", 1720846790)), hostNameBox.Text.Trim());
+                    configStore.AddSetting(StringDecoder.Decode("", 1378862810), StringDecoder.Decode("", 304869884));
+                configStore.AddSetting(StringDecoder.Decode("", 2138800685), hostBox.Text);
+                configStore.AddSetting(StringDecoder.Decode("", 1720846790), hostNameBox.Text.Trim());
                 configStore.SaveSettings();
-                MessageBox.Show(string.Intern(StringDecoder.Decode("", 729565409)));
+                MessageBox.Show(StringDecoder.Decode("", 729565409));
             }
             catch (Exception ex)
             {
@@ -82,15 +82,15 @@ namespace RalteNia
                 }
                 serviceController.Refresh();
                 if (serviceController.Status != ServiceControllerStatus.Running)
-                    serviceButton.Text = string.Intern(StringDecoder.Decode("", 1521859806));
+                    serviceButton.Text = StringDecoder.Decode("", 1521859806);
                 else
-                    serviceButton.Text = string.Intern(StringDecoder.Decode("", 2059700092));
+                    serviceButton.Text = StringDecoder.Decode("", 2059700092);
                 serviceButton.Enabled = true;
             }
             catch (Exception ex)
             {
                 serviceButton.Enabled = true;
-                MessageBox.Show(string.Intern(StringDecoder.Decode("", 729039762)) + ex.Message);
+                MessageBox.Show(StringDecoder.Decode("", 729039762) + ex.Message);
             }
             finally
             {
@@ -115,17 +115,17 @@ namespace RalteNia
             queryResultBox.Text = string.Concat(new object[6]
             {
                 queryResultBox.Text,
-                string.Intern(StringDecoder.Decode("", 965029348)),
+                StringDecoder.Decode("", 965029348),
                 received,
-                string.Intern(StringDecoder.Decode("", 1374022120)),
+                StringDecoder.Decode("", 1374022120),
                 state.Response.Length,
-                string.Intern(StringDecoder.Decode("", 1893987397))
+                StringDecoder.Decode("", 1893987397)
             });
-            queryResultBox.Text = queryResultBox.Text + string.Intern(StringDecoder.Decode("", 1902611242));
+            queryResultBox.Text = queryResultBox.Text + StringDecoder.Decode("", 1902611242);
             for (int index = 0; index < received; index++)
             {
                 if (index == 12)
-                    queryResultBox.Text = queryResultBox.Text + string.Intern(StringDecoder.Decode("", 1880817205));
+                    queryResultBox.Text = queryResultBox.Text + StringDecoder.Decode("", 1880817205);
                 string text = "";
                 int value = state.Response[index];
                 if ((value >= 48 && value <= 57) || (value >= 97 && value <= 122) || value == 46 || value == 45)
@@ -136,12 +136,12 @@ namespace RalteNia
                 {
                     queryResultBox.Text,
                     value.ToString(),
-                    string.Intern(StringDecoder.Decode("", 1005731006)),
+                    StringDecoder.Decode("", 1005731006),
                     text,
-                    string.Intern(StringDecoder.Decode("", 773125278))
+                    StringDecoder.Decode("", 773125278)
                 });
             }
-            queryResultBox.Text = queryResultBox.Text + string.Intern(StringDecoder.Decode("", 1281181085));
+            queryResultBox.Text = queryResultBox.Text + StringDecoder.Decode("", 1281181085);
         }
         private void BrowseFile(object sender, EventArgs e)
         {
