@@ -48,38 +48,38 @@ namespace RalteNia
             //读取引用数据库的配置信息
             LoadSettings();
 
-            String a = LookupSetting("database");
-            String b = LookupSetting("server");
-            String c = LookupSetting("uid");
-            String d1 = LookupSetting("password");
+            String database = LookupSetting("database");
+            String server = LookupSetting("server");
+            String userId = LookupSetting("uid");
+            String password = LookupSetting("password");
             DatabaseType = LookupSetting("dbserver");
-            String d2 = LookupSetting("isintegratedsecurity");
+            String dataFile = LookupSetting("isintegratedsecurity");
             //读取数据库的配置信息
 
-            ConnectionString = "Database=" + a + ";Data Source=" + b + ";Password=" + d1 + ";User Id=" + c + ";Connection Reset=FALSE;";
+            ConnectionString = "Database=" + database + ";Data Source=" + server + ";Password=" + password + ";User Id=" + userId + ";Connection Reset=FALSE;";
             if (DatabaseType == "MSSQL")
             {
-                ConnectionString = "Database=" + a + ";Data Source=" + b + ";Password=" + d1 + ";User ID=" + c + ";Persist Security Info=True;";
+                ConnectionString = "Database=" + database + ";Data Source=" + server + ";Password=" + password + ";User ID=" + userId + ";Persist Security Info=True;";
             }
             else
             {
-                ConnectionString = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + d2;
+                ConnectionString = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + dataFile;
             }
         }
 
-        public void WriteLog(string strSel)
+        public void WriteLog(string message)
         {
             StreamWriter sw = new StreamWriter(LogFilePath, true);
-            sw.Write(strSel);
+            sw.Write(message);
             sw.Flush();
             sw.Close();
         }
 
-        public void WriteLog(string strSel, string exp)
+        public void WriteLog(string message, string detail)
         {
             StreamWriter sw = new StreamWriter(LogFilePath, true);
-            string strlog = "[" + DateTime.Now + "/" + DateTime.Now.Millisecond.ToString() + "]" + strSel + ":" + exp + "\r\n";
-            sw.Write(strlog);
+            string line = "[" + DateTime.Now + "/" + DateTime.Now.Millisecond.ToString() + "]" + message + ":" + detail + "\r\n";
+            sw.Write(line);
             sw.Flush();
             sw.Close();
         }
@@ -141,41 +141,41 @@ namespace RalteNia
         /// <returns></returns>
         public string RecordTypeToName(int number)
         {
-            string strSel = "";
+            string name = "";
             switch (number)
             {
                 case 1:
-                    strSel = "A";
+                    name = "A";
                     break;
                 case 2:
-                    strSel = "NS";
+                    name = "NS";
                     break;
                 case 5:
-                    strSel = "CNAME";
+                    name = "CNAME";
                     break;
                 case 6:
-                    strSel = "SOA";
+                    name = "SOA";
                     break;
                 case 12:
-                    strSel = "PTR";
+                    name = "PTR";
                     break;
                 case 15:
-                    strSel = "MX";
+                    name = "MX";
                     break;
                 case 16:
-                    strSel = "TXT";
+                    name = "TXT";
                     break;
                 case 28:
-                    strSel = "AAA";
+                    name = "AAA";
                     break;
                 case 255:
-                    strSel = "ANY";
+                    name = "ANY";
                     break;
                 case 252:
-                    strSel = "AXFR";
+                    name = "AXFR";
                     break;
             }
-            return strSel;
+            return name;
         }
 
 
@@ -345,14 +345,14 @@ namespace RalteNia
         {
             string msgError = "";
             DataSet ds = new DataSet();
-            string strSel = "SELECT * FROM " + tablename + " ORDER BY d_i DESC";
-            DataAccess d1 = new DataAccess();
-            d1.WriteLog(strSel);
+            string sql = "SELECT * FROM " + tablename + " ORDER BY d_i DESC";
+            DataAccess log = new DataAccess();
+            log.WriteLog(sql);
             try
             {
                 if (!Regex.IsMatch(tablename ?? "", @"^[\w\.]+$")) throw new Exception("Invalid table name: " + tablename);
-                if (DatabaseType == "MSSQL") ds = FillSqlDataSet(strSel, "DnsTable", ConnectionString, out msgError);
-                else ds = FillOleDbDataSet(strSel, "DnsTable", ConnectionString, out msgError);
+                if (DatabaseType == "MSSQL") ds = FillSqlDataSet(sql, "DnsTable", ConnectionString, out msgError);
+                else ds = FillOleDbDataSet(sql, "DnsTable", ConnectionString, out msgError);
                 return ds.Tables["DnsTable"];
             }
             catch (Exception ex)
@@ -366,10 +366,10 @@ namespace RalteNia
         }
 
         //根据传过来的标志值获取配置文件值--
-        public string LookupSetting(string strNodeText)
+        public string LookupSetting(string name)
         {
 
-            return (Keys.IndexOf(strNodeText) > -1 ? Values[Keys.IndexOf(strNodeText)].ToString() : "");
+            return (Keys.IndexOf(name) > -1 ? Values[Keys.IndexOf(name)].ToString() : "");
         }
 
 
@@ -494,42 +494,42 @@ namespace RalteNia
         /// <returns></returns>
         public string GenerateRandomText()
         {
-            string RndStr = "";
+            string text = "";
             string chars = "0123456789abcdefghijklmnopqrstuvwxyz";
-            char charTitle = chars[rnd.Next(chars.Length)];
-            char s = chars[rnd.Next(chars.Length)];
-            RndStr = RndStr + charTitle + s;
-            return RndStr;
+            char first = chars[rnd.Next(chars.Length)];
+            char second = chars[rnd.Next(chars.Length)];
+            text = text + first + second;
+            return text;
 
         }
 
         /// <summary>
         /// 检验IP地址是否正确
         /// </summary>
-        /// <param name="Str"></param>
+        /// <param name="address"></param>
         /// <returns></returns>
-        public string GetLocalIp(string Str)
+        public string GetLocalIp(string address)
         {
-            ArrayList Ipsum = new ArrayList();
+            ArrayList addresses = new ArrayList();
             IPAddress[] ips = System.Net.Dns.GetHostByName(System.Net.Dns.GetHostName()).AddressList;
             for (int i = 0; i < ips.Length; i++)
             {
-                Ipsum.Add(ips[i].ToString());
+                addresses.Add(ips[i].ToString());
             }
-            if (Ipsum.Count < 1)
+            if (addresses.Count < 1)
             {
                 WriteLog("DNS Web don't Have IP");
-                return Str;
+                return address;
             }
-            if ((Str == ""))
+            if ((address == ""))
             {
-                return Ipsum[0].ToString();
+                return addresses[0].ToString();
             }
-            if (Ipsum.IndexOf(Str) < 0)
+            if (addresses.IndexOf(address) < 0)
             {
-                return Ipsum[0].ToString();
+                return addresses[0].ToString();
             }
-            return Str;
+            return address;
         }
         /// <summary>
         /// 判断是否为正整数
