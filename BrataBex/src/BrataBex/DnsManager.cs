@@ -687,11 +687,11 @@ namespace BrataBex
 			target.QueryName = source.QueryName; 
 			target.ListenerIndex = source.ListenerIndex; 
 			
-			int z = 0;
-			while(z < source.Answers.Count)
+			int index = 0;
+			while(index < source.Answers.Count)
 			{
-				target.Answers.Add(source.Answers[z]);			
-				z++;
+				target.Answers.Add(source.Answers[index]);			
+				index++;
 			}
 		}
 

@@ -312,11 +312,11 @@ namespace BrataBex
 				return 2;
 			}
 
-			Encoding ae = Encoding.ASCII;
+			Encoding ascii = Encoding.ASCII;
 			string[] strParts = strName.Split('.');
 			for (int i = 0; i < strParts.Length; i++)
 			{
-				Result = Result + 1 + ae.GetBytes(strParts[i]).Length;
+				Result = Result + 1 + ascii.GetBytes(strParts[i]).Length;
 			}
 			return Result + 1;
 		}
@@ -341,7 +341,7 @@ namespace BrataBex
 			reply.WrittenNames.Add(strName);
 			reply.WrittenOffsets.Add(reply.WritePosition);
 
-			Encoding ae = Encoding.ASCII;
+			Encoding ascii = Encoding.ASCII;
 
 			// Split up the Domain name in it's parts
 			strParts = strName.Split('.');
@@ -351,7 +351,7 @@ namespace BrataBex
 			{
 				// Prefix the length
 				reply.SendBuffer[reply.WritePosition++] = (byte)(strParts[i].Length & 255);
-				byte[] binaryPart = ae.GetBytes(strParts[i]);
+				byte[] binaryPart = ascii.GetBytes(strParts[i]);
 				for (j = 0; j < binaryPart.Length; j++)
 				{
 					reply.SendBuffer[reply.WritePosition++] = binaryPart[j];
@@ -368,8 +368,8 @@ namespace BrataBex
 			byte[] buffer;
 			int i;
 
-			Encoding ae = Encoding.ASCII;
-			buffer = ae.GetBytes(strToWrite);
+			Encoding ascii = Encoding.ASCII;
+			buffer = ascii.GetBytes(strToWrite);
 			for (i = 0; i < buffer.Length; i++)
 			{
 				reply.SendBuffer[reply.WritePosition++] = buffer[i];
