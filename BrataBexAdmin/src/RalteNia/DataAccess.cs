@@ -395,8 +395,8 @@ namespace RalteNia
                             {
                                 foreach (XmlNode name in Nodes.ChildNodes)
                                 {
-                                    Keys.Add(((XmlAttribute)name.Attributes["Name"]).Value.ToString());
-                                    Values.Add(((XmlAttribute)name.Attributes["Connection"]).Value.ToString());
+                                    Keys.Add(name.Attributes["Name"].Value);
+                                    Values.Add(name.Attributes["Connection"].Value);
                                 }
                             }
                         }
@@ -427,9 +427,9 @@ namespace RalteNia
                             {
                                 foreach (XmlNode name in Nodes.ChildNodes)
                                 {
-                                    profileSettings.Remove(((XmlAttribute)name.Attributes["Name"]).Value.ToString());
-                                    String Key = ((XmlAttribute)name.Attributes["Name"]).Value.ToString();
-                                    String Value = ((XmlAttribute)name.Attributes["Value"]).Value;
+                                    profileSettings.Remove(name.Attributes["Name"].Value);
+                                    String Key = name.Attributes["Name"].Value;
+                                    String Value = name.Attributes["Value"].Value;
                                     profileSettings.Add(Key, Value.ToString());
                                 }
                             }
